@@ -1,0 +1,12 @@
+namespace DRAVOVIA.Adaptos
+{
+    public enum OnSongEndAction
+    {
+        thisSong,
+        any,
+        anyExceptThis,
+        fromPlaylist,
+        nothing,
+        processAdaptiveModel
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+public class TogglePlaySound : MonoBehaviour
+{
+    public void PlaySound(bool b)
+    {
+        if (b)
+        {
+            GetComponent<AudioSource>().Play();
+        }
+    }
+}

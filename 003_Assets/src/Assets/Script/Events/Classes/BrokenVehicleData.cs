@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "BrokenVehicle", menuName = "Vehicle/Broken Vehicle")]
+public class BrokenVehicleData : BaseEventData
+{
+
+}

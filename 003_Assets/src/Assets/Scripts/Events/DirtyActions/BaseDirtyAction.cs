@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class BaseDirtyAction : ScriptableObject
+{
+    public int unlockMission = 0;
+}

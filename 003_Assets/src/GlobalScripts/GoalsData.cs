@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[CreateAssetMenu( fileName = "Goals", menuName = "Goals" )]
+public class GoalsData : ScriptableObject
+{
+	public int GetRich;
+	public int MasterTransporter;
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "VehicleCrash", menuName = "Vehicle/Vehicle Crash")]
+public class VehicleCrashData : BaseEventData {
+}

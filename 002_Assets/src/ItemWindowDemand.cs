@@ -61,7 +61,7 @@ public class ItemWindowDemand : InitBehaviour
 
         uiText.text = TextDatabase.Translate(stationName);
 
-        if (World.Instance.GameSettings.difficulty >= DifficultyMode.Difficult)
+        if (World.Instance.GameSettings.difficulty >= GameSettings.Difficulty.Hard)
         {
             uiPoorText.gameObject.SetActive(false);
             uiRichText.gameObject.SetActive(false);

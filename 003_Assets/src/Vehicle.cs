@@ -319,7 +319,7 @@ public class Vehicle : BaseVehicle
 
             if (Vehicle.fuelMoneySpent > 0f)
             {
-                Vehicle.Player.AddTransaction(-Mathf.CeilToInt(Vehicle.fuelMoneySpent * FuelPriceFactor), Player.TransactionType.Fuel, Vehicle.Position);
+                Vehicle.Player.AddTransaction(-Mathf.CeilToInt(Vehicle.fuelMoneySpent * FuelPriceFactor), Player.TransactionType.FuelRefill, Vehicle.Position);
                 Vehicle.fuelMoneySpent = 0f;
             }
         }
@@ -788,9 +788,9 @@ public class Vehicle : BaseVehicle
 
                 vehicle.Player.AddTransactions(new (long, Player.TransactionType)[]
                     {
-                        (revenue1, Player.TransactionType.Tickets1Class),
-                        (revenue2, vehicle.vehicleType.Cargo ? Player.TransactionType.TicketsCargo : Player.TransactionType.Tickets2Class),
-                        (-fuelCost, Player.TransactionType.Fuel)
+                        (revenue1, Player.TransactionType.FirstClassTickets),
+                        (revenue2, vehicle.vehicleType.Cargo ? Player.TransactionType.TicketsCargo : Player.TransactionType.EconomyClassTickets),
+                        (-fuelCost, Player.TransactionType.FuelRefill)
                     }
                     , vehicle.Position);
 
@@ -1230,7 +1230,7 @@ public class Vehicle : BaseVehicle
 
             if (Vehicle.fuelMoneySpent > 0f)
             {
-                Vehicle.Player.AddTransaction(-Mathf.CeilToInt(Vehicle.fuelMoneySpent * FuelPriceFactor), Player.TransactionType.Fuel, Vehicle.Position);
+                Vehicle.Player.AddTransaction(-Mathf.CeilToInt(Vehicle.fuelMoneySpent * FuelPriceFactor), Player.TransactionType.FuelRefill, Vehicle.Position);
                 Vehicle.fuelMoneySpent = 0f;
             }
         }
@@ -1462,7 +1462,7 @@ public class Vehicle : BaseVehicle
 
             if (Vehicle.fuelMoneySpent > 0f)
             {
-                Vehicle.Player.AddTransaction(-Mathf.CeilToInt(Vehicle.fuelMoneySpent * FuelPriceFactor), Player.TransactionType.Tow, Vehicle.Position);
+                Vehicle.Player.AddTransaction(-Mathf.CeilToInt(Vehicle.fuelMoneySpent * FuelPriceFactor), Player.TransactionType.TowVehicle, Vehicle.Position);
                 Vehicle.fuelMoneySpent = 0f;
             }
         }

@@ -50,9 +50,9 @@ public class CompetitionVehicleWindow : InitBehaviour
     {
         switch (Vehicle.TravelType)
         {
-            case TravelType.Bus: uiWindowIcon.sprite = busIcon; break;
-            case TravelType.Train: uiWindowIcon.sprite = trainIcon; break;
-            case TravelType.Plane: uiWindowIcon.sprite = planeIcon; break;
+            case TravelType.Road: uiWindowIcon.sprite = busIcon; break;
+            case TravelType.Rail: uiWindowIcon.sprite = trainIcon; break;
+            case TravelType.Air: uiWindowIcon.sprite = planeIcon; break;
         }
 
         DirtyActions dirtyActions = GameData.Data.DirtyActions;
@@ -73,7 +73,7 @@ public class CompetitionVehicleWindow : InitBehaviour
         Vehicle.OnDirtyActionAdded += DisableDirtyActionButton;
         Vehicle.OnDirtyActionRemoved += EnableDirtyActionButton;
         Vehicle.OnVisibilityChanged += DestroyIfNotVisible;
-        uiCloseRoad.SetActive(Vehicle.TravelType != TravelType.Plane);
+        uiCloseRoad.SetActive(Vehicle.TravelType != TravelType.Air);
 
         World.Instance.OnVehicleRemoved += DestroyWindow;
     }

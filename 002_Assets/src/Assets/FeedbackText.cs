@@ -41,7 +41,7 @@ public class FeedbackText : MonoBehaviour
 
         switch (feedback.itemType)
         {
-            case Vehicle.Feedback.ItemType.Ticket:
+            case Vehicle.Feedback.ItemType.Tickets:
                 uiItemType.sprite = feedback.passengerType == Vehicle.Feedback.PassengerType.Rich ? typeTicketsRich : typeTicketsPoor;
                 switch (feedback.passengerType)
                 {

@@ -522,8 +522,8 @@ public class Vehicles : MonoBehaviour
 
     private int CompareBroken(VehiclesItemVehicle item1, VehiclesItemVehicle item2)
     {
-        int i1 = item1.Vehicle.IsBroken ? 0 : item1.Vehicle.GetSmileState == Vehicle.SmileState.Sad ? 2 : 1;
-        int i2 = item2.Vehicle.IsBroken ? 0 : item2.Vehicle.GetSmileState == Vehicle.SmileState.Sad ? 2 : 1;
+        int i1 = item1.Vehicle.IsBroken ? 0 : item1.Vehicle.GetSmileState == Vehicle.SmileState.Angry ? 2 : 1;
+        int i2 = item2.Vehicle.IsBroken ? 0 : item2.Vehicle.GetSmileState == Vehicle.SmileState.Angry ? 2 : 1;
         return i1 - i2;
     }
 

@@ -135,7 +135,7 @@ public class Subsidiary : Serializer.SerializableObject {
     internal void TickMonth() {
         currentDemandBudget = demandBudget;
         // Apply the subsidiary upkeep
-        player.AddTransaction(-upkeep, Player.TransactionType.SubsidiaryPurchases);
+        player.AddTransaction(-upkeep, Player.TransactionType.CompanySubsidiaryPurchases);
     }
 
     void ExecuteAction() {
@@ -202,7 +202,7 @@ public class Subsidiary : Serializer.SerializableObject {
                             if(i == 0)
                                 closestDist = dist * 1.3f;
 
-                            if (depot.ParkingSpotAvailable && World.Instance.SendVehicleToDepot(vehicle, depot).Item1) {
+                            if (depot.ParkingSpotAvailable && World.Instance.SendVehicleToDepot(vehicle, depot, false).Item1) {
                                 if (vehicle.CurrentFullHP / vehicle.MaxFullHP <= 0.6f)
                                     World.Instance.Overhaul(depot, vehicle);
                                 return true;
@@ -219,7 +219,7 @@ public class Subsidiary : Serializer.SerializableObject {
                                 bool check = false;
                                 foreach (var vv in depot.OverhaulList)
                                     if (vv == vehicle) { check = true; break; }
-                                if (check || !World.Instance.SendVehicleToConnection(vehicle, vehicle.CurrentConnection))
+                                if (check || !World.Instance.SendVehicleToConnection(vehicle, vehicle.CurrentConnection, false))
                                     break;
                                 return true;
                             }
@@ -361,7 +361,7 @@ public class Subsidiary : Serializer.SerializableObject {
                             AddConnection(firstNewConnection);
                         }
 
-                        if (World.Instance.SendVehicleToConnection(vehicle, firstNewConnection)) {
+                        if (World.Instance.SendVehicleToConnection(vehicle, firstNewConnection, false)) {
                             if (vehicle.Capacity1 > 0)
                                 vehicle.PricePerKm1 = price1;
                             if (vehicle.Capacity2 > 0)
@@ -390,13 +390,13 @@ public class Subsidiary : Serializer.SerializableObject {
                     bool success = false;
                     switch(type) {
                         case 0:
-                            success = World.Instance.BuyDemandDetailPoor(from, to, Player);
+                            success = World.Instance.BuyDemandDetailPoor(from, to, Player, from.Position);
                             break;
                         case 1:
-                            success = World.Instance.BuyDemandDetailRich(from, to, Player);
+                            success = World.Instance.BuyDemandDetailRich(from, to, Player, from.Position);
                             break;
                         case 2:
-                            success = World.Instance.BuyDemandDetailCargo(from, to, Player);
+                            success = World.Instance.BuyDemandDetailCargo(from, to, Player, from.Position);
                             break;
                     }
                     if (success) {

@@ -1,4 +1,4 @@
-using Serializer;
+using static Serializer;
 using System;
 
 public class GameSettings : SerializableObject
@@ -7,7 +7,8 @@ public class GameSettings : SerializableObject
     {
         Career,
         Global,
-        Free
+        Free,
+        Sandbox
     }
 
     public enum Difficulty
@@ -52,7 +53,7 @@ public class GameSettings : SerializableObject
 
     public Opponent[] opponents;
 
-    public void Serialize(Serializer.Serializer serializer)
+    public void Serialize(Serializer serializer)
     {
         serializer.Serialize(ref mode);
         serializer.Serialize(ref difficulty);

@@ -1,4 +1,4 @@
-using Serializer;
+using static Serializer;
 using System;
 using System.Collections.Generic;
 
@@ -40,7 +40,7 @@ public class Hub : SerializableObject
             OnTransfered?.Invoke(transferedPoor, transferedRich, transferedCargo);
         }
 
-        public void Serialize(Serializer.Serializer serializer)
+        public void Serialize(Serializer serializer)
         {
             serializer.Serialize(ref Station0);
             serializer.Serialize(ref Station1);
@@ -125,7 +125,7 @@ public class Hub : SerializableObject
         OnUpgradeCapacity?.Invoke(CapacityLevel);
     }
 
-    public void Serialize(Serializer.Serializer serializer)
+    public void Serialize(Serializer serializer)
     {
         serializer.Serialize(ref station);
         serializer.Serialize(ref player);

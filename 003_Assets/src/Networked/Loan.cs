@@ -1,4 +1,4 @@
-using Serializer;
+using static Serializer;
 using System;
 using UnityEngine;
 
@@ -59,7 +59,7 @@ public class Loan : SerializableObject
         OnInterestRateChange?.Invoke(currentInterestRate);
     }
 
-    void SerializableObject.Serialize(Serializer.Serializer serializer)
+    void SerializableObject.Serialize(Serializer serializer)
     {
         serializer.Serialize(ref amount);
         serializer.Serialize(ref interestRate);
@@ -67,7 +67,7 @@ public class Loan : SerializableObject
         serializer.Serialize(ref monthPayment);
     }
 
-    internal static void SerializeStatic(Serializer.Serializer serializer)
+    internal static void SerializeStatic(Serializer serializer)
     {
         serializer.Serialize(ref currentInterestRate);
     }

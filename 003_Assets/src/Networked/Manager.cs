@@ -1,4 +1,4 @@
-using Serializer;
+using static Serializer;
 using System;
 using System.Collections.Generic;
 
@@ -106,7 +106,7 @@ public class Manager : SerializableObject
         }
     }
 
-    void SerializableObject.Serialize(Serializer.Serializer serializer)
+    void SerializableObject.Serialize(Serializer serializer)
     {
         serializer.Serialize(ref player);
         serializer.Serialize(ref travelType);

@@ -15,11 +15,11 @@ public class GbScenePlaylist : MonoBehaviour
 		Adaptos.Instance.actualPlaylist = playlist;
 		if (Adaptos.Instance.playingSong && cut)
 		{
-			StartCoroutine(Adaptos.Instance.FadeOut(2.5f, OnSongEndAction.StopPlaying));
+			StartCoroutine(Adaptos.Instance.FadeOut(2.5f, OnSongEndAction.fromPlaylist));
 		}
 		else if (Adaptos.Instance.playingSong == null)
 		{
-			Adaptos.Instance.actualPlaylist.PlayRandomSong(playAfter: true);
+			Adaptos.Instance.actualPlaylist.PlayRandomSong();
 		}
 	}
 }

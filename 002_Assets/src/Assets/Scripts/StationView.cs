@@ -968,14 +968,14 @@ public class StationView : MonoBehaviour, IDragHandler, IScrollHandler, IPointer
 
 	public void StartConnectionEditing() {
 		if (mouseHover) {
-			cursorId = HUD.Instance.SetCursor(GetComponent<CanvasGroup>().alpha == 1 ? HUD.CursorType.Plus : HUD.CursorType.Pointer, 15);
+			cursorId = HUD.Instance.SetCursor(GetComponent<CanvasGroup>().alpha == 1 ? HUD.CursorType.Add : HUD.CursorType.Normal, 15);
 		}
 	}
 	
     public void OnPointerEnter(PointerEventData eventData) {
 		mouseHover = true;
 		if (WorldView.Instance.IsEditingConnection() || WorldView.Instance.IsEditingHubConnection()) {
-			cursorId = HUD.Instance.SetCursor(GetComponent<CanvasGroup>().alpha == 1 ? HUD.CursorType.Plus : HUD.CursorType.Pointer, 15);
+			cursorId = HUD.Instance.SetCursor(GetComponent<CanvasGroup>().alpha == 1 ? HUD.CursorType.Add : HUD.CursorType.Normal, 15);
 		}
 	}
 

@@ -104,7 +104,7 @@ public class VehicleWindow : InitBehaviour
             case TravelType.Road:
                 uiWindowIcon.sprite = busIcon;
                 break;
-            case TravelType.Train:
+            case TravelType.Rail:
                 uiWindowIcon.sprite = trainIcon;
                 break;
             case TravelType.Air:
@@ -165,8 +165,8 @@ public class VehicleWindow : InitBehaviour
 
         uiFeedbackTabTutorialArrow.SetActive(feedbackTabTutorialArrowVisible);
 
-        uiSimpleFeedback.SetActive(World.Instance.GameSettings.difficulty <= PlayerGameSettings.Difficulty.Easy);
-        uiFeedbackList.SetActive(World.Instance.GameSettings.difficulty > PlayerGameSettings.Difficulty.Easy);
+        uiSimpleFeedback.SetActive(World.Instance.GameSettings.difficulty <= GameSettings.Difficulty.Easy);
+        uiFeedbackList.SetActive(World.Instance.GameSettings.difficulty > GameSettings.Difficulty.Easy);
         foreach (Vehicle.Feedback fb in this.Vehicle.Feedbacks)
             AddFeedback(fb);
         this.Vehicle.OnFeedbackAdded += AddFeedback;

@@ -1,4 +1,3 @@
-using Adaptos.FlowCanvas.RemoteBolt;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -125,15 +124,15 @@ public class ConnectionView : InitBehaviour
 		// Draw line
 		switch (this.Connection.TravelType)
 		{
-		case TravelType.Walk:
+		case TravelType.Road:
 			GetComponent<WayRenderer>().Setup(positions);
 			break;
 
-		case TravelType.Car:
+		case TravelType.Rail:
 			GetComponent<WayRenderer>().SetupWithCross(positions);
 			break;
 
-		case TravelType.Train:
+		case TravelType.Air:
 			GetComponent<WayRenderer>().SetupDashed(positions);
 			break;
 		}

@@ -1,4 +1,3 @@
-using Adaptos.FlowCanvas.RemoteBolt;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -104,7 +104,7 @@ public class Connections : MonoBehaviour {
 
                     connection.OnStatisticsChanged += CheckRailSort;
                     break;
-                case TravelType.Flight:
+                case TravelType.Air:
                     listTransform = uiListAir;
                     noItems = uiNoAirItems;
                     list = airList;
@@ -141,7 +141,7 @@ public class Connections : MonoBehaviour {
 
                     connection.OnStatisticsChanged -= CheckRailSort;
                     break;
-                case TravelType.Flight:
+                case TravelType.Air:
                     noItems = uiNoAirItems;
                     list = airList;
 

@@ -279,7 +279,7 @@ public class WorldView : MonoBehaviour, IPointerClickHandler, IDragHandler, IScr
         if (LoadFilename != null)
         {
             byte[] extraData = null;
-            World.Load(LoadFilename, out extraData);
+            World.Load(LoadFilename, ref extraData);
             LoadFilename = null;
 
             world = World.Instance;
@@ -706,9 +706,9 @@ public class WorldView : MonoBehaviour, IPointerClickHandler, IDragHandler, IScr
 
                 switch (result)
                 {
-                    case VictoryCondition.CheckResultType.NotFinished:
+                    case VictoryCondition.CheckResultType.None:
                         break;
-                    case VictoryCondition.CheckResultType.Lost:
+                    case VictoryCondition.CheckResultType.Loss:
                         if (player == Player)
                         {
                             SetGameSpeed(0f);
@@ -719,7 +719,7 @@ public class WorldView : MonoBehaviour, IPointerClickHandler, IDragHandler, IScr
                         }
                         World.Instance.PlayerLoss(player);
                         return;
-                    case VictoryCondition.CheckResultType.Won:
+                    case VictoryCondition.CheckResultType.Win:
                         SetGameSpeed(0f);
                         finalScreen.gameObject.SetActive(true);
                         finalScreen.Setup(condition, player == Player, true, i);
@@ -3383,7 +3383,7 @@ public class WorldView : MonoBehaviour, IPointerClickHandler, IDragHandler, IScr
     {
         HUD.Instance.EventMessagePanel
             .NewMessage(success ? DealIcon : NoDealIcon, TextDatabase.Translate(success ? "Message.offer_accepted" : "message.offer_rejected"), null,
-                success ? EventMessagePanel.SoundType.OfferAccepted : EventMessagePanel.SoundType.OfferRejected); 
+                success ? EventMessagePanel.SoundType.Positive : EventMessagePanel.SoundType.Negative); 
         
         Achievements.CheckMonopolist(this.Player);
     }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using Serializer;
+using static Serializer;
 
 public class Depot : SerializableObject
 {
@@ -302,7 +302,7 @@ public class Depot : SerializableObject
         return false;
     }
 
-    void SerializableObject.Serialize(Serializer.Serializer serializer)
+    void SerializableObject.Serialize(Serializer serializer)
     {
         serializer.Serialize(ref travelType);
         serializer.Serialize(ref station);

@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using Serializer;
+using static Serializer;
 
 /// <summary>
 /// This is a class that represents drivers. It holds the global salary demand for each travel type, the player's
@@ -58,7 +58,7 @@ public class Drivers : SerializableObject
             drivers.Strike = null;
         }
 
-        protected override void Serialize(Serializer.Serializer serializer)
+        protected override void Serialize(Serializer serializer)
         {
             serializer.Serialize(ref drivers);
             serializer.Serialize(ref player);
@@ -108,7 +108,7 @@ public class Drivers : SerializableObject
         GenerateSalaryDemand(ref CurrentPilotSalaryDemand, GameData.Data.Pilots);
     }
 
-    void SerializableObject.Serialize(Serializer.Serializer serializer)
+    void SerializableObject.Serialize(Serializer serializer)
     {
         serializer.Serialize(ref NextSalary);
         serializer.Serialize(ref CurrentSalary);
@@ -116,7 +116,7 @@ public class Drivers : SerializableObject
         serializer.Serialize(ref StrikePaidOff);
     }
 
-    internal static void SerializeStatic(Serializer.Serializer serializer)
+    internal static void SerializeStatic(Serializer serializer)
     {
         serializer.Serialize(ref CurrentBusDriverSalaryDemand);
         serializer.Serialize(ref CurrentTrainDriverSalaryDemand);

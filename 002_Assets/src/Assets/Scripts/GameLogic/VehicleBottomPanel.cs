@@ -103,7 +103,7 @@ public class VehicleBottomPanel : InitBehaviour {
             uiTicketPriceText.SetActive(!Vehicle.VehicleType.Cargo && priceChangeAllowed);
             uiCargoPriceText.SetActive(Vehicle.VehicleType.Cargo && priceChangeAllowed);
 
-            if (World.Instance.GameSettings.difficulty == GameSettings.Difficulty.Easy || World.Instance.GameSettings.difficulty == GameSettings.Difficulty.Medium) {
+            if (World.Instance.GameSettings.difficulty == GameSettings.Difficulty.Easy || World.Instance.GameSettings.difficulty == GameSettings.Difficulty.Normal) {
                 uiFeedbackPanel.SetActive(true);
             }
             else {

@@ -294,7 +294,7 @@ public static class Achievements
             campaigneasy = true;
             SetAchievement("a_campaigneasy");
         }
-        if (!campaignmedium && highestCompletedDifficulty >= GameSettings.Difficulty.Medium)
+        if (!campaignmedium && highestCompletedDifficulty >= GameSettings.Difficulty.Normal)
         {
             campaignmedium = true;
             SetAchievement("a_campaignmedium");

@@ -161,7 +161,7 @@ public class DemandView : MonoBehaviour
 		uiDemand.GetComponent<Image>().color = demandSize != 0 ? Color.white : new Color(1,1,1,0);
 
 		GameSettings.Difficulty difficuly = World.Instance.GameSettings.difficulty;
-		if (difficuly == GameSettings.Difficulty.Easy || difficuly == GameSettings.Difficulty.Medium)
+		if (difficuly == GameSettings.Difficulty.Easy || difficuly == GameSettings.Difficulty.Normal)
 		{
 			uiDemand.sprite = blue ? demandBlueNone : demandNone;
 		}

@@ -978,7 +978,7 @@ public class MainMenu : MonoBehaviour
                 PlayerPrefs.SetInt("global_race_capture_city_count", captureCityCount);
                 break;
 
-            case GameSettings.Mode.FreePlay:
+            case GameSettings.Mode.Free:
                 List<VictoryCondition> conditions = new List<VictoryCondition>();
 
                 if (uiLastManStanding.isOn) {
@@ -1140,7 +1140,7 @@ public class MainMenu : MonoBehaviour
 
     public void SetFreeModeForce()
     {
-        gameSettings.mode = GameSettings.Mode.FreePlay;
+        gameSettings.mode = GameSettings.Mode.Free;
         selectModeSound.Play();
         ModeNext();
     }
@@ -1281,7 +1281,7 @@ public class MainMenu : MonoBehaviour
                 uiGlobalModeSettings.SetActive(true);
                 break;
 
-            case GameSettings.Mode.FreePlay:
+            case GameSettings.Mode.Free:
                 uiFreeModeSettings.SetActive(true);
                 break;
         }

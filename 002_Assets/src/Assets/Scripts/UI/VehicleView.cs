@@ -226,7 +226,7 @@ public class VehicleView : InitBehaviour, IPointerClickHandler, IPointerEnterHan
 
 		uiSimpleView.GetComponent<Image>().color = PlayerColors.GetColor(Array.IndexOf(World.Instance.Players, Vehicle.Player));
 
-		uiTextCapacityPanel.SetActive(World.Instance.GameSettings.difficulty <= Difficulty.CHALLENGING);
+		uiTextCapacityPanel.SetActive(World.Instance.GameSettings.difficulty <= GameSettings.Difficulty.Normal);
 
 		UpdateCapacityBars(0, false);
 
@@ -285,15 +285,15 @@ public class VehicleView : InitBehaviour, IPointerClickHandler, IPointerEnterHan
 
 		switch (Vehicle.TravelType)
 		{
-			case TravelType.Bus:
+			case TravelType.Road:
 				uiSimpleView.GetComponent<Image>().sprite = Vehicle.VehicleType.Cargo ? simpleTruck : simpleBus;
 				break;
 
-			case TravelType.Train:
+			case TravelType.Rail:
 				uiSimpleView.GetComponent<Image>().sprite = Vehicle.VehicleType.Cargo ? simpleCargoTrain : simpleTrain;
 				break;
 
-			case TravelType.Plane:
+			case TravelType.Air:
 				uiSimpleView.GetComponent<Image>().sprite = Vehicle.VehicleType.Cargo ? simpleCargoPlane : simplePlane;
 				break;
 		}
@@ -363,7 +363,7 @@ public class VehicleView : InitBehaviour, IPointerClickHandler, IPointerEnterHan
 			default:
 				break;
 
-			case Vehicle.SmileState.Normal:
+			case Vehicle.SmileState.Happy:
 				simpleBlinking2 = false;
 				uiSmile.gameObject.SetActive(false);
 				break;
@@ -439,14 +439,14 @@ public class VehicleView : InitBehaviour, IPointerClickHandler, IPointerEnterHan
 			switch ((gameEvent as Vehicle.BrokenVehicleEvent).Vehicle.TravelType)
 			{
 				default:
-				case TravelType.Plane:
+				case TravelType.Air:
 					break;
 
-				case TravelType.Bus:
+				case TravelType.Road:
 					soundBrokenVehicle.Play();
 					break;
 
-				case TravelType.Train:
+				case TravelType.Rail:
 					soundBrokenTrain.Play();
 					break;
 			}
@@ -458,15 +458,15 @@ public class VehicleView : InitBehaviour, IPointerClickHandler, IPointerEnterHan
 				default:
 					break;
 
-				case TravelType.Bus:
+				case TravelType.Road:
 					soundCrashedVehicle.Play();
 					break;
 
-				case TravelType.Train:
+				case TravelType.Rail:
 					soundCrashedTrain.Play();
 					break;
 
-				case TravelType.Plane:
+				case TravelType.Air:
 					soundCrashedPlane.Play();
 					break;
 			}
@@ -738,15 +738,15 @@ public class VehicleView : InitBehaviour, IPointerClickHandler, IPointerEnterHan
 				default:
 					break;
 
-				case TravelType.Bus:
+				case TravelType.Road:
 					soundClickVehicle.Play();
 					break;
 
-				case TravelType.Train:
+				case TravelType.Rail:
 					soundClickTrain.Play();
 					break;
 
-				case TravelType.Plane:
+				case TravelType.Air:
 					soundClickPlane.Play();
 					break;
 			}
@@ -767,13 +767,13 @@ public class VehicleView : InitBehaviour, IPointerClickHandler, IPointerEnterHan
 		switch (Vehicle.TravelType)
 		{
 			default:
-			case TravelType.Bus:
+			case TravelType.Road:
 				return Vehicle.Player.BusDrivers.IsStrike;
 
-			case TravelType.Train:
+			case TravelType.Rail:
 				return Vehicle.Player.TrainDrivers.IsStrike;
 
-			case TravelType.Plane:
+			case TravelType.Air:
 				return Vehicle.Player.Pilots.IsStrike;
 		}
 	}
@@ -795,7 +795,7 @@ public class VehicleView : InitBehaviour, IPointerClickHandler, IPointerEnterHan
 			default:
 				break;
 
-			case Vehicle.VisualState.NotVisible:
+			case Vehicle.VisualState.None:
 				if(IsStrike())
 				{
 					Strike();

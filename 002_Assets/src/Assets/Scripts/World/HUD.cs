@@ -1,4 +1,3 @@
-using Adaptos.UI;
 using DG.Tweening;
 using System;
 using System.Collections.Generic;
@@ -1247,21 +1246,21 @@ public class HUD : MonoBehaviour
             {
                 switch (v.TravelType)
                 {
-                    case TravelType.Bus:
+                    case TravelType.Road:
                         hasAnyBus = true;
                         break;
-                    case TravelType.Train:
+                    case TravelType.Rail:
                         hasAnyRail = true;
                         break;
-                    case TravelType.Ship:
+                    case TravelType.Air:
                         hasAnyShip = true;
                         break;
                 }
             }
 
-            bool any = hasAnyBus && WorldView.Instance.Player.DriversMood(TravelType.Bus) < 1;
-            any |= hasAnyRail && WorldView.Instance.Player.DriversMood(TravelType.Train) < 1;
-            any |= hasAnyShip && WorldView.Instance.Player.DriversMood(TravelType.Ship) < 1;
+            bool any = hasAnyBus && WorldView.Instance.Player.DriversMood(TravelType.Road) < 1;
+            any |= hasAnyRail && WorldView.Instance.Player.DriversMood(TravelType.Rail) < 1;
+            any |= hasAnyShip && WorldView.Instance.Player.DriversMood(TravelType.Air) < 1;
 
             uiDriversToggle.transform.Find("HighlightOrange").gameObject.SetActive(any);
         }

@@ -80,9 +80,9 @@ public class ManagersPanel : MonoBehaviour
         switch (travelType)
         {
             default:
-            case TravelType.Ground:
+            case TravelType.Road:
                 licence = "managers_panel.rent_office_text.road"; break;
-            case TravelType.Train:
+            case TravelType.Rail:
                 licence = "managers_panel.rent_office_text.rail"; break;
             case TravelType.Air:
                 licence = "managers_panel.rent_office_text.air"; break;

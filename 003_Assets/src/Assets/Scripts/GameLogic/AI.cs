@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Serializer;
+using static Serializer;
 using System.Linq;
 
 public class AI : SerializableObject
@@ -51,7 +51,7 @@ public class AI : SerializableObject
 		{
 		}
 
-		void SerializableObject.Serialize(Serializer.Serializer serializer)
+		void SerializableObject.Serialize(Serializer serializer)
 		{
 			serializer.Serialize(ref from);
 			serializer.Serialize(ref to);
@@ -443,7 +443,7 @@ public class AI : SerializableObject
 							if (depot.TravelType != vehicle.TravelType)
 								continue;
 
-							float distance = position.Reroute(depot.Station.GlobalStationIndex)?.Length ?? float.MaxValue;
+							float distance = position.Reroute(depot.Station.GlobalStationIndex, false)?.Length ?? float.MaxValue;
 							if (distance < maxDepotDistance)
 								distances.Add((depot, distance));
 						}
@@ -493,7 +493,7 @@ public class AI : SerializableObject
 									}
 									else if (position != null)
 									{
-										distance = position.Reroute(station.GlobalStationIndex)?.Length ?? float.MaxValue;
+										distance = position.Reroute(station.GlobalStationIndex, false)?.Length ?? float.MaxValue;
 									}
 
 									if (distance >= 0 && distance < bestDistance)
@@ -603,7 +603,7 @@ public class AI : SerializableObject
 
 						if (depot.ParkingSpotAvailable)
 						{
-							var (result, message) = World.Instance.SendVehicleToDepot(vehicle, depot);
+							var (result, message) = World.Instance.SendVehicleToDepot(vehicle, depot, false);
 							if (result)
 							{
 								if (closestDepotToUpgradeIndex != -1)
@@ -653,7 +653,7 @@ public class AI : SerializableObject
 
 							// EXIT FROM DEPOT
 							depotUsage[depot] = World.Instance.CurrentDay;
-							World.Instance.SendVehicleToConnection(vehicle, vehicle.CurrentConnection);
+							World.Instance.SendVehicleToConnection(vehicle, vehicle.CurrentConnection, false);
 							if (vehicle.Manager != null)
 								break;
 							return true;
@@ -715,7 +715,7 @@ public class AI : SerializableObject
 							}
 							else if (position != null)
 							{
-								distance = position.Reroute(station.GlobalStationIndex)?.Length ?? float.MaxValue;
+								distance = position.Reroute(station.GlobalStationIndex, false)?.Length ?? float.MaxValue;
 							}
 
 							if (distance >= 0 && distance < bestDistance)
@@ -1735,7 +1735,7 @@ public class AI : SerializableObject
 		enabled = false;
 	}
 
-	void SerializableObject.Serialize(Serializer.Serializer serializer)
+	void SerializableObject.Serialize(Serializer serializer)
 	{
 		serializer.Serialize(ref player);
 		serializer.Serialize(ref enabled);

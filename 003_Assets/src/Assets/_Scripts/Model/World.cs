@@ -109,7 +109,7 @@ public class World : Serializer.SerializableObject
 
     public int CurrentDay { get { return (int)(Time / GameData.Data.RealSecsPerGameDay); } }
 
-    public bool IsTutorial { get {  return gameSettings.mode == GameSettings.Mode.Tutorial && gameSettings.missionIndex == 0; } }
+    public bool IsTutorial { get {  return gameSettings.mode == GameSettings.Mode.Career && gameSettings.missionIndex == 0; } }
 
     public bool CareerMode { get { return gameSettings.mode == GameSettings.Mode.Career; } }
 
@@ -562,7 +562,7 @@ public class World : Serializer.SerializableObject
             return false;
         }
 
-        if (player.CheckAndSubtractMoney(country.LicenseCost, Player.TransactionType.Licences, country.Position))
+        if (player.CheckAndSubtractMoney(country.LicenseCost, Player.TransactionType.RegionLicencePurchase, country.Position))
         {
             player.UnlockCountry(country);
 
@@ -580,7 +580,7 @@ public class World : Serializer.SerializableObject
             return false;
         }
 
-        if (player.CheckAndSubtractMoney(GameData.Data.TrainsLicenceCost, Player.TransactionType.Licences))
+        if (player.CheckAndSubtractMoney(GameData.Data.TrainsLicenceCost, Player.TransactionType.RegionLicencePurchase))
         {
             player.UnlockTrains();
 
@@ -598,7 +598,7 @@ public class World : Serializer.SerializableObject
             return false;
         }
 
-        if (player.CheckAndSubtractMoney(GameData.Data.PlanesLicenceCost, Player.TransactionType.Licences))
+        if (player.CheckAndSubtractMoney(GameData.Data.PlanesLicenceCost, Player.TransactionType.RegionLicencePurchase))
         {
             player.UnlockPlanes();
 
@@ -618,7 +618,7 @@ public class World : Serializer.SerializableObject
             }
         }
 
-        if (player.CheckAndSubtractMoney(GameData.Data.GetSubsidiaryData(travelType).Price, Player.TransactionType.SubsidiaryPurchases, country?.Position))
+        if (player.CheckAndSubtractMoney(GameData.Data.GetSubsidiaryData(travelType).Price, Player.TransactionType.CompanySubsidiaryPurchases, country?.Position))
         {
             Subsidiary subsidiary = new Subsidiary(player, travelType);
             if (country != null)
@@ -648,7 +648,7 @@ public class World : Serializer.SerializableObject
 
         if (subsidiary.Upgrades < data.MaxUpgradeCount)
         {
-            if (subsidiary.Player.CheckAndSubtractMoney(data.UpgradePrice, Player.TransactionType.SubsidiaryPurchases))
+            if (subsidiary.Player.CheckAndSubtractMoney(data.UpgradePrice, Player.TransactionType.CompanySubsidiaryPurchases))
             {
                 subsidiary.Upgrade();
             }
@@ -896,7 +896,7 @@ public class World : Serializer.SerializableObject
     {
         int price = depot.CalcOverhaulPrice(vehicle);
 
-        if (!depot.OverhaulList.Contains(vehicle) && depot.Player.CheckAndSubtractMoney(price, Player.TransactionType.VehicleRepairs, depot.Station.Position))
+        if (!depot.OverhaulList.Contains(vehicle) && depot.Player.CheckAndSubtractMoney(price, Player.TransactionType.VehicleFullRepair, depot.Station.Position))
         {
             depot.Overhaul(vehicle);
             return true;
@@ -1296,7 +1296,7 @@ public class World : Serializer.SerializableObject
     public bool EndStrike(Player player, TravelType travelType)
     {
         int cost = player.EndStrikeCost(travelType);
-        if (player.CheckAndSubtractMoney(cost, Player.TransactionType.Drivers))
+        if (player.CheckAndSubtractMoney(cost, Player.TransactionType.DriverSalaries))
         {
             player.EndStrike(travelType);
             return true;
@@ -1354,7 +1354,7 @@ public class World : Serializer.SerializableObject
     private bool BuyDemand(Station station1, Station station2, Demand demand1, Demand demand2, Player player, Vector2? position, int type)
     {
         int price = DemandDetailPrice(station1, station2, demand1, demand2, type);
-        if (price >= 0 && player.CheckAndSubtractMoney(price, Player.TransactionType.DemandDetail, position))
+        if (price >= 0 && player.CheckAndSubtractMoney(price, Player.TransactionType.DemandSurvey, position))
         {
             player.AddDetailedDemnand(station1, station2, type);
             return true;
@@ -1364,7 +1364,7 @@ public class World : Serializer.SerializableObject
 
     public bool BuyManagerOffice(Player player, TravelType travelType)
     {
-        if (player.GetManager(travelType) == null && player.CheckAndSubtractMoney(GameData.Data.GetManagerData(travelType).OfficePrice, Player.TransactionType.Managers))
+        if (player.GetManager(travelType) == null && player.CheckAndSubtractMoney(GameData.Data.GetManagerData(travelType).OfficePrice, Player.TransactionType.ManagersSalaries))
         {
             player.SetManager(travelType);
             return true;
@@ -1523,7 +1523,7 @@ public class World : Serializer.SerializableObject
 
     public void CheatAddMoney(Player player, long money)
     {
-        player.AddTransaction(money, Player.TransactionType.Tickets2Class);
+        player.AddTransaction(money, Player.TransactionType.EconomyClassTickets);
     }
 
     public void PlayerLoss(Player player)

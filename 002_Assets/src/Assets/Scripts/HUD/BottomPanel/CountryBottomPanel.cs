@@ -1,4 +1,3 @@
-using Garbevo;
 using UnityEngine;
 using UnityEngine.UI;
 

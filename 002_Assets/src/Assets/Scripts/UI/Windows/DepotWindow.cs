@@ -74,13 +74,13 @@ public class DepotWindow : InitBehaviour
 
         switch (Depot.TravelType)
         {
-            case TravelType.ROAD:
+            case TravelType.Road:
                 uiWindowIcon.sprite = roadDepotIcon;
                 break;
-            case TravelType.RAIL:
+            case TravelType.Rail:
                 uiWindowIcon.sprite = railDepotIcon;
                 break;
-            case TravelType.AIR:
+            case TravelType.Air:
                 uiWindowIcon.sprite = hangarIcon;
                 break;
         }

@@ -188,7 +188,7 @@ public class EventMessagePanel : MonoBehaviour
     private void VehicleRepaired(Depot depot, Vehicle vehicle)
     {
         DepotData depotData = depot.Data;
-        SoundType soundType = vehicle.TravelType == TravelType.Ground ? SoundType.RepairVehicle :
+        SoundType soundType = vehicle.TravelType == TravelType.Road ? SoundType.RepairVehicle :
                                 vehicle.TravelType == TravelType.Rail ? SoundType.RepairTrain :
                                 SoundType.RepairPlane;
 

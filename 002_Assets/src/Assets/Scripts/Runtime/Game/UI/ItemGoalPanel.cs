@@ -41,7 +41,7 @@ public class ItemGoalPanel : MonoBehaviour
     {
         if(VictoryCondition is BackruptcyVictoryCondition)
         {
-            if(World.Instance.GameSettings.difficulty == GameSettings.Difficulty.EASY)
+            if(World.Instance.GameSettings.difficulty == GameSettings.Difficulty.Easy)
             {
                 return TextDatabase.Translate("victory_condition.chapter11.bankrupt_easy");
             }

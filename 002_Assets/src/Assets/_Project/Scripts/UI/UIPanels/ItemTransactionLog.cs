@@ -91,11 +91,11 @@ public class ItemTransactionLog : MonoBehaviour
                 transText = TextDatabase.Translate("transaction_panel.region_licence_purchase");
                 icon = this.iconLicences;
                 break;
-            case Player.TransactionType.VehiclePurchase:
+            case Player.TransactionType.VehiclePurchases:
                 transText = TextDatabase.Translate("transaction_panel.vehicle_purchase");
                 icon = this.iconVehiclePurchases;
                 break;
-            case Player.TransactionType.VehicleUpgrade:
+            case Player.TransactionType.VehicleUpgrades:
                 transText = TextDatabase.Translate("transaction_panel.vehicle_upgrade");
                 icon = this.iconVehicleUpgrades;
                 break;
@@ -111,7 +111,7 @@ public class ItemTransactionLog : MonoBehaviour
                 transText = TextDatabase.Translate("transaction_panel.tow");
                 icon = this.iconTow;
                 break;
-            case Player.TransactionType.DepotPurchase:
+            case Player.TransactionType.DepotPurchases:
                 transText = TextDatabase.Translate("transaction_panel.depot_purchase");
                 icon = this.iconDepotPurchases;
                 break;
@@ -119,7 +119,7 @@ public class ItemTransactionLog : MonoBehaviour
                 transText = TextDatabase.Translate("transaction_panel.depot_upkeep");
                 icon = this.iconDepotUpkeep;
                 break;
-            case Player.TransactionType.DepotUpgrade:
+            case Player.TransactionType.DepotUpgrades:
                 transText = TextDatabase.Translate("transaction_panel.depot_upgrade");
                 icon = this.iconDepotUpgrades;
                 break;
@@ -135,7 +135,7 @@ public class ItemTransactionLog : MonoBehaviour
                 transText = TextDatabase.Translate("transaction_panel.first_class_tickets");
                 icon = this.iconTickets1Class;
                 break;
-            case Player.TransactionType.Cargo:
+            case Player.TransactionType.TicketsCargo:
                 transText = TextDatabase.Translate("transaction_panel.cargo");
                 icon = this.iconCargo;
                 break;

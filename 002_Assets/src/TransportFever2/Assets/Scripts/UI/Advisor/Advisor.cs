@@ -225,7 +225,7 @@ public class Advisor : MonoBehaviour
             vehicle.OnPassengersChange += () =>
             {
                 int value;
-                if (vehicle.GetSmileState == Vehicle.SmileState.Negative)
+                if (vehicle.GetSmileState == Vehicle.SmileState.Angry)
                 {
                     if (vehicleTicketPrice.vehicles.TryGetValue(vehicle, out value))
                     {

@@ -311,7 +311,7 @@ public class Connection : Serializer.SerializableObject {
     internal void RemoveStation(int index) {
         // Generate new stations
         List<Station> l = new List<Station>();
-        l.AddRange(stations);
+        l.AddRange(this.stations);
         l.RemoveAt(index);
 
         // Remove duplicates

@@ -4,6 +4,10 @@ using UnityEngine;
 
 public class Station : Serializer.SerializableObject
 {
+    public const int SmallSize = 0;
+    public const int MediumSize = 1;
+    public const int LargeSize = 2;
+
     private string name;
     private int globalStationIndex;
     private Vector2 position;

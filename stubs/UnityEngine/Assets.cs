@@ -39,6 +39,11 @@ namespace UnityEngine
         static bool IsPlainSerializable(Type t) => t.IsClass && !typeof(Object).IsAssignableFrom(t) && t != typeof(string) && t.IsDefined(typeof(SerializableAttribute)) && !t.IsAbstract
             && !typeof(IEnumerable).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t) && t.Assembly != typeof(string).Assembly;
 
+        /// How many blank placeholders an array of art (sprites, textures, sounds) holds where the scene's art is missing.
+        const int ArtCount = 10;
+
+        static bool IsArt(Type t) => t == typeof(Sprite) || t == typeof(Texture2D) || t == typeof(AudioClip);
+
         static bool IsTemplateField(string name)
         {
             string n = name.ToLowerInvariant();
@@ -73,6 +78,13 @@ namespace UnityEngine
         {
             if (type == typeof(string))
                 return "";
+            if (type.IsArray && IsArt(type.GetElementType()))
+            {
+                Array art = Array.CreateInstance(type.GetElementType(), ArtCount);
+                for (int i = 0; i < ArtCount; i++)
+                    art.SetValue(Named((Object)Activator.CreateInstance(type.GetElementType(), true), field + i), i);
+                return art;
+            }
             if (type.IsArray)
                 return Array.CreateInstance(type.GetElementType(), 0);
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
@@ -120,7 +132,7 @@ namespace UnityEngine
                         return shared;
                 }
             }
-            var go = new GameObject(field, template);
+            var go = new GameObject(field, template) { isBlank = true };
             if (ownerObject != null && !IsTemplateField(field))
                 go.transform.SetParent(ownerObject.transform, false);
             if (type == typeof(GameObject))

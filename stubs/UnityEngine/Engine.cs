@@ -40,6 +40,14 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) => objects.Add(go);
 
+        /// Adds a component the way a scene or prefab holds it: its empty serialized references filled as on scene load.
+        public static T AddFilled<T>(GameObject go) where T : Component
+        {
+            T c = go.AddComponent<T>();
+            Serialized.FillScene(c);
+            return c;
+        }
+
         public static void LoadFirstScene(string name)
         {
             SceneManager.LoadScene(name);
@@ -244,6 +252,7 @@ namespace UnityEngine
         {
             var copy = new GameObject(source.name, false);
             copy.tag = source.tag;
+            copy.isBlank = source.isBlank;
             copy.layer = source.layer;
             copy.SetActive(source.activeSelf);
             map[source] = copy;

@@ -308,8 +308,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
         public Transform transform => collider == null ? null : collider.transform;
     }
 
@@ -325,7 +323,7 @@ namespace UnityEngine
                 if (d.HasValue && d.Value < best)
                 {
                     best = d.Value;
-                    hitInfo = new RaycastHit { collider = c, point = ray.GetPoint(d.Value), distance = d.Value };
+                    hitInfo = new RaycastHit { collider = c };
                 }
             }
             return hitInfo.collider != null;

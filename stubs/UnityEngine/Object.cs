@@ -75,6 +75,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool isTemplate;
+        internal bool isBlank;
         internal Scene rootScene;
         bool isActive = true;
 
@@ -145,17 +146,31 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
 
-        public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
+        public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c)) ?? Materialize(type);
+
+        /// A blank object stands for what the scene's object held: asked for an engine component it lacks, it gets a blank one.
+        Component Materialize(Type type)
+        {
+            if (!isBlank || type.IsAbstract || type.Assembly != typeof(GameObject).Assembly || !typeof(Component).IsAssignableFrom(type))
+                return null;
+            Component c = AddComponent(type);
+            Serialized.FillScene(c);
+            return c;
+        }
 
         public bool TryGetComponent<T>(out T component)
         {
-            component = GetComponent<T>();
+            component = components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault();
             return component != null;
         }
 
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
 
-        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        public T GetComponentInChildren<T>(bool includeInactive = false)
+        {
+            T found = GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+            return found != null ? found : (T)(object)Materialize(typeof(T));
+        }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
@@ -179,7 +194,7 @@ namespace UnityEngine
         {
             for (Transform t = transform; t != null; t = t.parent)
             {
-                T c = t.gameObject.GetComponent<T>();
+                T c = t.gameObject.components.Where(x => !x.destroyed).OfType<T>().FirstOrDefault();
                 if (c != null)
                     return c;
             }

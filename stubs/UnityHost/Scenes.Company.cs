@@ -1,0 +1,7 @@
+// Stand-in for the Unity host's part: what the scenes hold for these jobs beyond blank objects.
+public static partial class Scenes
+{
+    static void Company(string scene)
+    {
+    }
+}

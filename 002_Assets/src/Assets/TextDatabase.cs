@@ -70,6 +70,7 @@ public static class TextDatabase
 
         try
         {
+            Directory.CreateDirectory(Serializer.SavePath);
             FileStream file = File.Exists(savePath) ? File.OpenWrite(savePath) : File.Create(savePath);
 
             BinaryWriter writer = new BinaryWriter(file);

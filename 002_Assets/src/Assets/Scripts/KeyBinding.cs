@@ -40,7 +40,7 @@ public class KeyBinding : MonoBehaviour
 
 	public void SetKey(KeyCode keyCode)
 	{
-		uiKey.text = keyCode.ToString();
+		uiKey.text = KeyBindings.ToString(keyCode);
 		uiSet.isOn = false;
 	}
 

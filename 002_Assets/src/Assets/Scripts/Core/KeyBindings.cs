@@ -509,6 +509,12 @@ public static class KeyBindings
 
     public static void SetDefault()
     {
+        PausePlay = KeyCode.Space;
+        PlayHalf = KeyCode.Alpha0;
+        Play1x = KeyCode.Alpha1;
+        Play2x = KeyCode.Alpha2;
+        Play4x = KeyCode.Alpha3;
+
         OpenInfoWindow = KeyCode.I;
         Locate = KeyCode.L;
         CreateRoadRoute = KeyCode.Q;

@@ -1687,6 +1687,8 @@ public class MainMenu : MonoBehaviour
 
     public void UpdateCursor(bool b)
     {
+        HUD.GameCursor = b;
+        PlayerPrefs.SetInt("game_cursor", b ? 1 : 0);
         if (b)
             Cursor.SetCursor(cursorNormal, Vector2.zero, CursorMode.ForceSoftware);
         else

@@ -24,6 +24,9 @@ public static partial class Scenes
         if (scene == "MainMenu")
         {
             MainMenu menu = Object.FindObjectOfType<MainMenu>();
+            foreach (string hidden in new[] { "uiFreeModeDialog", "uiGlobalRaceModeDialog", "uiFreeModeSettings", "uiGlobalModeSettings", "uiCareerMissionList",
+                "uiCareerDifficultyScreen", "uiCareerDifficultyChange", "uiResetCareerMessageBox", "uiLoading" })
+                ((GameObject)Get(menu, hidden)).SetActive(false);
             SoundManager sound = Object.FindObjectOfType<SoundManager>();
             ((Scroll)Get(menu, "uiSoundVolume")).OnValueChanged.AddListener(sound.SetSoundVolume);
             ((Scroll)Get(menu, "uiMusicVolume")).OnValueChanged.AddListener(sound.SetMusicVolume);

@@ -1,12 +1,218 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 public class MenuTests
 {
+    /// Starts the program as a new process would: the menu's progress not yet read, in the given data folder or a fresh one.
+    static string Boot(string data = null)
+    {
+        foreach (var (name, value) in new (string, object)[] { ("boot", true), ("setSteamLang", true), ("maxUnlockedMission", 0),
+            ("unlockedFreePlay", false), ("unlockedGlobalRace", false), ("careerDifficulty", GameSettings.Difficulty.Normal) })
+            typeof(MainMenu).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+        MainMenu.CompletedMissions.Clear();
+        KeyBindings.PausePlay = KeyBindings.DefaultPausePlay;
+        Engine.PersistentDataPath = data ?? Path.Combine(Path.GetTempPath(), "TransportIncTests", Guid.NewGuid().ToString("N"));
+        Engine.Reset();
+        Host.Start();
+        return Engine.PersistentDataPath;
+    }
+
+    static object Field(object target, string name) => target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+
     [Fact]
     public void MainMenuOpensWithItsMissionList()
     {
         Game.Start();
         string screen = Game.Run("screen MainMenu");
         Assert.Contains("CHAPTER 1", screen);
+    }
+
+    [Fact]
+    public void FreePlayIsLockedThenStartsOnTheChosenMapWithItsSettings()
+    {
+        Boot();
+        Assert.Equal("True", Game.Run("call MainMenu SetFreeMode true", "get MainMenu uiFreeModeDialog.activeSelf").Trim());
+        Assert.Equal("False", Game.Run("get MainMenu uiFreeModeSettings.activeSelf").Trim());
+        Game.Run("call MainMenu SetFreeModeForce", "call MainMenu SelectRegion europe", "call MainMenu SetStartRegion Germany",
+            "call MainMenu SetVehicleLimitFreePlay 1", "call InputField@uiOpponentCount set_text 2", "call MainMenu StartGame", "frames 3");
+        Assert.Equal("europe.map", World.Instance.MapName);
+        Assert.Equal(3, World.Instance.Players.Length);
+        Assert.Equal(15, World.Instance.GameSettings.maxVehicleCount);
+        Assert.True(WorldView.Instance.Player.IsCountryUnlocked(World.Instance.Countries.First(c => c.Name == "Germany")));
+        Assert.Equal("2", PlayerPrefs.GetInt("free_play_opponent_count", 0).ToString());
+    }
+
+    [Fact]
+    public void GlobalRaceIsLockedThenRunsOnTheWorldMap()
+    {
+        Boot();
+        Assert.Equal("True", Game.Run("call MainMenu SetGlobalMode true", "get MainMenu uiGlobalRaceModeDialog.activeSelf").Trim());
+        Game.Run("call MainMenu SetGlobalRaceModeForce", "call MainMenu SelectContinentGlobalRace Europe", "call MainMenu SetStartRegionGlobalRace Germany",
+            "call MainMenu SetCaptureCityCount 0", "call InputField@uiOpponentCountGlobalRace set_text 2", "call MainMenu StartGame", "seconds 5");
+        Assert.Equal("world.map", World.Instance.MapName);
+        Assert.Equal(10, ((CaptureCitiesVictoryCondition)World.Instance.GameSettings.victoryCondition).targetCount);
+        Assert.Equal(3, World.Instance.Players.Length);
+        Assert.False(WorldView.Instance.IsFinalScreen());
+    }
+
+    [Fact]
+    public void CareerMissionGetsItsSettingsAndProgressIsReadBack()
+    {
+        string data = Boot();
+        Assert.Equal("True", Game.Run("call MainMenu SetCareerMode true", "get MainMenu uiCareerDifficultyScreen.activeSelf").Trim());
+        Game.Run("call MainMenu SetCareerHard true", "frames 3");
+        MissionData mission = GameData.Data.Missions[0];
+        Assert.Same(mission, World.Instance.Mission);
+        Assert.Equal(mission.mapName, World.Instance.MapName);
+        Assert.Equal(GameSettings.Difficulty.Hard, World.Instance.GameSettings.difficulty);
+        Assert.False(World.Instance.GameSettings.allowedTrains);
+        Assert.Equal(mission.money, WorldView.Instance.Player.Money);
+        Assert.Equal(0f, WorldView.Instance.GameSpeed);
+        Assert.True(File.Exists(Path.Combine(data, "saves", "Progress.prg")));
+
+        Boot(data);
+        Assert.Equal("2", Game.Run("get MainMenu uiDifficultyCareer.CurrentChoise").Trim());
+    }
+
+    [Fact]
+    public void WinningAMissionUnlocksTheNextAndContinuesThere()
+    {
+        string data = Boot();
+        Game.Run("call MainMenu SetCareerMode true", "call MainMenu SetCareerEasy true", "frames 3");
+        var win = ScriptableObject.CreateInstance<MoneyVictoryCondition>();
+        win.amount = 1;
+        WorldView.GameSettings.victoryCondition = win;
+        Game.Run("call WorldView SetGameSpeed 1", "frames 3");
+        Assert.True(WorldView.Instance.IsFinalScreen());
+        Assert.Equal(1, MainMenu.MaxUnlockedMission);
+        Game.Run("call FinalScreen ContinueGame", "frames 3");
+        Assert.Equal(1, World.Instance.MissionIndex);
+
+        Boot(data);
+        Assert.Equal(1, MainMenu.MaxUnlockedMission);
+        Assert.Equal(2, Game.Run("screen MainMenu/uiMissionList").Split('\n').Count(l => l.EndsWith("(off)")));
+    }
+
+    [Fact]
+    public void MissionsThreeAndSevenUnlockFreePlayAndGlobalRaceAndResetKeepsThem()
+    {
+        Boot();
+        MainMenu.MissionCompleted(2, GameSettings.Difficulty.Normal);
+        Assert.Equal("True", Game.Run("call MainMenu SetFreeMode true", "get MainMenu uiFreeModeDialog.activeSelf").Trim());
+        MainMenu.MissionCompleted(3, GameSettings.Difficulty.Normal);
+        Boot(Engine.PersistentDataPath);
+        Assert.Equal("False|True", Game.Run("call MainMenu SetFreeMode true", "get MainMenu uiFreeModeDialog.activeSelf").Trim() + "|" + Game.Run("get MainMenu uiFreeModeSettings.activeSelf").Trim());
+        Assert.Equal("True", Game.Run("call MainMenu SetGlobalMode true", "get MainMenu uiGlobalRaceModeDialog.activeSelf").Trim());
+        MainMenu.MissionCompleted(7, GameSettings.Difficulty.Hard);
+        MainMenu.MissionCompleted(9, GameSettings.Difficulty.Hard);
+        Assert.Equal(8, MainMenu.MaxUnlockedMission);
+        Assert.Equal(GameSettings.Difficulty.Hard, MainMenu.CompletedMissions[7]);
+
+        Game.Run("call MainMenu ResetCareer");
+        Assert.Equal(0, MainMenu.MaxUnlockedMission);
+        Boot(Engine.PersistentDataPath);
+        Assert.Equal(0, MainMenu.MaxUnlockedMission);
+        Assert.Equal("False", Game.Run("call MainMenu SetGlobalMode true", "get MainMenu uiGlobalRaceModeDialog.activeSelf").Trim());
+    }
+
+    [Fact]
+    public void FirstMissionPlaysItsCutScenesThenTheTutorialFollowsThePlayer()
+    {
+        Boot();
+        Game.Run("call MainMenu SetCareerMode true", "call MainMenu SetCareerNormal true", "frames 3");
+        Assert.Contains("uiMissionConditionsText: Transport poor: 0/2,000", Game.Run("screen HUD/uiMissionCanvas"));
+        Game.Run("call Prolog NextButtonPressed");
+        Assert.Contains("CutScene/uiSecondText: Time to turn them into a transport company.", Game.Run("screen HUD/uiMissionCanvas"));
+        Assert.Contains("chapterOnePrototype(Clone)/uiFirstText: The company grows", Game.Run("call Prolog NextButtonPressed", "seconds 4", "screen HUD/uiMissionCanvas"));
+        Game.Run("call ChapterTwoTxtTwoImg NextButtonPressed", "call ChapterTwoTxtTwoImg NextButtonPressed", "call MissionScreen LaunchGameFromMission");
+        Assert.Equal(1f, WorldView.Instance.GameSpeed);
+        Assert.DoesNotContain("screenPrototype", Game.Run("screen HUD/uiMissionCanvas"));
+
+        Assert.Equal("Tutorial/uiContent/Welcome: Welcome\n", Game.Run("screen Tutorial/uiContent"));
+        Game.Run("call Tutorial Ok");
+        Assert.Equal("Tutorial/uiContent/Tutorial2_1: Tutorial2_1\n", Game.Run("screen Tutorial/uiContent"));
+        WorldView world = WorldView.Instance;
+        StationView first = world.StationViews.First(s => s.Station == world.AllowedCityToSelect);
+        world.SelectStation(first);
+        Assert.Equal("Tutorial/uiContent/Tutorial3_1: Tutorial3_1\n", Game.Run("screen Tutorial/uiContent"));
+        world.NewConnection(TravelType.Road, first.Station);
+        Assert.Equal("Tutorial/uiContent/Tutorial4_1: Tutorial4_1\n", Game.Run("screen Tutorial/uiContent"));
+        world.OnStationClick(world.StationViews.First(s => s.Station == world.AllowedCityToSelect), PointerEventData.InputButton.Left);
+        Game.Run("frames 2");
+        Assert.Equal("Tutorial/uiContent/Tutorial6_1: Tutorial6_1\n", Game.Run("screen Tutorial/uiContent"));
+    }
+
+    [Fact]
+    public void UnlockScreenListsTheRewardsOfItsMission()
+    {
+        Boot();
+        MainMenu.MissionCompleted(1, GameSettings.Difficulty.Normal);
+        Game.Run("call MainMenu SetCareerMode true", "call MainMenu SetMission 2", "call MainMenu StartMission", "frames 3",
+            "call ChapterTwoTxtTwoImg NextButtonPressed", "call ChapterTwoTxtTwoImg NextButtonPressed");
+        string screen = Game.Run("screen HUD/uiMissionCanvas");
+        Assert.Contains("uiChapterCountText: CHAPTER 3", screen);
+        Assert.Contains("uiDescriptionText: Unlocked: trains", screen);
+        Assert.Equal(2, Game.Run("find RewardItem").Split('\n', StringSplitOptions.RemoveEmptyEntries).Length);
+        Assert.Contains("uiDescriptionText: Unlocked: cargo", Game.Run("call RewardItem#1 ItemSelected", "screen HUD/uiMissionCanvas"));
+        Game.Run("call UnlockScreen ContinueCarreer");
+        Assert.Equal(1f, WorldView.Instance.GameSpeed);
+    }
+
+    [Fact]
+    public void VolumesCursorAndSteamLanguageAreKeptForTheNextStart()
+    {
+        string data = Boot();
+        Game.Run("call SoundManager SetSoundVolume 40", "call SoundManager SetMusicVolume 70", "call MainMenu UpdateCursor false", "frames 2");
+        Assert.Equal("40", Game.Run("get MainMenu uiSoundVolume.CurrentValue").Trim());
+        using (var reader = new BinaryReader(File.OpenRead(Path.Combine(data, "saves", "Language.lng"))))
+            Assert.Equal((0, "English"), (reader.ReadInt32(), reader.ReadString()));
+
+        HUD.GameCursor = true;
+        Boot(data);
+        Assert.Equal((0.4f, 0.7f, false), (SoundManager.soundVolume, SoundManager.musicVolume, HUD.GameCursor));
+        Game.Run("call MainMenu UpdateCursor true");
+    }
+
+    [Fact]
+    public void KeyBindingsAreListedReboundSavedUsedInGameAndReset()
+    {
+        string data = Boot();
+        Game.Run("call Toggle@KeyBindings set_isOn true");
+        Assert.Contains("KeyBindingsPanel/uiList/PausePlay/uiKey: Space", Game.Run("screen KeyBindingsPanel"));
+        Assert.Contains("uiList/StatisticsPanel/uiName: Statistics panel", Game.Run("screen KeyBindingsPanel"));
+        Game.Run("call IconToggle@PausePlay set_isOn true", "key Escape", "key A");
+        Assert.Equal(KeyCode.Space, KeyBindings.PausePlay);
+        Game.Run("call IconToggle@PausePlay set_isOn true", "key P");
+        Assert.Contains("PausePlay/uiKey: P", Game.Run("screen KeyBindingsPanel"));
+
+        KeyBindings.PausePlay = KeyCode.Space;
+        KeyBindings.Load();
+        Assert.Equal(KeyCode.P, KeyBindings.PausePlay);
+        Game.Run("call MainMenu SetFreeModeForce", "call MainMenu StartGame", "frames 3", "key P");
+        Assert.Equal(0f, WorldView.Instance.GameSpeed);
+
+        Boot(data);
+        Game.Run("call Toggle@KeyBindings set_isOn true", "call KeyBindingsPanel SetDefault", "frames 1");
+        Assert.Contains("PausePlay/uiKey: Space", Game.Run("screen KeyBindingsPanel"));
+        KeyBindings.PausePlay = KeyCode.P;
+        KeyBindings.Load();
+        Assert.Equal(KeyCode.Space, KeyBindings.PausePlay);
+    }
+
+    [Fact]
+    public void CreditsPageThroughTheBackersAndCloseWithBackOrEscape()
+    {
+        Boot();
+        string first = Game.Run("call MainMenu Credits", "call Credits FillBackers", "screen MainMenu");
+        Assert.Contains("uiBackers1: Anna Novak | Ben Carter | Chiara Rossi | David Kowalski", first);
+        Assert.Contains("uiBackers1: Maya Patel | Nils Jansen | Olga Petrova", Game.Run("call Credits FillBackers", "screen MainMenu"));
+        Assert.Equal("", Game.Run("call Credits FillBackers", "find Credits"));
+        Assert.Equal("", Game.Run("call MainMenu Credits", "key Escape", "find Credits"));
     }
 }

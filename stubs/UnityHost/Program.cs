@@ -170,6 +170,7 @@ public static class Host
     static void Type(InputField field, string text)
     {
         field.Select();
+        field.text = "";
         foreach (char ch in text)
         {
             char c = field.onValidateInput != null ? field.onValidateInput(field.text, field.text.Length, ch) : ch;

@@ -1,7 +1,85 @@
 // Stand-in for the Unity host's part: what the scenes hold for these jobs beyond blank objects.
+using UnityEngine;
+using UnityEngine.UI;
+
 public static partial class Scenes
 {
+    /// A component the prefab holds, added once.
+    static T Holds<T>(object owner) where T : Component
+    {
+        GameObject go = owner is GameObject g ? g : ((Component)owner).gameObject;
+        return go.GetComponent<T>() ?? Engine.AddFilled<T>(go);
+    }
+
+    /// Takes an object the code only copies out of the scene, as a prefab is: kept under an inactive holder.
+    static void AsPrefab(GameObject prefabs, object owner, string field)
+    {
+        object value = Get(owner, field);
+        (value is GameObject g ? g : ((Component)value).gameObject).transform.SetParent(prefabs.transform, false);
+    }
+
+    static void GraphNumbers(object owner)
+    {
+        foreach (string graph in new[] { "transportedGraph", "vehicleGraph", "networthGraph", "incomeGraph", "expensesGraph", "netIncomeGraph" })
+            foreach (string number in new[] { "uiItemVerticalNumberPrototype", "uiItemHorizontalNumberPrototype" })
+                Child(Get(Get(owner, graph), number), "Text", typeof(Text));
+    }
+
     static void Information(string scene)
     {
+        if (scene != "Game")
+            return;
+        HUD hud = Object.FindObjectOfType<HUD>();
+        var prefabs = new GameObject("InformationPrefabs");
+        prefabs.SetActive(false);
+
+        Statistics statistics = Holds<Statistics>(Get(hud, "uiStatistics"));
+        GraphNumbers(statistics);
+        AsPrefab(prefabs, statistics, "uiItemStatPlayer");
+        var final = (FinalScreen)Get(Object.FindObjectOfType<WorldView>(), "finalScreen");
+        GraphNumbers(final);
+        AsPrefab(prefabs, final, "uiItemStatPlayer");
+
+        Goals goals = Holds<Goals>(Get(hud, "uiGoals"));
+        var goalItems = new[]
+        {
+            ("ItemGoalFreePlayLastManStanding", "goals.last_man_standing", "goals.last_man_standing.goal", "goals.last_man_standing.target"),
+            ("ItemGoalFreePlayGetRich", "goals.get_rich", "goals.get_rich.goal", "goals.networth.target"),
+            ("ItemGoalFreePlayTransportMaster", "goals.transport_master", "goals.transport_master.goal", "goals.transported.target"),
+            ("ItemGoalGlobalRace", "goals.global_race", "goals.global_race.goal", "goals.captured.target"),
+        };
+        var goalPrototypes = new ItemGoal[goalItems.Length];
+        for (int i = 0; i < goalItems.Length; i++)
+        {
+            goalPrototypes[i] = Engine.AddFilled<ItemGoal>(Child(prefabs, goalItems[i].Item1));
+            Set(goalPrototypes[i], "title", goalItems[i].Item2);
+            Set(goalPrototypes[i], "goalText", goalItems[i].Item3);
+            Set(goalPrototypes[i], "goalTarget", goalItems[i].Item4);
+            Set(goalPrototypes[i], "playerValueText", "goals.player_value");
+            Set(goalPrototypes[i], "bestOpponentNameText", "goals.best_opponent");
+            Set(goalPrototypes[i], "bestOpponentValueText", "goals.best_opponent_value");
+        }
+        Set(goals, "goalPrototypes", goalPrototypes);
+        Holds<GoalPanel>(Get(hud, "uiGoalPanel"));
+
+        Holds<TransactionLog>(Get(hud, "uiTransactionLog"));
+        Holds<Vehicles>(Get(hud, "uiVehicles"));
+        Holds<Connections>(Get(hud, "uiConnections"));
+        Holds<DepotPanel>(Get(hud, "uiDepot"));
+        Holds<Competition>(Get(hud, "uiCompetitionPanel"));
+        foreach (string drawer in new[] { "uiStatistics", "uiGoals", "uiTransactionLog", "uiVehicles", "uiConnections", "uiDepot" })
+            AsPrefab(prefabs, hud, drawer);
+
+        Holds<Window>(Get(Object.FindObjectOfType<Advisor>(), "uiWindowPrototype"));
+
+        if (Object.FindObjectOfType<BottomPanel>() == null)
+        {
+            var panel = new GameObject("BottomPanel");
+            Engine.AddFilled<Drawer>(panel);
+            AsPrefab(prefabs, Get(Engine.AddFilled<BottomPanel>(panel), "uiConnection"), "uiItemVehicle");
+        }
+        WorldView world = Object.FindObjectOfType<WorldView>();
+        foreach (string connection in new[] { "roadConnectionPrototype", "railConnectionPrototype", "airConnectionPrototype" })
+            Holds<WayRenderer>(Get(world, connection));
     }
 }

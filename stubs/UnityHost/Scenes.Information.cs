@@ -71,6 +71,9 @@ public static partial class Scenes
             AsPrefab(prefabs, hud, drawer);
 
         Holds<Window>(Get(Object.FindObjectOfType<Advisor>(), "uiWindowPrototype"));
+        foreach (string window in new[] { "stationWindowPrototype", "depotWindowPrototype", "hubWindowPrototype", "competitionDepotWindowPrototype",
+            "connectionWindowPrototype", "vehicleWindowPrototype", "competitionVehicleWindowPrototype" })
+            Holds<Window>(Get(hud, window));
 
         if (Object.FindObjectOfType<BottomPanel>() == null)
         {

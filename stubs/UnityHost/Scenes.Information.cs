@@ -1,4 +1,5 @@
 // Stand-in for the Unity host's part: what the scenes hold for these jobs beyond blank objects.
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -74,6 +75,10 @@ public static partial class Scenes
         foreach (string window in new[] { "stationWindowPrototype", "depotWindowPrototype", "hubWindowPrototype", "competitionDepotWindowPrototype",
             "connectionWindowPrototype", "vehicleWindowPrototype", "competitionVehicleWindowPrototype" })
             Holds<Window>(Get(hud, window));
+        object demand = Get(Get(hud, "stationWindowPrototype"), "uiItemPrototype");
+        foreach (string size in new[] { "uiPoor", "uiRich", "uiCargo" })
+            if (((GameObject[])Get(demand, size)).Length == 0)
+                Set(demand, size, new[] { 1, 2, 3 }.Select(i => Child(demand, size.Substring(2) + i)).ToArray());
 
         if (Object.FindObjectOfType<BottomPanel>() == null)
         {

@@ -75,6 +75,10 @@ public class InformationTests
         Assert.Contains("ItemGoalFreePlayLastManStanding(Clone)/uiPlayerValue: 6", goals);
         Assert.DoesNotContain("ItemGoalFreePlayLastManStanding(Clone)/uiBestOpponentName: ", goals);
         Assert.Contains("ItemGoalFreePlayTransportMaster(Clone)/uiGoalTarget: Transported: ", goals);
+
+        Game.Start();
+        Game.Run("call MainMenu SetCareerMode true", "call MainMenu SetMission 1", "call MainMenu StartMission", "frames 5");
+        Assert.Contains("uiGoalPanel/uiContent/uiItemPrototype(Clone)/uiText: Networth: 100,000/300,000", Game.Run("screen HUD/uiGoalPanel"));
     }
 
     [Fact]
@@ -84,6 +88,8 @@ public class InformationTests
         HUD.Instance.ShowBuyDepotMessageBox(TravelType.Road, City("Berlin"));
         Game.Run("call BuyDepotMessageBox Buy");
         HUD.Instance.ShowBuyDepotMessageBox(TravelType.Road, City("Hamburg"));
+        Game.Run("call BuyDepotMessageBox Buy");
+        HUD.Instance.ShowBuyDepotMessageBox(TravelType.Road, City("Paris"));
         Game.Run("call BuyDepotMessageBox Buy");
         Drawer drawer = HUD.Instance.GetComponentsInChildren<TransactionLog>(true).Single().GetComponent<Drawer>();
         drawer.Change(true);

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class Host
@@ -52,6 +53,10 @@ public static class Host
                     object result = Call(Find(words[1]), words[2], words.Skip(3).ToArray());
                     Engine.RunFrame();
                     return result == null ? "" : "=> " + Describe(result) + "\n";
+                case "click":
+                    Click(Find(words[1]).gameObject, words.Length > 2 ? int.Parse(words[2]) : 1);
+                    Engine.RunFrame();
+                    return "";
                 case "get":
                     return Describe(Member(Find(words[1]), words[2])) + "\n";
                 case "type":
@@ -136,6 +141,18 @@ public static class Host
         ParameterInfo[] ps = m.GetParameters();
         object[] values = ps.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
         return m.Invoke(target, values);
+    }
+
+    /// What a left click on the object does: pointer down, up and click to each of its handlers.
+    static void Click(GameObject target, int clickCount)
+    {
+        var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = clickCount, pointerPress = target };
+        foreach (IPointerDownHandler h in target.GetComponents<IPointerDownHandler>())
+            h.OnPointerDown(data);
+        foreach (IPointerUpHandler h in target.GetComponents<IPointerUpHandler>())
+            h.OnPointerUp(data);
+        foreach (IPointerClickHandler h in target.GetComponents<IPointerClickHandler>())
+            h.OnPointerClick(data);
     }
 
     static object Member(object target, string path)

@@ -14,7 +14,9 @@ namespace UnityEngine
     {
         internal AudioClip() { }
 
-        public float length { get; }
+        [SerializeField] float m_Length;
+
+        public float length => m_Length;
     }
 
     public class AudioSource : Behaviour

@@ -475,9 +475,9 @@ namespace DRAVOVIA.Adaptos
             activeSwitching = null;
             switchSongOccupied = false;
 
-            while (AudioSettings.dspTime < startMusicTime + nextEndTime)
+            while (AudioSettings.dspTime < startMusicTime + nextEndTime - song.barDuration)
                 yield return null;
-            OnSongLastPartPlanned(playingSong, OnSongEndAction.fromPlaylist);
+            OnSongLastPartPlanned(playingSong, playingSong.onSongEndPlay);
         }
     }
 }

@@ -4,6 +4,9 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using DRAVOVIA.Adaptos;
+using Steamworks;
+using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
@@ -13,6 +16,70 @@ public class ServicesTests
     {
         Game.Start();
         Game.Run("call MainMenu SetFreeModeForce", "call MainMenu SelectRegion europe", "call MainMenu SetStartRegion Germany", "call MainMenu StartGame", "frames 5");
+    }
+
+    /// Runs frames until the condition holds (at most the given seconds of game time) and returns each clip Adaptos started meanwhile.
+    static string Until(Func<bool> done, float seconds)
+    {
+        var clips = new StringBuilder();
+        for (int i = 0; i < seconds * 30 && !done(); i++)
+        {
+            Game.Run("frames 1");
+            string clip = Adaptos.Instance.playingClip?.name;
+            if (clip != null && !clips.ToString().EndsWith(clip + " "))
+                clips.Append(clip + " ");
+        }
+        Assert.True(done());
+        return clips.ToString();
+    }
+
+    [Fact]
+    public void AdaptosPlaysEachScenesPlaylistPartByPartWithStingers()
+    {
+        Game.Start();
+        Assert.Equal("MenuIntro MenuLoop ", Until(() => Adaptos.Instance.playingClip?.name == "MenuLoop", 15));
+        Assert.Equal("Menu", Adaptos.Instance.playingSong.name);
+        Game.Run("call MainMenu SetFreeModeForce", "call MainMenu SelectRegion europe", "call MainMenu SetStartRegion Germany", "call MainMenu StartGame");
+        string clips = Until(() => Game.Run("get Adaptos stingers.clip") == "Song1Fill (AudioClip)\n", 90);
+        Assert.Matches("^(MenuLoop )?Song2 Song1A[12] Song1B Song1A[12] $", clips);
+        Assert.Equal("GamePlaylist", Adaptos.Instance.actualPlaylist.name);
+        Assert.Equal("1\n", Game.Run("get Adaptos stingers.volume"));
+        Assert.Equal("True\n", Game.Run("get Adaptos stingers.isPlaying"));
+    }
+
+    [Fact]
+    public void SteamAchievementIsSetOnceItsConditionIsMetInPlay()
+    {
+        StartFreeGame();
+        Assert.True(SteamUserStats.GetAchievement("a_tycoon", out bool achieved));
+        Assert.False(achieved);
+        Game.Run(Enumerable.Repeat("call HUD CheatMoney", 9).ToArray());
+        SteamUserStats.GetAchievement("a_tycoon", out achieved);
+        Assert.False(achieved);
+        Game.Run("call HUD CheatMoney");
+        SteamUserStats.GetAchievement("a_tycoon", out achieved);
+        Assert.True(achieved);
+    }
+
+    [Fact]
+    public void PlayFabLoginAndAnalyticsEventsAreLogged()
+    {
+        var log = new StringBuilder();
+        Application.LogCallback write = (text, stack, type) => log.AppendLine(text);
+        Application.logMessageReceived += write;
+        try
+        {
+            StartFreeGame();
+            Game.Run("call HUD ShowIngameMenu Normal", "call IngameMenu MainMenu", "call IngameMenu Yes", "frames 2");
+        }
+        finally
+        {
+            Application.logMessageReceived -= write;
+        }
+        Assert.Contains("Success login", log.ToString());
+        Assert.Contains("Analytics: StartFreePlay difficulty=Normal", log.ToString());
+        Assert.Contains("map=europe.map startRegion=Germany", log.ToString());
+        Assert.Contains("Analytics: EndGame reason=MainMenu type=Quit", log.ToString());
     }
 
     [Fact]

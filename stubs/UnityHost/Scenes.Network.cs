@@ -35,6 +35,12 @@ public static partial class Scenes
         var bottom = new GameObject("BottomPanel");
         Engine.AddFilled<Drawer>(bottom);
         Prefab<ItemConnectionVehicleBP>(Get(Engine.AddFilled<BottomPanel>(bottom), "uiConnection"), "uiItemVehicle");
-        Engine.AddFilled<Shop>(((Component)Get(UnityEngine.Object.FindObjectOfType<HUD>(), "uiShop")).gameObject);
+        HUD hud = UnityEngine.Object.FindObjectOfType<HUD>();
+        var popupItem = (GameObject)Get(Get(hud, "popupWindowPrototype"), "itemPopupPrototype");
+        popupItem.AddComponent<UnityEngine.UI.Button>();
+        Child(popupItem, "Text", typeof(UnityEngine.UI.Text));
+        Child(popupItem, "Icon", typeof(UnityEngine.UI.Image));
+        Engine.AddFilled<Shop>(((Component)Get(hud, "uiShop")).gameObject);
+        Engine.AddFilled<Connections>(((Component)Get(hud, "uiConnections")).gameObject);
     }
 }

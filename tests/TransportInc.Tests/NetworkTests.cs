@@ -1,0 +1,219 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+public class NetworkTests
+{
+    static Player Player => WorldView.Instance.Player;
+    static Station Station(string name) => World.Instance.Stations.First(s => s.Name == name);
+    static StationView View(string name) => WorldView.Instance.StationViews.First(s => s.Station.Name == name);
+    static VehicleType Type(string name) => GameData.Data.Vehicles.Vehicles.First(v => v.Name == name);
+    static void Click(string city) => WorldView.Instance.OnStationClick(View(city), PointerEventData.InputButton.Left);
+    static void SetMoney(long money) => typeof(Player).GetField("money", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Player, money);
+    static string Error => Game.Run("screen HUD/uiErrorText");
+
+    static void StartInFrance()
+    {
+        Game.Start();
+        Game.Run("call MainMenu SetFreeModeForce", "call MainMenu SelectRegion europe", "call MainMenu SetStartRegion France", "call MainMenu StartGame", "frames 5");
+    }
+
+    /// France start with a road depot in Paris and the road route Paris - Lyon, made through the station's bottom panel.
+    static Connection StartWithDepotAndRoute()
+    {
+        StartInFrance();
+        WorldView.Instance.SelectStation(View("Paris"));
+        Game.Run("call StationBottomPanel BuyRoadDepot", "call BuyDepotMessageBox Buy", "call StationBottomPanel CreateRoadConnection");
+        Click("Lyon");
+        Game.Run("frames 1");
+        return World.Instance.Connections.Single(c => c.Player == Player);
+    }
+
+    /// Opens the shop, buys a vehicle of the type through ItemShop.Buy and picks the route from its popup.
+    static void BuyFromShopOntoRoute(string typeName)
+    {
+        Game.Run("call IconToggle@uiShopToggle set_isOn true", "frames 2");
+        Object.FindObjectsOfType<ItemShop>().First(i => i.VehicleType.Name == typeName).Buy();
+        Object.FindObjectsOfType<Button>().First(b => b.name.StartsWith("itemPopupPrototype")).onClick.Invoke();
+        Game.Run("frames 1");
+    }
+
+    [Fact]
+    public void J17_CountryLicenceIsBoughtFromTheCountryPanel()
+    {
+        StartInFrance();
+        string panel = Game.Run("call WorldView SelectCountry CountryView@Germany", "screen BottomPanel/uiCountry");
+        Assert.Contains("uiLicencePrice: 25,000", panel);
+        Game.Run("call CountryBottomPanel BuyLicense", "call BuyCountryLicenseMessageBox Buy", "frames 1");
+        Assert.True(Player.IsCountryUnlocked(Station("Berlin").Country));
+        Assert.Contains("uiMoney: 75,000", Game.Run("screen MoneyPanel"));
+    }
+
+    [Fact]
+    public void CountryLicenceIsRefusedWhenMoneyIsShort()
+    {
+        StartInFrance();
+        long shortOf = Station("Zurich").Country.LicenseCost - 1;
+        SetMoney(shortOf);
+        Game.Run("call WorldView SelectCountry CountryView@Switzerland", "call CountryBottomPanel BuyLicense", "call BuyCountryLicenseMessageBox Buy");
+        Assert.False(Player.IsCountryUnlocked(Station("Zurich").Country));
+        Assert.Equal(shortOf, Player.Money);
+        Assert.Contains("Not enough money", Error);
+    }
+
+    [Fact]
+    public void J18_TrainLicenceIsBoughtAndThePlaneLicenceRefusedWithoutMoney()
+    {
+        StartInFrance();
+        Game.Run("call IconToggle@uiShopToggle set_isOn true", "frames 2", "call Shop UnlockPlanes");
+        Assert.False(Player.UnlockedAir);
+        Assert.Contains("Not enough money", Error);
+        Game.Run("call Shop UnlockTrains", "frames 1");
+        Assert.True(Player.UnlockedRails);
+        Assert.Equal(0, Player.Money);
+        SetMoney(600000);
+        Game.Run("call Shop UnlockPlanes", "frames 1");
+        Assert.True(Player.UnlockedAir);
+        Assert.Equal(100000, Player.Money);
+        Assert.DoesNotContain("uiPlaneLicence", Game.Run("screen HUD/uiPanels"));
+    }
+
+    [Fact]
+    public void J19_VehiclesAreBoughtIntoADepotAndOntoARoute()
+    {
+        Connection route = StartWithDepotAndRoute();
+        Depot depot = Station("Paris").RoadDepot;
+        HUD.Instance.ShowDepotWindow(depot).Drop(new DropArea.DropEventData(Type("CityBus"), true));
+        BuyFromShopOntoRoute("Truck");
+        Assert.Single(depot.Vehicles);
+        Assert.Single(route.Vehicles);
+        Assert.Equal(90000 - 25000 - 30000, Player.Money);
+        Assert.Contains("Bus-001", Game.Run("frames 1", "screen HUD/windowParent/depotWindowPrototype(Clone)"));
+    }
+
+    [Fact]
+    public void VehiclePurchaseChecksDepotCapacityAndMoney()
+    {
+        StartWithDepotAndRoute();
+        DepotWindow window = HUD.Instance.ShowDepotWindow(Station("Paris").RoadDepot);
+        foreach (string type in new[] { "CityBus", "CityBus", "Truck" })
+            window.Drop(new DropArea.DropEventData(Type(type), true));
+        Assert.Equal(2, Player.Vehicles.Count);
+        Assert.Contains("The depot is full", Error);
+        BuyFromShopOntoRoute("Coach");
+        Assert.Equal(2, Player.Vehicles.Count);
+        Assert.Contains("Not enough money", Error);
+    }
+
+    [Fact]
+    public void J20_AVehicleIsPricedRenamedUpgradedAndSold()
+    {
+        StartWithDepotAndRoute();
+        BuyFromShopOntoRoute("CityBus");
+        Vehicle bus = Player.Vehicles.Single();
+        WorldView.Instance.SelectVehicle(WorldView.Instance.VehicleView(bus));
+        Game.Run("frames 1", "call VehicleBottomPanel SetPrice2 80", "call VehicleBottomPanel Price1Up");
+        Assert.Equal(0.8f, bus.PricePerKm2, 3);
+        Assert.Equal(0.51f, bus.PricePerKm1, 3);
+        HUD.Instance.ShowVehicleWindow(bus);
+        Game.Run("frames 1", "call VehicleWindow Rename");
+        Object.FindObjectOfType<RenameVehicleMessageBox>().GetComponentInChildren<InputField>().text = "Paris Express";
+        Game.Run("call RenameVehicleMessageBox Rename", "call ItemVehicleUpgrade#1 Upgrade", "frames 1");
+        Assert.Equal("Paris Express", bus.Name);
+        Assert.Equal(100, bus.Speed);
+        Assert.Equal(90000 - 25000 - 6000, Player.Money);
+        Game.Run("call VehicleBottomPanel SellVehicle", "call SellVehicleMessageBox Sell", "frames 1");
+        Assert.Empty(Player.Vehicles);
+        Assert.True(Player.Money > 59000);
+    }
+
+    [Fact]
+    public void J21_ADepotIsUpgradedAndSoldOnlyWhenEmpty()
+    {
+        StartWithDepotAndRoute();
+        Depot depot = Station("Paris").RoadDepot;
+        HUD.Instance.ShowDepotWindow(depot).Drop(new DropArea.DropEventData(Type("CityBus"), true));
+        Game.Run("frames 1", "call DepotWindow UpgradeCapacity", "call DepotWindow UpgradeMaintenance", "frames 1");
+        Assert.Equal(4, depot.Capacity);
+        Assert.Contains("uiCapacity: 1/4", Game.Run("screen HUD/windowParent/depotWindowPrototype(Clone)"));
+        Assert.Equal(90000 - 25000 - 10000, Player.Money);
+        Game.Run("call DepotWindow SellDepot", "call SellDepotMessageBox Sell");
+        Assert.Same(depot, Station("Paris").RoadDepot);
+        Game.Run("call ItemDepot#0 Sell", "call SellVehicleMessageBox Sell", "call DepotWindow SellDepot", "call SellDepotMessageBox Sell", "frames 1");
+        Assert.Null(Station("Paris").RoadDepot);
+        Assert.Empty(Player.Depots);
+    }
+
+    [Fact]
+    public void J22_ARouteIsCreatedEditedAndDeleted()
+    {
+        Connection route = StartWithDepotAndRoute();
+        Assert.Contains("Paris - Lyon", Game.Run("screen BottomPanel/uiConnection"));
+        HUD.Instance.ShowConnectionWindow(route);
+        Game.Run("frames 1", "call ConnectionWindow AddStationMode true");
+        Click("Marseille");
+        Game.Run("call ConnectionWindow AddStationMode false", "frames 1", "call Toggle@itemStationPrototype(Clone) set_isOn true", "call ConnectionWindow MoveStationDown", "frames 1");
+        Assert.Equal(new[] { "Lyon", "Paris", "Marseille" }, route.Stations.Select(s => s.Name));
+        Game.Run("call ConnectionWindow RemoveStation", "frames 1");
+        Assert.Equal(new[] { "Lyon", "Marseille" }, route.Stations.Select(s => s.Name));
+        Game.Run("call ConnectionWindow DeleteConnection", "frames 1");
+        Assert.DoesNotContain(route, World.Instance.Connections);
+        Assert.Empty(WorldView.Instance.ConnectionViews);
+
+        SetMoney(2000000);
+        Game.Run("call IconToggle@uiShopToggle set_isOn true", "frames 2", "call Shop UnlockTrains", "call Shop UnlockPlanes");
+        Station airport = World.Instance.Stations.First(s => s.HasAirport && s.Name != "Dublin");
+        World.Instance.BuyCountryLicense(airport.Country, Player);
+        World.Instance.BuyCountryLicense(Station("Dublin").Country, Player);
+        WorldView.Instance.SelectStation(View("Paris"));
+        Game.Run("call StationBottomPanel CreateRailConnection");
+        Click("Marseille");
+        WorldView.Instance.SelectStation(View(airport.Name));
+        Game.Run("call StationBottomPanel CreateAirConnection");
+        Click("Dublin");
+        Game.Run("frames 1");
+        Assert.Equal(new[] { "Paris - Marseille", airport.Name + " - Dublin" }, WorldView.Instance.ConnectionViews.Select(v => v.name));
+    }
+
+    [Fact]
+    public void RoutesAreRefusedIntoALockedCountryOrWhereNothingLinksTheCities()
+    {
+        StartInFrance();
+        WorldView.Instance.SelectStation(View("Lyon"));
+        Game.Run("call StationBottomPanel CreateRoadConnection");
+        Click("Munich");
+        Game.Run("call WorldView CancelEditConnection", "call WorldView SelectCountry CountryView@Ireland", "call CountryBottomPanel BuyLicense", "call BuyCountryLicenseMessageBox Buy");
+        WorldView.Instance.SelectStation(View("Lyon"));
+        Game.Run("call StationBottomPanel CreateRoadConnection");
+        Click("Dublin");
+        Game.Run("call WorldView CancelEditConnection", "frames 1");
+        Assert.DoesNotContain(World.Instance.Connections, c => c.Player == Player);
+        Assert.Null(World.Instance.CreateConnection(new[] { Station("Lyon"), Station("Dublin") }, TravelType.Rail, Player));
+    }
+
+    [Fact]
+    public void J23_AHubIsBoughtLinkedUpgradedAndSold()
+    {
+        StartInFrance();
+        WorldView.Instance.SelectStation(View("Lyon"));
+        Game.Run("call StationBottomPanel BuildHub", "call BuyHubMessageBox Buy", "frames 1");
+        Hub hub = Station("Lyon").Hub;
+        Assert.NotNull(hub);
+        HUD.Instance.ShowHubWindow(hub);
+        Game.Run("frames 1", "call HubWindow UpgradeCapacity", "call ItemHub Add");
+        Click("Paris");
+        Click("Marseille");
+        Game.Run("call IconToggle@uiConnectionsToggle set_isOn true", "frames 2");
+        Assert.Equal(4, hub.Capacity);
+        Assert.Contains("uiStations: Paris - Marseille", Game.Run("screen HUD/windowParent/hubWindowPrototype(Clone)"));
+        Assert.Contains("uiListHub/uiItemHubPrototype(Clone)/uiConnectionCount: 1", Game.Run("screen HUD/uiPanels"));
+        Game.Run("call ItemHub#0 Remove", "frames 1");
+        Assert.Empty(hub.Items);
+        Game.Run("call HubWindow SellHub", "call SellHubMessageBox Sell", "frames 1");
+        Assert.Null(Station("Lyon").Hub);
+        Assert.Empty(Player.Hubs);
+    }
+}

@@ -169,11 +169,13 @@ public class NetworkTests
         World.Instance.BuyCountryLicense(airport.Country, Player);
         World.Instance.BuyCountryLicense(Station("Dublin").Country, Player);
         WorldView.Instance.SelectStation(View("Paris"));
-        Game.Run("call StationBottomPanel CreateRailConnection");
+        Game.Run("call StationBottomPanel CreateRailConnection", "key LeftShift");
         Click("Marseille");
+        WorldView.Instance.CancelEditConnection();
         WorldView.Instance.SelectStation(View(airport.Name));
-        Game.Run("call StationBottomPanel CreateAirConnection");
+        Game.Run("call StationBottomPanel CreateAirConnection", "key LeftShift");
         Click("Dublin");
+        WorldView.Instance.CancelEditConnection();
         Game.Run("frames 1");
         Assert.Equal(new[] { "Paris - Marseille", airport.Name + " - Dublin" }, WorldView.Instance.ConnectionViews.Select(v => v.name));
     }

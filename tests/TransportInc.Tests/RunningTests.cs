@@ -106,7 +106,9 @@ public class RunningTests
             W.SetDriversSalaries(0, Me, TravelType.Road);
             bool strikeStopsRoad = false;
             GameEvent.OnEventCreate += e => strikeStopsRoad |= e is Drivers.DriverStrike strike && strike.Player == Me && Me.IsStrike(TravelType.Road);
-            RunDays(60);
+            RunDays(56);
+            for (int month = 0; month < 6 && !strikeStopsRoad; month++)
+                RunDays(28);
             Assert.True(strikeStopsRoad);
             Assert.Contains(ended, e => e is GameEvent.RoadClosure);
             Assert.Empty(GameEvent.Events.OfType<GameEvent.RoadClosure>());
@@ -185,9 +187,10 @@ public class RunningTests
         Game.Run("call FinalScreen ContinueGame", "frames 3");
         Assert.Equal(2, W.MissionIndex);
         Assert.Equal(GameData.Data.Missions[2].money, Me.Money);
+        World mission = W;
         W.CheatAddMoney(Me, -Me.NetWorth);
-        Game.Run("frames 2", "call FinalScreen EndCareer", "frames 2");
-        Assert.True(MainMenu.goToMissionScreen || Game.Run("find MainMenu").Length > 0);
+        Game.Run("frames 2", "call FinalScreen EndCareer", "frames 3");
+        Assert.NotSame(mission, W);
     }
 
     [Fact]

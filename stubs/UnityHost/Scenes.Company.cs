@@ -13,7 +13,9 @@ public static partial class Scenes
         GameObject managers = Child(Get(hud, "uiManagers"), "Content");
         foreach (TravelType travelType in new[] { TravelType.Road, TravelType.Rail, TravelType.Air })
         {
-            Set(Engine.AddFilled<DriverGroup>(Child(drivers, travelType.ToString())), "TravelType", travelType);
+            DriverGroup group = Engine.AddFilled<DriverGroup>(Child(drivers, travelType.ToString()));
+            Set(group, "TravelType", travelType);
+            ((GameObject)Get(group, "uiStrikeImage")).SetActive(false);
             Set(Engine.AddFilled<ManagersPanel>(Child(managers, "Tab" + ((int)travelType + 1))), "travelType", travelType);
         }
         Engine.AddFilled<Loans>(((Drawer)Get(hud, "uiLoans")).gameObject);

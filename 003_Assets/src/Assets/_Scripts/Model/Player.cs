@@ -691,12 +691,17 @@ public class Player : Serializer.SerializableObject
     }
 
     /// <summary>
-    /// The payoff that ends a strike: StrikePayoff months of the demanded salary for each driver.
+    /// The payoff that ends a strike: StrikePayoff for each driver; nothing when they are not on strike.
     /// </summary>
     public int EndStrikeCost(TravelType travelType)
     {
+        if (!GetDrivers(travelType).IsStrike)
+        {
+            return 0;
+        }
+
         DriversData data = GetDriversData(travelType);
-        return Mathf.Max(0, Mathf.CeilToInt(data.StrikePayoff * SalaryDemand(travelType) * DriverCount(travelType)));
+        return Mathf.Max(0, Mathf.CeilToInt(data.StrikePayoff * DriverCount(travelType)));
     }
 
     internal void EndStrike(TravelType travelType)

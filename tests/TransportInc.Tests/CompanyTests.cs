@@ -175,11 +175,13 @@ public class CompanyTests
         for (int i = 0; i < 60 && !Me.IsStrike(TravelType.Road); i++)
             Game.Run("seconds 10");
         Assert.True(Me.IsStrike(TravelType.Road));
-        Assert.Contains("uiEndStrikeCost: " + (3 * GameData.Data.BusDrivers.StrikePayoff).ToString("N0"), Game.Run("screen HUD/uiPanels"));
-        before = Me.Money;
+        int cost = Me.EndStrikeCost(TravelType.Road);
+        Assert.Equal(Me.Vehicles.Count * (int)GameData.Data.BusDrivers.StrikePayoff, cost);
+        Assert.Contains("uiEndStrikeCost: " + cost.ToString("N0"), Game.Run("screen HUD/uiPanels"));
+        before = Me.TotalStats.Drivers;
         Game.Run("call DriverGroup EndStrike");
         Assert.False(Me.IsStrike(TravelType.Road));
-        Assert.Equal(before - 3 * (long)GameData.Data.BusDrivers.StrikePayoff, Me.Money);
+        Assert.Equal(before + cost, Me.TotalStats.Drivers);
     }
 
     [Fact]

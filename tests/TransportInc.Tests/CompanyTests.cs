@@ -167,9 +167,9 @@ public class CompanyTests
         Assert.Contains("Road/uiTotalSalary: 7,500", Game.Run("screen HUD/uiPanels"));
         Game.Run("call DriverGroup SetDriversSalary 100");
         Assert.Equal(-1, Me.DriversMood(TravelType.Road));
-        long before = Me.Money;
+        long before = Me.TotalStats.Drivers;
         Game.Run("call DriverGroup EndStrike");
-        Assert.Equal(before, Me.Money);
+        Assert.Equal(before, Me.TotalStats.Drivers);
         Game.Run("call WorldView SetGameSpeed 4");
         Random.InitState(7);
         for (int i = 0; i < 60 && !Me.IsStrike(TravelType.Road); i++)

@@ -85,6 +85,8 @@ public class RunningTests
                     chance.SetValue(data, 1f);
                 }
             }
+        Connection route = W.CreateConnection(new[] { City("Berlin"), City("Hamburg") }, TravelType.Road, Me);
+        W.BuyVehicle(GameData.Data.Vehicles.Vehicles.First(v => v.Name == "CityBus"), route);
         try
         {
             RunDays(30);
@@ -100,9 +102,7 @@ public class RunningTests
             Assert.NotEmpty(Game.Run("find MapEventView"));
             Assert.NotEmpty(WorldView.Instance.GetComponentsInChildren<ItemStationEvent>(true));
 
-            Connection route = W.CreateConnection(new[] { City("Berlin"), City("Hamburg") }, TravelType.Road, Me);
-            for (int i = 0; i < 2; i++)
-                W.BuyVehicle(GameData.Data.Vehicles.Vehicles.First(v => v.Name == "CityBus"), route);
+            W.BuyVehicle(GameData.Data.Vehicles.Vehicles.First(v => v.Name == "CityBus"), route);
             W.SetDriversSalaries(0, Me, TravelType.Road);
             bool strikeStopsRoad = false;
             GameEvent.OnEventCreate += e => strikeStopsRoad |= e is Drivers.DriverStrike strike && strike.Player == Me && Me.IsStrike(TravelType.Road);

@@ -56,10 +56,9 @@ namespace UnityEngine
 
         static void Fill(object owner, GameObject ownerObject, string ownerName, int depth, HashSet<Type> chain)
         {
-            bool engineComponent = owner.GetType().Assembly == engine && owner is Component;
             foreach (FieldInfo f in Of(owner.GetType()))
             {
-                if (engineComponent && (!f.IsPublic || !typeof(Component).IsAssignableFrom(f.FieldType)))
+                if (owner is Component && f.DeclaringType.Assembly == engine && (!f.IsPublic || !typeof(Component).IsAssignableFrom(f.FieldType)))
                     continue;
                 object value = f.GetValue(owner);
                 if (value is Object o ? o : value != null)

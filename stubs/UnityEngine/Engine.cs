@@ -62,12 +62,8 @@ namespace UnityEngine
                 if (mb.isActiveAndEnabled && !mb.started)
                     CallStart(mb);
             foreach (MonoBehaviour mb in Behaviours())
-                if (mb.isActiveAndEnabled)
-                {
-                    if (!mb.started)
-                        CallStart(mb);
+                if (mb.isActiveAndEnabled && mb.started)
                     Call(mb, "Update");
-                }
             RunInvokes();
             RunCoroutines(false);
             foreach (MonoBehaviour mb in Behaviours())

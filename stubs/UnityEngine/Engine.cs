@@ -61,8 +61,8 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in Behaviours())
                 if (mb.isActiveAndEnabled && !mb.started)
                     CallStart(mb);
-            foreach (MonoBehaviour mb in Behaviours())
-                if (mb.isActiveAndEnabled && mb.started)
+            foreach (MonoBehaviour mb in Behaviours().Where(m => m.isActiveAndEnabled && m.started).ToArray())
+                if (mb.isActiveAndEnabled)
                     Call(mb, "Update");
             RunInvokes();
             RunCoroutines(false);

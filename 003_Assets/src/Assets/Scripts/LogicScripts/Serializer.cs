@@ -37,12 +37,21 @@ public class Serializer
         var stream = File.OpenRead(filename);
         var reader = new BinaryReader(stream);
 
-        if (reader.ReadString() != fileMagic)
+        int saveVersion;
+        try
+        {
+            if (reader.ReadString() != fileMagic)
+            {
+                stream.Close();
+                return false;
+            }
+            saveVersion = reader.ReadInt32();
+        }
+        catch (Exception)
         {
             stream.Close();
             return false;
         }
-        int saveVersion = reader.ReadInt32();
         stream.Close();
 
         if (saveVersion < minVersion || saveVersion > currentVersion)

@@ -35,5 +35,6 @@ public static partial class Scenes
         Child(item, "Name", typeof(Text));
         Child(item, "Date", typeof(Text));
         ((GameObject)Get(list, "uiMessageBox")).SetActive(false);
+        ((GameObject)Get(list, "uiLoading")).SetActive(false);
     }
 }

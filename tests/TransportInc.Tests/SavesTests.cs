@@ -58,6 +58,7 @@ public class SavesTests
         Vector3 camera = Camera.main.transform.position;
         string[] names = world.Players.Select(p => p.Name).ToArray();
         int vehicles = world.Vehicles.Count, connections = world.Connections.Count;
+        Assert.True(vehicles > 0 && connections > 0);
         SaveAs("berlin");
         File.WriteAllText(saves + "broken.sav", "not a save");
 

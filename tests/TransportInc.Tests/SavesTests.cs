@@ -92,11 +92,11 @@ public class SavesTests
         Assert.Equal(new[] { "first.sav", "firstsecond.sav" }, Directory.GetFiles(saves).Select(Path.GetFileName).OrderBy(n => n));
 
         Game.Run("key Escape");
-        long size = new FileInfo(saves + "first.sav").Length;
+        byte[] before = File.ReadAllBytes(saves + "first.sav");
         Assert.True(Pick("first"));
         Assert.Equal("first", Game.Run("get InputField@uiNewSaveName text").Trim());
         Game.Run("seconds 10", "call Button@uiSave Select", "call SaveLoadList Save", "key Escape");
-        Assert.NotEqual(size, new FileInfo(saves + "first.sav").Length);
+        Assert.NotEqual(before, File.ReadAllBytes(saves + "first.sav"));
 
         Assert.True(Pick("firstsecond"));
         Game.Run("call SaveLoadList DeleteSave", "call SaveLoadList DeleteSave");

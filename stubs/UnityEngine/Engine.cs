@@ -61,13 +61,9 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in Behaviours())
                 if (mb.isActiveAndEnabled && !mb.started)
                     CallStart(mb);
-            foreach (MonoBehaviour mb in Behaviours())
+            foreach (MonoBehaviour mb in Behaviours().Where(m => m.isActiveAndEnabled && m.started).ToArray())
                 if (mb.isActiveAndEnabled)
-                {
-                    if (!mb.started)
-                        CallStart(mb);
                     Call(mb, "Update");
-                }
             RunInvokes();
             RunCoroutines(false);
             foreach (MonoBehaviour mb in Behaviours())

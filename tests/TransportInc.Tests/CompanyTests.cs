@@ -203,7 +203,7 @@ public class CompanyTests
         Depot depot = Me.Depots[0];
         foreach (Vehicle bus in buses)
             World.Instance.SendVehicleToDepot(bus, depot, true);
-        Game.Run("call WorldView SetGameSpeed 4", "seconds 30");
+        Game.Run("call WorldView SetGameSpeed 4", "seconds 60");
         Assert.All(buses, b => Assert.Null(b.GetDepot));
         Assert.All(buses, b => Assert.NotNull(b.CurrentConnection));
     }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -9,9 +10,17 @@ using Xunit;
 /// Starts the program as the host does, in a fresh data folder, and drives it with the host's commands.
 static class Game
 {
-    public static string Start()
+    /// Starts as a new run of the program would: the menu's and achievements' statics as a new process holds them, in a fresh data folder unless one is given.
+    public static string Start(string data = null)
     {
-        Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "TransportIncTests", Guid.NewGuid().ToString("N"));
+        foreach (var (name, value) in new (string, object)[] { ("boot", true), ("setSteamLang", true), ("maxUnlockedMission", 0),
+            ("unlockedFreePlay", false), ("unlockedGlobalRace", false), ("careerDifficulty", GameSettings.Difficulty.Normal) })
+            typeof(MainMenu).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+        MainMenu.CompletedMissions.Clear();
+        KeyBindings.PausePlay = KeyBindings.DefaultPausePlay;
+        foreach (string name in new[] { "initialized", "requestSent" })
+            typeof(Achievements).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        Engine.PersistentDataPath = data ?? Path.Combine(Path.GetTempPath(), "TransportIncTests", Guid.NewGuid().ToString("N"));
         Engine.Reset();
         Host.Start();
         return Engine.PersistentDataPath;

@@ -10,18 +10,7 @@ using Xunit;
 public class MenuTests
 {
     /// Starts the program as a new process would: the menu's progress not yet read, in the given data folder or a fresh one.
-    static string Boot(string data = null)
-    {
-        foreach (var (name, value) in new (string, object)[] { ("boot", true), ("setSteamLang", true), ("maxUnlockedMission", 0),
-            ("unlockedFreePlay", false), ("unlockedGlobalRace", false), ("careerDifficulty", GameSettings.Difficulty.Normal) })
-            typeof(MainMenu).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
-        MainMenu.CompletedMissions.Clear();
-        KeyBindings.PausePlay = KeyBindings.DefaultPausePlay;
-        Engine.PersistentDataPath = data ?? Path.Combine(Path.GetTempPath(), "TransportIncTests", Guid.NewGuid().ToString("N"));
-        Engine.Reset();
-        Host.Start();
-        return Engine.PersistentDataPath;
-    }
+    static string Boot(string data = null) => Game.Start(data);
 
     static object Field(object target, string name) => target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
 

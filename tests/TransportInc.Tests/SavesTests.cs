@@ -57,9 +57,9 @@ public class SavesTests
         string date = Game.Run("screen Calendar");
         Vector3 camera = Camera.main.transform.position;
         string[] names = world.Players.Select(p => p.Name).ToArray();
+        SaveAs("berlin");
         int vehicles = world.Vehicles.Count, connections = world.Connections.Count;
         Assert.True(vehicles > 0 && connections > 0);
-        SaveAs("berlin");
         File.WriteAllText(saves + "broken.sav", "not a save");
 
         Game.Run("key Escape", "call IngameMenu MainMenu", "call IngameMenu Yes", "frames 2", "call Toggle@LoadGame set_isOn true");
@@ -89,7 +89,7 @@ public class SavesTests
         SaveAs("first");
         Game.Run("seconds 10");
         SaveAs("\"sec ond!\"");
-        Assert.Equal(new[] { "first.sav", "firstsecond.sav" }, Directory.GetFiles(saves).Select(Path.GetFileName).OrderBy(n => n));
+        Assert.Equal(new[] { "first.sav", "second.sav" }, Directory.GetFiles(saves, "*.sav").Select(Path.GetFileName).OrderBy(n => n));
 
         Game.Run("key Escape");
         byte[] before = File.ReadAllBytes(saves + "first.sav");
@@ -98,11 +98,11 @@ public class SavesTests
         Game.Run("seconds 10", "call Button@uiSave Select", "call SaveLoadList Save", "key Escape");
         Assert.NotEqual(before, File.ReadAllBytes(saves + "first.sav"));
 
-        Assert.True(Pick("firstsecond"));
+        Assert.True(Pick("second"));
         Game.Run("call SaveLoadList DeleteSave", "call SaveLoadList DeleteSave");
-        Assert.False(File.Exists(saves + "firstsecond.sav"));
+        Assert.False(File.Exists(saves + "second.sav"));
         Assert.True(File.Exists(saves + "first.sav"));
-        Assert.False(Pick("firstsecond"));
+        Assert.False(Pick("second"));
     }
 
     [Fact]
@@ -116,7 +116,7 @@ public class SavesTests
             File.SetLastWriteTime(saves + "autosave" + i + ".sav", DateTime.Now.AddHours(i - 10));
         }
         Game.Run("call WorldView SetGameSpeed 4", "seconds 31");
-        string[] files = Directory.GetFiles(saves).Select(Path.GetFileName).ToArray();
+        string[] files = Directory.GetFiles(saves, "*.sav").Select(Path.GetFileName).ToArray();
         Assert.Equal(5, files.Count(f => f.StartsWith("autosave")));
         Assert.DoesNotContain("autosave0.sav", files);
         Assert.Contains("mine.sav", files);

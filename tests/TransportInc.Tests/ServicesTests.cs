@@ -1,3 +1,4 @@
+using System.Reflection;
 using System;
 using System.IO;
 using System.Linq;
@@ -50,6 +51,8 @@ public class ServicesTests
     [Fact]
     public void SteamAchievementIsSetOnceItsConditionIsMetInPlay()
     {
+        // A Steam account that has not earned it yet (achievements outlive a program's run, as on Steam).
+        ((System.Collections.Generic.Dictionary<string, bool>)typeof(SteamUserStats).GetField("achievements", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Remove("a_tycoon");
         StartFreeGame();
         Assert.True(SteamUserStats.GetAchievement("a_tycoon", out bool achieved));
         Assert.False(achieved);

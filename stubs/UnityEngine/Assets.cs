@@ -126,7 +126,7 @@ namespace UnityEngine
                 }
                 else if (type.Assembly != engine)
                 {
-                    Component shared = roots.SelectMany(o => o.components).FirstOrDefault(c => c.GetType() == type);
+                    Component shared = roots.Where(o => o.name == type.Name).SelectMany(o => o.components).FirstOrDefault(c => c.GetType() == type);
                     if (shared != null)
                         return shared;
                 }

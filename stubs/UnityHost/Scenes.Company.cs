@@ -20,10 +20,5 @@ public static partial class Scenes
         }
         Engine.AddFilled<Loans>(((Drawer)Get(hud, "uiLoans")).gameObject);
         Engine.AddFilled<Companies>(((Drawer)Get(hud, "uiCompanies")).gameObject);
-        if (Object.FindObjectOfType<BottomPanel>() == null)
-        {
-            GameObject bottom = Child(hud, "BottomPanel", typeof(Drawer));
-            Engine.AddFilled<BottomPanel>(bottom);
-        }
     }
 }

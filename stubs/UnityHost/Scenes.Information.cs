@@ -12,13 +12,6 @@ public static partial class Scenes
         return go.GetComponent<T>() ?? Engine.AddFilled<T>(go);
     }
 
-    /// Takes an object the code only copies out of the scene, as a prefab is: kept under an inactive holder.
-    static void AsPrefab(GameObject prefabs, object owner, string field)
-    {
-        object value = Get(owner, field);
-        (value is GameObject g ? g : ((Component)value).gameObject).transform.SetParent(prefabs.transform, false);
-    }
-
     static void GraphNumbers(object owner)
     {
         foreach (string graph in new[] { "transportedGraph", "vehicleGraph", "networthGraph", "incomeGraph", "expensesGraph", "netIncomeGraph" })
@@ -31,15 +24,13 @@ public static partial class Scenes
         if (scene != "Game")
             return;
         HUD hud = Object.FindObjectOfType<HUD>();
-        var prefabs = new GameObject("InformationPrefabs");
-        prefabs.SetActive(false);
 
         Statistics statistics = Holds<Statistics>(Get(hud, "uiStatistics"));
         GraphNumbers(statistics);
-        AsPrefab(prefabs, statistics, "uiItemStatPlayer");
+        AsPrefab(statistics, "uiItemStatPlayer");
         var final = (FinalScreen)Get(Object.FindObjectOfType<WorldView>(), "finalScreen");
         GraphNumbers(final);
-        AsPrefab(prefabs, final, "uiItemStatPlayer");
+        AsPrefab(final, "uiItemStatPlayer");
 
         Goals goals = Holds<Goals>(Get(hud, "uiGoals"));
         var goalItems = new[]
@@ -65,11 +56,10 @@ public static partial class Scenes
 
         Holds<TransactionLog>(Get(hud, "uiTransactionLog"));
         Holds<Vehicles>(Get(hud, "uiVehicles"));
-        Holds<Connections>(Get(hud, "uiConnections"));
         Holds<DepotPanel>(Get(hud, "uiDepot"));
         Holds<Competition>(Get(hud, "uiCompetitionPanel"));
         foreach (string drawer in new[] { "uiStatistics", "uiGoals", "uiTransactionLog", "uiVehicles", "uiConnections", "uiDepot" })
-            AsPrefab(prefabs, hud, drawer);
+            AsPrefab(hud, drawer);
 
         Holds<Window>(Get(Object.FindObjectOfType<Advisor>(), "uiWindowPrototype"));
         foreach (string window in new[] { "stationWindowPrototype", "depotWindowPrototype", "hubWindowPrototype", "competitionDepotWindowPrototype",
@@ -79,15 +69,5 @@ public static partial class Scenes
         foreach (string size in new[] { "uiPoor", "uiRich", "uiCargo" })
             if (((GameObject[])Get(demand, size)).Length == 0)
                 Set(demand, size, new[] { 1, 2, 3 }.Select(i => Child(demand, size.Substring(2) + i)).ToArray());
-
-        if (Object.FindObjectOfType<BottomPanel>() == null)
-        {
-            var panel = new GameObject("BottomPanel");
-            Engine.AddFilled<Drawer>(panel);
-            AsPrefab(prefabs, Get(Engine.AddFilled<BottomPanel>(panel), "uiConnection"), "uiItemVehicle");
-        }
-        WorldView world = Object.FindObjectOfType<WorldView>();
-        foreach (string connection in new[] { "roadConnectionPrototype", "railConnectionPrototype", "airConnectionPrototype" })
-            Holds<WayRenderer>(Get(world, connection));
     }
 }

@@ -13,10 +13,5 @@ public static partial class Scenes
         var speeds = Child(hud, "uiSpeed", typeof(ToggleGroup)).GetComponent<ToggleGroup>();
         foreach (string toggle in new[] { "uiPause", "uiPlayHalfx", "uiPlay1x", "uiPlay2x", "uiPlay4x" })
             Set(Get(hud, toggle), "m_Group", speeds);
-        // The final screen's player row is a prefab, not a live row of the scene.
-        FinalScreen final = Engine.RootObjects().Select(o => o.GetComponent<FinalScreen>()).First(c => c != null);
-        GameObject prefabs = Child(final, "Prefabs");
-        prefabs.SetActive(false);
-        ((Component)Get(final, "uiItemStatPlayer")).transform.SetParent(prefabs.transform, false);
     }
 }

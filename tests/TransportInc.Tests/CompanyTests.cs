@@ -6,20 +6,13 @@ public class CompanyTests
 {
     static Player Me => WorldView.Instance.Player;
 
-    static void StartGermany()
-    {
-        Game.Start();
-        Game.Run("call MainMenu SetFreeModeForce", "call MainMenu SelectRegion europe", "call MainMenu SetStartRegion Germany", "call MainMenu StartGame", "frames 5");
-    }
-
-    static Station City(string name) => World.Instance.Stations.First(s => s.Name == name);
 
     /// The player's own buses on a Berlin - Hamburg road route, bought as the shop and depot would.
     static Vehicle[] Buses(int count)
     {
         World.Instance.CheatAddMoney(Me, 1000000);
-        Depot depot = World.Instance.BuyDepot(TravelType.Road, City("Berlin"), Me);
-        Connection connection = World.Instance.CreateConnection(new[] { City("Berlin"), City("Hamburg") }, TravelType.Road, Me);
+        Depot depot = World.Instance.BuyDepot(TravelType.Road, Game.City("Berlin"), Me);
+        Connection connection = World.Instance.CreateConnection(new[] { Game.City("Berlin"), Game.City("Hamburg") }, TravelType.Road, Me);
         VehicleType bus = GameData.Data.Vehicles.Vehicles.First(v => v.TravelType == TravelType.Road && !v.Cargo);
         var buses = Enumerable.Range(0, count).Select(i => World.Instance.BuyVehicle(bus, connection)).ToArray();
         Assert.NotNull(depot);
@@ -30,7 +23,7 @@ public class CompanyTests
     [Fact]
     public void RenameCompanyFromItsMessageBox()
     {
-        StartGermany();
+        Game.StartFreePlay();
         Game.Run("call HUD ShowRenameCompanyMessageBox", "call InputField@uiName set_text \"Trans Alpina\"", "call RenameCompanyMessageBox Rename");
         Assert.Equal("Trans Alpina", Me.Name);
         Game.Run("call HUD ShowRenameCompanyMessageBox", "call InputField@uiName set_text Other", "call RenameCompanyMessageBox Close");
@@ -41,7 +34,7 @@ public class CompanyTests
     [Fact]
     public void LoanTakenWithinTheMaximumPaidMonthlyAndPaidBack()
     {
-        StartGermany();
+        Game.StartFreePlay();
         Game.Run("call IconToggle@uiLoansToggle set_isOn true", "frames 2", "call Scroll@uiLoanAmountScroll set_CurrentValue 20000",
             "call Scroll@uiNumberOfPaymentsScroll set_CurrentValue 12", "call Loans AskForLoan");
         Assert.Equal(120000, Me.Money);
@@ -63,7 +56,7 @@ public class CompanyTests
     [Fact]
     public void LoansAreRefusedInTheTutorialAndWhereTheMissionForbidsThem()
     {
-        StartGermany();
+        Game.StartFreePlay();
         GameSettings settings = World.Instance.GameSettings;
         settings.mode = GameSettings.Mode.Career;
         settings.missionIndex = 0;
@@ -79,14 +72,14 @@ public class CompanyTests
     [Fact]
     public void DemandSurveyShowsTheDetailedDemandOfAStation()
     {
-        StartGermany();
+        Game.StartFreePlay();
         Game.Run("call WorldView Zoom -5", "call WorldView Zoom -5", "call WorldView Zoom -5", "call WorldView Zoom -5",
             "call WorldView OnStationClick StationView@Berlin Left", "frames 2");
-        int price = World.Instance.DemandDetailPrice(City("Berlin"), City("Hamburg"), Demand.DemandPoor(City("Berlin"), City("Hamburg")), Demand.DemandPoor(City("Hamburg"), City("Berlin")), 0);
+        int price = World.Instance.DemandDetailPrice(Game.City("Berlin"), Game.City("Hamburg"), Demand.DemandPoor(Game.City("Berlin"), Game.City("Hamburg")), Demand.DemandPoor(Game.City("Hamburg"), Game.City("Berlin")), 0);
         Game.Run("call StationView@Hamburg BuyDemandDetailPoor");
         Assert.Equal(100000 - price, Me.Money);
-        Assert.True(Me.HasDetailedDemnand(City("Berlin"), City("Hamburg"), 0));
-        Assert.False(Me.HasDetailedDemnand(City("Berlin"), City("Hamburg"), 2));
+        Assert.True(Me.HasDetailedDemnand(Game.City("Berlin"), Game.City("Hamburg"), 0));
+        Assert.False(Me.HasDetailedDemnand(Game.City("Berlin"), Game.City("Hamburg"), 2));
         var hamburg = WorldView.Instance.StationViews.First(s => s.Station.Name == "Hamburg");
         Assert.True(((DemandView)typeof(StationView).GetField("demandPoor", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hamburg)).Detailed);
     }
@@ -100,7 +93,7 @@ public class CompanyTests
     [Fact]
     public void BuyingAnOpponentCompanyHandsItsAssetsOverAfterTheDelay()
     {
-        StartGermany();
+        Game.StartFreePlay();
         Game.Run("call WorldView SetGameSpeed 4", "seconds 20");
         World.Instance.CheatAddMoney(Me, 900000);
         Game.Run("call IconToggle@uiCompaniesToggle set_isOn true", "frames 2");
@@ -129,7 +122,7 @@ public class CompanyTests
     [Fact]
     public void DirtyActionsAgainstAnOpponentVehicleCostTheirPriceAndReportTheirOutcome()
     {
-        StartGermany();
+        Game.StartFreePlay();
         Game.Run("call WorldView SetGameSpeed 4", "seconds 20", "call WorldView SelectCompetition CompetitionView", "call BottomPanel OpenWindow", "frames 2");
         Vehicle target = Object.FindObjectOfType<CompetitionVehicleWindow>().Vehicle;
         Assert.NotSame(Me, target.Player);
@@ -145,7 +138,7 @@ public class CompanyTests
     [Fact]
     public void DirtyActionsAreRefusedWithoutTheMoney()
     {
-        StartGermany();
+        Game.StartFreePlay();
         Game.Run("call WorldView SetGameSpeed 4", "seconds 20");
         Depot depot = World.Instance.Players.Where(p => p != Me).SelectMany(p => p.Depots).First();
         World.Instance.CheatAddMoney(Me, -Me.Money + 10);
@@ -160,7 +153,7 @@ public class CompanyTests
     [Fact]
     public void DriversSalaryMoodStrikeAndItsEnd()
     {
-        StartGermany();
+        Game.StartFreePlay();
         Buses(3);
         Game.Run("call IconToggle@uiDriversToggle set_isOn true", "frames 2", "call DriverGroup SetDriversSalary 2500");
         Assert.Equal(1, Me.DriversMood(TravelType.Road));
@@ -187,7 +180,7 @@ public class CompanyTests
     [Fact]
     public void ManagerOfficeTakesVehiclesAndSendsThemBackFromRepair()
     {
-        StartGermany();
+        Game.StartFreePlay();
         Vehicle[] buses = Buses(2);
         Game.Run("call IconToggle@uiManagersToggle set_isOn true", "frames 2", "call ManagersPanel#0 AssignAll");
         Assert.Null(Me.GetManager(TravelType.Road));
@@ -211,12 +204,12 @@ public class CompanyTests
     [Fact]
     public void SubsidiaryBoughtForAStationCountrySetUpUpgradedGivenVehiclesAndSold()
     {
-        StartGermany();
+        Game.StartFreePlay();
         Vehicle[] buses = Buses(2);
         Game.Run("call WorldView Zoom -5", "call WorldView Zoom -5", "call WorldView Zoom -5", "call WorldView Zoom -5", "call WorldView SelectStation StationView@Berlin", "frames 2",
             "call StationBottomPanel BuildRoadSubsidiary", "call BuySubsidiaryMessageBox Buy", "call StationBottomPanel BuildRoadSubsidiary", "call BuySubsidiaryMessageBox Buy");
         Subsidiary subsidiary = Assert.Single(Me.Subsidiaries);
-        Assert.Equal(City("Berlin").Country, Assert.Single(subsidiary.Countries));
+        Assert.Equal(Game.City("Berlin").Country, Assert.Single(subsidiary.Countries));
         Game.Run("call StationBottomPanel OpenRoadSubsidiary", "frames 2", "call SubsidiaryWindow SetMonthlyResources 5000", "call SubsidiaryWindow SetResearchLimit 3000", "call SubsidiaryWindow Upgrade");
         Assert.Equal(5000, subsidiary.DemandBudget);
         Assert.Equal(3000, subsidiary.MaxDemandPrice);

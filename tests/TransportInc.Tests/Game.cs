@@ -26,5 +26,15 @@ static class Game
         return Engine.PersistentDataPath;
     }
 
+    /// Starts a free-play game on europe.map in the region, as the README's session does; returns the data folder.
+    public static string StartFreePlay(string region = "Germany")
+    {
+        string data = Start();
+        Run("call MainMenu SetFreeModeForce", "call MainMenu SelectRegion europe", "call MainMenu SetStartRegion " + region, "call MainMenu StartGame", "frames 5");
+        return data;
+    }
+
+    public static Station City(string name) => World.Instance.Stations.First(s => s.Name == name);
+
     public static string Run(params string[] commands) => string.Concat(commands.Select(Host.Run));
 }

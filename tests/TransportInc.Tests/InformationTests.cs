@@ -6,18 +6,11 @@ using Xunit;
 
 public class InformationTests
 {
-    static void StartFreePlay()
-    {
-        Game.Start();
-        Game.Run("call MainMenu SetFreeModeForce", "call MainMenu SelectRegion europe", "call MainMenu SetStartRegion Germany", "call MainMenu StartGame", "frames 5");
-    }
-
-    static Station City(string name) => World.Instance.Stations.First(s => s.Name == name);
 
     static Connection Route(string from, string to)
     {
-        WorldView.Instance.NewConnection(TravelType.Road, City(from));
-        WorldView.Instance.OnStationClick(WorldView.Instance.StationViews[City(to).GlobalStationIndex], PointerEventData.InputButton.Left);
+        WorldView.Instance.NewConnection(TravelType.Road, Game.City(from));
+        WorldView.Instance.OnStationClick(WorldView.Instance.StationViews[Game.City(to).GlobalStationIndex], PointerEventData.InputButton.Left);
         Game.Run("call WorldView CancelEditConnection");
         return World.Instance.Connections.Last(c => c.Player == WorldView.Instance.Player);
     }
@@ -29,7 +22,7 @@ public class InformationTests
     [Fact]
     public void AdvisorRaisesAdviceOpensItsWindowAndDismissesIt()
     {
-        StartFreePlay();
+        Game.StartFreePlay();
         Assert.DoesNotContain("New route", Game.Run("screen Advisor"));
         Assert.Contains("New route", Game.Run("seconds 61", "screen Advisor"));
 
@@ -46,8 +39,8 @@ public class InformationTests
     [Fact]
     public void StatisticsShowLastMonthByKindAndTheFinalScreenDrawsTheSameHistories()
     {
-        StartFreePlay();
-        HUD.Instance.ShowBuyDepotMessageBox(TravelType.Road, City("Berlin"));
+        Game.StartFreePlay();
+        HUD.Instance.ShowBuyDepotMessageBox(TravelType.Road, Game.City("Berlin"));
         Game.Run("call BuyDepotMessageBox Buy", "call WorldView SetGameSpeed 4", "seconds 43", "call IconToggle@uiStatisticsToggle set_isOn true", "frames 2");
         string shown = Game.Run("screen HUD/uiPanels/uiStatistics");
         Assert.Contains("uiDepotPurchasesLastMonth: 10,000", shown);
@@ -67,7 +60,7 @@ public class InformationTests
     [Fact]
     public void GoalsShowEachConditionsValueTargetAndBestOpponent()
     {
-        StartFreePlay();
+        Game.StartFreePlay();
         string goals = Game.Run("call IconToggle@uiGoalsToggle set_isOn true", "frames 2", "screen HUD/uiPanels/uiGoals");
         Assert.Contains("ItemGoalFreePlayGetRich(Clone)/uiGoalTarget: Net worth: 1,000,000,000", goals);
         Assert.Contains("ItemGoalFreePlayGetRich(Clone)/uiPlayerValue: 100,000", goals);
@@ -84,12 +77,12 @@ public class InformationTests
     [Fact]
     public void TransactionLogListsEachTransactionUnderItsWeekAndKeepsEightWeeks()
     {
-        StartFreePlay();
-        HUD.Instance.ShowBuyDepotMessageBox(TravelType.Road, City("Berlin"));
+        Game.StartFreePlay();
+        HUD.Instance.ShowBuyDepotMessageBox(TravelType.Road, Game.City("Berlin"));
         Game.Run("call BuyDepotMessageBox Buy");
-        HUD.Instance.ShowBuyDepotMessageBox(TravelType.Road, City("Hamburg"));
+        HUD.Instance.ShowBuyDepotMessageBox(TravelType.Road, Game.City("Hamburg"));
         Game.Run("call BuyDepotMessageBox Buy");
-        HUD.Instance.ShowBuyDepotMessageBox(TravelType.Road, City("Paris"));
+        HUD.Instance.ShowBuyDepotMessageBox(TravelType.Road, Game.City("Paris"));
         Game.Run("call BuyDepotMessageBox Buy");
         Drawer drawer = HUD.Instance.GetComponentsInChildren<TransactionLog>(true).Single().GetComponent<Drawer>();
         drawer.Change(true);
@@ -104,16 +97,16 @@ public class InformationTests
     [Fact]
     public void WindowsAndListsShowWhatThePlayerAndOpponentsOwn()
     {
-        StartFreePlay();
+        Game.StartFreePlay();
         Connection route = Route("Berlin", "Hamburg");
-        HUD.Instance.ShowBuyDepotMessageBox(TravelType.Road, City("Berlin"));
+        HUD.Instance.ShowBuyDepotMessageBox(TravelType.Road, Game.City("Berlin"));
         Game.Run("call BuyDepotMessageBox Buy");
         WorldView.Instance.BuyVehicle(Bus, route);
         WorldView.Instance.BuyVehicle(Bus, route);
         Game.Run("call WorldView SetGameSpeed 4", "seconds 20");
         Assert.Contains("MoneyPanel/uiMoney: " + WorldView.Instance.Player.Money.ToString("N0"), Game.Run("screen MoneyPanel"));
 
-        WorldView.Instance.SelectStation(WorldView.Instance.StationViews[City("Berlin").GlobalStationIndex]);
+        WorldView.Instance.SelectStation(WorldView.Instance.StationViews[Game.City("Berlin").GlobalStationIndex]);
         Game.Run("call BottomPanel OpenWindow", "frames 2");
         Assert.NotEmpty(Game.Run("find StationWindow"));
         WorldView.Instance.SelectConnection(route);

@@ -8,23 +8,16 @@ using Xunit;
 public class NetworkTests
 {
     static Player Player => WorldView.Instance.Player;
-    static Station Station(string name) => World.Instance.Stations.First(s => s.Name == name);
     static StationView View(string name) => WorldView.Instance.StationViews.First(s => s.Station.Name == name);
     static VehicleType Type(string name) => GameData.Data.Vehicles.Vehicles.First(v => v.Name == name);
     static void Click(string city) => WorldView.Instance.OnStationClick(View(city), PointerEventData.InputButton.Left);
     static void SetMoney(long money) => typeof(Player).GetField("money", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Player, money);
     static string Error => Game.Run("screen HUD/uiErrorText");
 
-    static void StartInFrance()
-    {
-        Game.Start();
-        Game.Run("call MainMenu SetFreeModeForce", "call MainMenu SelectRegion europe", "call MainMenu SetStartRegion France", "call MainMenu StartGame", "frames 5");
-    }
-
     /// France start with a road depot in Paris and the road route Paris - Lyon, made through the station's bottom panel.
     static Connection StartWithDepotAndRoute()
     {
-        StartInFrance();
+        Game.StartFreePlay("France");
         WorldView.Instance.SelectStation(View("Paris"));
         Game.Run("call StationBottomPanel BuyRoadDepot", "call BuyDepotMessageBox Buy", "call StationBottomPanel CreateRoadConnection");
         Click("Lyon");
@@ -44,22 +37,22 @@ public class NetworkTests
     [Fact]
     public void J17_CountryLicenceIsBoughtFromTheCountryPanel()
     {
-        StartInFrance();
+        Game.StartFreePlay("France");
         string panel = Game.Run("call WorldView SelectCountry CountryView@Germany", "screen BottomPanel/uiCountry");
         Assert.Contains("uiLicencePrice: 25,000", panel);
         Game.Run("call CountryBottomPanel BuyLicense", "call BuyCountryLicenseMessageBox Buy", "frames 1");
-        Assert.True(Player.IsCountryUnlocked(Station("Berlin").Country));
+        Assert.True(Player.IsCountryUnlocked(Game.City("Berlin").Country));
         Assert.Contains("uiMoney: 75,000", Game.Run("screen MoneyPanel"));
     }
 
     [Fact]
     public void CountryLicenceIsRefusedWhenMoneyIsShort()
     {
-        StartInFrance();
-        long shortOf = Station("Zurich").Country.LicenseCost - 1;
+        Game.StartFreePlay("France");
+        long shortOf = Game.City("Zurich").Country.LicenseCost - 1;
         SetMoney(shortOf);
         Game.Run("call WorldView SelectCountry CountryView@Switzerland", "call CountryBottomPanel BuyLicense", "call BuyCountryLicenseMessageBox Buy");
-        Assert.False(Player.IsCountryUnlocked(Station("Zurich").Country));
+        Assert.False(Player.IsCountryUnlocked(Game.City("Zurich").Country));
         Assert.Equal(shortOf, Player.Money);
         Assert.Contains("Not enough money", Error);
     }
@@ -67,7 +60,7 @@ public class NetworkTests
     [Fact]
     public void J18_TrainLicenceIsBoughtAndThePlaneLicenceRefusedWithoutMoney()
     {
-        StartInFrance();
+        Game.StartFreePlay("France");
         Game.Run("call IconToggle@uiShopToggle set_isOn true", "frames 2", "call Shop UnlockPlanes");
         Assert.False(Player.UnlockedAir);
         Assert.Contains("Not enough money", Error);
@@ -85,7 +78,7 @@ public class NetworkTests
     public void J19_VehiclesAreBoughtIntoADepotAndOntoARoute()
     {
         Connection route = StartWithDepotAndRoute();
-        Depot depot = Station("Paris").RoadDepot;
+        Depot depot = Game.City("Paris").RoadDepot;
         HUD.Instance.ShowDepotWindow(depot).Drop(new DropArea.DropEventData(Type("CityBus"), true));
         BuyFromShopOntoRoute("Truck");
         Assert.Single(depot.Vehicles);
@@ -98,7 +91,7 @@ public class NetworkTests
     public void VehiclePurchaseChecksDepotCapacityAndMoney()
     {
         StartWithDepotAndRoute();
-        DepotWindow window = HUD.Instance.ShowDepotWindow(Station("Paris").RoadDepot);
+        DepotWindow window = HUD.Instance.ShowDepotWindow(Game.City("Paris").RoadDepot);
         foreach (string type in new[] { "CityBus", "CityBus", "Truck" })
             window.Drop(new DropArea.DropEventData(Type(type), true));
         Assert.Equal(2, Player.Vehicles.Count);
@@ -134,16 +127,16 @@ public class NetworkTests
     public void J21_ADepotIsUpgradedAndSoldOnlyWhenEmpty()
     {
         StartWithDepotAndRoute();
-        Depot depot = Station("Paris").RoadDepot;
+        Depot depot = Game.City("Paris").RoadDepot;
         HUD.Instance.ShowDepotWindow(depot).Drop(new DropArea.DropEventData(Type("CityBus"), true));
         Game.Run("frames 1", "call DepotWindow UpgradeCapacity", "call DepotWindow UpgradeMaintenance", "frames 1");
         Assert.Equal(4, depot.Capacity);
         Assert.Contains("uiCapacity: 1/4", Game.Run("screen HUD/windowParent/depotWindowPrototype(Clone)"));
         Assert.Equal(90000 - 25000 - 10000, Player.Money);
         Game.Run("call DepotWindow SellDepot", "call SellDepotMessageBox Sell");
-        Assert.Same(depot, Station("Paris").RoadDepot);
+        Assert.Same(depot, Game.City("Paris").RoadDepot);
         Game.Run("call ItemDepot#0 Sell", "call SellVehicleMessageBox Sell", "call DepotWindow SellDepot", "call SellDepotMessageBox Sell", "frames 1");
-        Assert.Null(Station("Paris").RoadDepot);
+        Assert.Null(Game.City("Paris").RoadDepot);
         Assert.Empty(Player.Depots);
     }
 
@@ -167,7 +160,7 @@ public class NetworkTests
         Game.Run("call IconToggle@uiShopToggle set_isOn true", "frames 2", "call Shop UnlockTrains", "call Shop UnlockPlanes");
         Station airport = World.Instance.Stations.First(s => s.HasAirport && s.Name != "Dublin");
         World.Instance.BuyCountryLicense(airport.Country, Player);
-        World.Instance.BuyCountryLicense(Station("Dublin").Country, Player);
+        World.Instance.BuyCountryLicense(Game.City("Dublin").Country, Player);
         WorldView.Instance.SelectStation(View("Paris"));
         Game.Run("call StationBottomPanel CreateRailConnection", "key LeftShift");
         Click("Marseille");
@@ -183,7 +176,7 @@ public class NetworkTests
     [Fact]
     public void RoutesAreRefusedIntoALockedCountryOrWhereNothingLinksTheCities()
     {
-        StartInFrance();
+        Game.StartFreePlay("France");
         WorldView.Instance.SelectStation(View("Lyon"));
         Game.Run("call StationBottomPanel CreateRoadConnection");
         Click("Munich");
@@ -193,16 +186,16 @@ public class NetworkTests
         Click("Dublin");
         Game.Run("call WorldView CancelEditConnection", "frames 1");
         Assert.DoesNotContain(World.Instance.Connections, c => c.Player == Player);
-        Assert.Null(World.Instance.CreateConnection(new[] { Station("Lyon"), Station("Dublin") }, TravelType.Rail, Player));
+        Assert.Null(World.Instance.CreateConnection(new[] { Game.City("Lyon"), Game.City("Dublin") }, TravelType.Rail, Player));
     }
 
     [Fact]
     public void J23_AHubIsBoughtLinkedUpgradedAndSold()
     {
-        StartInFrance();
+        Game.StartFreePlay("France");
         WorldView.Instance.SelectStation(View("Lyon"));
         Game.Run("call StationBottomPanel BuildHub", "call BuyHubMessageBox Buy", "frames 1");
-        Hub hub = Station("Lyon").Hub;
+        Hub hub = Game.City("Lyon").Hub;
         Assert.NotNull(hub);
         HUD.Instance.ShowHubWindow(hub);
         Game.Run("frames 1", "call HubWindow UpgradeCapacity", "call ItemHub Add");
@@ -215,7 +208,7 @@ public class NetworkTests
         Game.Run("call ItemHub#0 Remove", "frames 1");
         Assert.Empty(hub.Items);
         Game.Run("call HubWindow SellHub", "call SellHubMessageBox Sell", "frames 1");
-        Assert.Null(Station("Lyon").Hub);
+        Assert.Null(Game.City("Lyon").Hub);
         Assert.Empty(Player.Hubs);
     }
 }

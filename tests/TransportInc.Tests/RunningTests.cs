@@ -11,7 +11,6 @@ public class RunningTests
     static World W => World.Instance;
     static Player Me => WorldView.Instance.Player;
     static float FuelPriceFactor => (float)typeof(Vehicle).GetField("FuelPriceFactor", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-    static Station City(string name) => W.Stations.First(s => s.Name == name);
 
     static void FreeGame(params string[] before)
     {
@@ -50,8 +49,8 @@ public class RunningTests
 
         var income = new Dictionary<Player.TransactionType, long>();
         Me.OnTransaction += (amount, type) => income[type] = income.GetValueOrDefault(type) + amount;
-        Depot depot = W.BuyDepot(TravelType.Road, City("Berlin"), Me);
-        Connection route = W.CreateConnection(new[] { City("Berlin"), City("Hamburg") }, TravelType.Road, Me);
+        Depot depot = W.BuyDepot(TravelType.Road, Game.City("Berlin"), Me);
+        Connection route = W.CreateConnection(new[] { Game.City("Berlin"), Game.City("Hamburg") }, TravelType.Road, Me);
         VehicleType bus = GameData.Data.Vehicles.Vehicles.First(v => v.Name == "CityBus");
         WorldView.Instance.BuyVehicle(bus, depot);
         WorldView.Instance.BuyVehicle(bus, depot);
@@ -85,7 +84,7 @@ public class RunningTests
                     chance.SetValue(data, 1f);
                 }
             }
-        Connection route = W.CreateConnection(new[] { City("Berlin"), City("Hamburg") }, TravelType.Road, Me);
+        Connection route = W.CreateConnection(new[] { Game.City("Berlin"), Game.City("Hamburg") }, TravelType.Road, Me);
         W.BuyVehicle(GameData.Data.Vehicles.Vehicles.First(v => v.Name == "CityBus"), route);
         try
         {
@@ -221,8 +220,8 @@ public class RunningTests
         var timeLimit = Make<TimeLimitVictoryCondition>(c => c.months = 1);
         Assert.Equal(win, Check(timeLimit));
 
-        Depot depot = W.BuyDepot(TravelType.Road, City("Berlin"), Me);
-        Assert.Null(W.BuyDepot(TravelType.Road, City("Dublin"), Me));
+        Depot depot = W.BuyDepot(TravelType.Road, Game.City("Berlin"), Me);
+        Assert.Null(W.BuyDepot(TravelType.Road, Game.City("Dublin"), Me));
         W.BuyVehicle(GameData.Data.Vehicles.Vehicles.First(v => v.Name == "CityBus"), Me, depot);
         Assert.Equal(win, Check(Make<BuyDepotVictoryCondition>(c => c.count = 1)));
         Assert.Equal(win, Check(Make<VehicleCountVictoryCondition>(c => { c.count = 1; c.busses = true; })));

@@ -8,12 +8,7 @@ using Xunit;
 
 public class SavesTests
 {
-    static string StartGame(string region)
-    {
-        string data = Game.Start();
-        Game.Run("call MainMenu SetFreeModeForce", "call MainMenu SelectRegion europe", "call MainMenu SetStartRegion " + region, "call MainMenu StartGame", "frames 5");
-        return data + "/saves/";
-    }
+    static string StartGame(string region) => Game.StartFreePlay(region) + "/saves/";
 
     /// Saves under the name typed into the in-game menu's save list, as its Save button does.
     static string SaveAs(string name) => Game.Run("key Escape", "type uiNewSaveName " + name, "call Button@uiSave Select", "call SaveLoadList Save");

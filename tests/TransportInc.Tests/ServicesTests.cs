@@ -13,12 +13,6 @@ using Xunit;
 
 public class ServicesTests
 {
-    static void StartFreeGame()
-    {
-        Game.Start();
-        Game.Run("call MainMenu SetFreeModeForce", "call MainMenu SelectRegion europe", "call MainMenu SetStartRegion Germany", "call MainMenu StartGame", "frames 5");
-    }
-
     /// Runs frames until the condition holds (at most the given seconds of game time) and returns each clip Adaptos started meanwhile.
     static string Until(Func<bool> done, float seconds)
     {
@@ -53,7 +47,7 @@ public class ServicesTests
     {
         // A Steam account that has not earned it yet (achievements outlive a program's run, as on Steam).
         ((System.Collections.Generic.Dictionary<string, bool>)typeof(SteamUserStats).GetField("achievements", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Remove("a_tycoon");
-        StartFreeGame();
+        Game.StartFreePlay();
         Assert.True(SteamUserStats.GetAchievement("a_tycoon", out bool achieved));
         Assert.False(achieved);
         Game.Run(Enumerable.Repeat("call HUD CheatMoney", 9).ToArray());
@@ -72,7 +66,7 @@ public class ServicesTests
         Application.logMessageReceived += write;
         try
         {
-            StartFreeGame();
+            Game.StartFreePlay();
             Game.Run("call HUD ShowIngameMenu Normal", "call IngameMenu MainMenu", "call IngameMenu Yes", "frames 2");
         }
         finally
@@ -90,7 +84,7 @@ public class ServicesTests
     {
         string maildir = Environment.GetEnvironmentVariable("TRANSPORTINC_MAILDIR");
         Assert.False(string.IsNullOrEmpty(maildir), "TRANSPORTINC_MAILDIR names the Maildir the mail server for mailer.example delivers to (.ci/run sets it up)");
-        StartFreeGame();
+        Game.StartFreePlay();
         Game.Run("call HUD ShowIngameMenu Normal");
         ((Button)Host.Find("Button@Feedback")).onClick.Invoke();
         string subject = "Bus stuck " + Guid.NewGuid().ToString("N");

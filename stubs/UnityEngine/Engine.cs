@@ -12,7 +12,6 @@ namespace UnityEngine
     {
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly List<(MonoBehaviour target, string method, float time, float repeat)> invokes = new List<(MonoBehaviour, string, float, float)>();
         static readonly List<(Object obj, float time)> pendingDestroys = new List<(Object, float)>();
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
         static int suppress;
@@ -64,7 +63,6 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in Behaviours().Where(m => m.isActiveAndEnabled && m.started).ToArray())
                 if (mb.isActiveAndEnabled)
                     Call(mb, "Update");
-            RunInvokes();
             RunCoroutines(false);
             foreach (MonoBehaviour mb in Behaviours())
                 if (mb.isActiveAndEnabled)
@@ -213,7 +211,6 @@ namespace UnityEngine
                 if (mb.awoken)
                     Call(mb, "OnDestroy");
                 coroutines.RemoveAll(r => r.owner == mb);
-                invokes.RemoveAll(i => i.target == mb);
             }
             c.destroyed = true;
         }
@@ -249,7 +246,6 @@ namespace UnityEngine
             var copy = new GameObject(source.name, false);
             copy.tag = source.tag;
             copy.isBlank = source.isBlank;
-            copy.layer = source.layer;
             copy.SetActive(source.activeSelf);
             map[source] = copy;
             map[source.transform] = copy.transform;
@@ -344,26 +340,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void Invoke(MonoBehaviour target, string method, float time, float repeat) => invokes.Add((target, method, Time.time + time, repeat));
-
-        internal static void CancelInvoke(MonoBehaviour target, string method) => invokes.RemoveAll(i => i.target == target && (method == null || i.method == method));
-
-        internal static bool IsInvoking(MonoBehaviour target, string method) => invokes.Any(i => i.target == target && i.method == method);
-
-        static void RunInvokes()
-        {
-            foreach (var i in invokes.ToArray())
-            {
-                if (i.time > Time.time || !invokes.Contains(i))
-                    continue;
-                invokes.Remove(i);
-                if (i.repeat >= 0f)
-                    invokes.Add((i.target, i.method, i.time + Math.Max(i.repeat, 1e-4f), i.repeat));
-                if (i.target.isActiveAndEnabled)
-                    Call(i.target, i.method);
-            }
-        }
-
         internal static AsyncOperation RequestScene(string name)
         {
             var op = new AsyncOperation();
@@ -404,7 +380,6 @@ namespace UnityEngine
             foreach (GameObject go in objects.Skip(first).Where(o => o.transform.parent == null).ToArray())
                 Activate(go);
             op.Complete();
-            SceneManager.Loaded();
         }
 
         /// Destroys every object and clears the loop, for a fresh start of the program in the same process.
@@ -414,7 +389,6 @@ namespace UnityEngine
                 DestroyNow(go);
             objects.Clear();
             coroutines.Clear();
-            invokes.Clear();
             pendingDestroys.Clear();
             pendingScene = null;
             QuitRequested = false;
@@ -472,12 +446,10 @@ namespace UnityEngine
         public bool isDone { get; private set; }
         public float progress => isDone ? 1f : 0.9f;
         public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed;
 
         internal void Complete()
         {
             isDone = true;
-            completed?.Invoke(this);
         }
     }
 
@@ -485,58 +457,36 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static float timeSinceLevelLoad => time;
-        public static float smoothDeltaTime => deltaTime;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; private set; }
 
         internal static void Advance(float frame)
         {
-            frameCount++;
-            unscaledDeltaTime = frame;
-            unscaledTime += frame;
             realtimeSinceStartup += frame;
-            deltaTime = frame * timeScale;
+            deltaTime = frame;
             time += deltaTime;
         }
 
         internal static void Reset()
         {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = 0f;
-            frameCount = 0;
-            timeScale = 1f;
+            time = deltaTime = 0f;
         }
     }
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>(), queued = new HashSet<KeyCode>();
-        static readonly bool[] mouseHeld = new bool[3], mouseDown = new bool[3], mouseUp = new bool[3];
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), queued = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition { get; set; }
         public static Vector2 mouseScrollDelta { get; set; }
-        public static bool anyKey => held.Count > 0;
-        public static bool anyKeyDown => down.Count > 0;
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-        public static bool GetMouseButton(int button) => mouseHeld[button];
-        public static bool GetMouseButtonDown(int button) => mouseDown[button];
-        public static bool GetMouseButtonUp(int button) => mouseUp[button];
 
         /// The host presses these keys together during the next frame; they are released the frame after.
         public static void Press(params KeyCode[] keys) => queued.UnionWith(keys);
 
         internal static void BeginFrame()
         {
-            up.Clear();
-            up.UnionWith(held);
-            up.ExceptWith(queued);
             held.Clear();
             down.Clear();
             held.UnionWith(queued);
@@ -548,7 +498,6 @@ namespace UnityEngine
         {
             held.Clear();
             down.Clear();
-            up.Clear();
             queued.Clear();
         }
     }

@@ -347,7 +347,7 @@ namespace UnityEngine
             get
             {
                 foreach (Camera c in FindObjectsOfType<Camera>())
-                    if (c.isActiveAndEnabled && c.CompareTag("MainCamera"))
+                    if (c.isActiveAndEnabled && c.tag == "MainCamera")
                         return c;
                 return null;
             }

@@ -54,8 +54,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) => Engine.Destroy(obj, 0f);
 
-        public static void Destroy(Object obj, float t) => Engine.Destroy(obj, t);
-
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 
         public static void DontDestroyOnLoad(Object target)
@@ -113,8 +111,6 @@ namespace UnityEngine
 
         public string tag { get; set; } = "Untagged";
 
-        public int layer { get; set; }
-
         public bool activeSelf => isActive;
 
         public bool active { get => activeInHierarchy; set => SetActive(value); }
@@ -122,8 +118,6 @@ namespace UnityEngine
         public bool activeInHierarchy => isActive && !destroyed && (transform.parent == null ? !isTemplate : transform.parent.gameObject.activeInHierarchy);
 
         public GameObject gameObject => this;
-
-        public bool CompareTag(string t) => tag == t;
 
         internal Component Add(Type type)
         {
@@ -190,17 +184,6 @@ namespace UnityEngine
                 Collect(child, result, includeInactive);
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                T c = t.gameObject.components.Where(x => !x.destroyed).OfType<T>().FirstOrDefault();
-                if (c != null)
-                    return c;
-            }
-            return default;
-        }
-
         public T[] GetComponentsInParent<T>()
         {
             var result = new List<T>();
@@ -219,7 +202,6 @@ namespace UnityEngine
                 Engine.HierarchyActiveChanged(this, !was);
         }
 
-        public static GameObject Find(string name) => Engine.LiveObjects().FirstOrDefault(o => o.activeInHierarchy && o.name == name);
     }
 
     public class Component : Object
@@ -232,8 +214,6 @@ namespace UnityEngine
 
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 
-        public bool CompareTag(string t) => gameObject.tag == t;
-
         public T GetComponent<T>() => gameObject.GetComponent<T>();
 
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
@@ -245,8 +225,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
-
-        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
 
         public T[] GetComponentsInParent<T>() => gameObject.GetComponentsInParent<T>();
     }
@@ -276,25 +254,10 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
 
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)Engine.Call(this, methodName));
-
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutines(this, c => c == routine);
 
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(this, c => c.Routine == routine);
 
-        public void StopAllCoroutines() => Engine.StopCoroutines(this, c => true);
-
-        public void Invoke(string methodName, float time) => Engine.Invoke(this, methodName, time, -1f);
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.Invoke(this, methodName, time, repeatRate);
-
-        public void CancelInvoke() => Engine.CancelInvoke(this, null);
-
-        public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
@@ -344,10 +307,6 @@ namespace UnityEngine
 
         public Quaternion rotation { get => localRotation; set => localRotation = value; }
 
-        public Vector3 eulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
-
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
-
         public Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
 
         public Vector3 TransformPoint(Vector3 p) => position + Vector3.Scale(lossyScale, p);
@@ -396,8 +355,6 @@ namespace UnityEngine
                 Engine.HierarchyActiveChanged(gameObject, !was);
         }
 
-        public int GetSiblingIndex() => parentTransform?.children.IndexOf(this) ?? 0;
-
         public void SetSiblingIndex(int index)
         {
             if (parentTransform == null)
@@ -429,12 +386,6 @@ namespace UnityEngine
                     return true;
             return false;
         }
-
-        public void DetachChildren()
-        {
-            foreach (Transform c in children.ToArray())
-                c.SetParent(null);
-        }
     }
 
     public class RectTransform : Transform
@@ -444,15 +395,11 @@ namespace UnityEngine
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta = new Vector2(100f, 100f);
 
-        public enum Axis { Horizontal, Vertical }
-
         public Vector2 anchoredPosition
         {
             get => localPosition;
             set => localPosition = new Vector3(value.x, value.y, localPosition.z);
         }
-
-        public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
 
         public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
 
@@ -468,14 +415,6 @@ namespace UnityEngine
             set { Vector2 d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); }
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            if (axis == Axis.Horizontal)
-                sizeDelta = new Vector2(size, sizeDelta.y);
-            else
-                sizeDelta = new Vector2(sizeDelta.x, size);
-        }
-
         public void GetWorldCorners(Vector3[] corners)
         {
             Rect r = rect;
@@ -484,7 +423,5 @@ namespace UnityEngine
             corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
             corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
         }
-
-        public void ForceUpdateRectTransforms() { }
     }
 }

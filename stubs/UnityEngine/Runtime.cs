@@ -31,8 +31,6 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene() => active;
 
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-
         public static void LoadScene(string sceneName) => Engine.RequestScene(sceneName);
 
         public static AsyncOperation LoadSceneAsync(string sceneName) => Engine.RequestScene(sceneName);
@@ -42,8 +40,6 @@ namespace UnityEngine.SceneManagement
             active = new Scene { handle = ++handles, name = name };
             return active;
         }
-
-        internal static void Loaded() => sceneLoaded?.Invoke(active, LoadSceneMode.Single);
     }
 }
 
@@ -61,20 +57,10 @@ namespace UnityEngine
         }
 
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message);
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message + "\n" + exception.StackTrace, exception.StackTrace);
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
     }
-
-    public enum RuntimePlatform { LinuxPlayer, WindowsPlayer, OSXPlayer }
-
-    public enum SystemLanguage { English }
 
     public static class Application
     {
@@ -86,18 +72,10 @@ namespace UnityEngine
 
         public static string persistentDataPath => Engine.PersistentDataPath;
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        public static string dataPath => AppContext.BaseDirectory;
         public static string version => "1.0";
         public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         public static void Quit() => Engine.QuitRequested = true;
-
-        public static void OpenURL(string url) => Debug.Log("Open URL " + url);
     }
 
     public static class PlayerPrefs
@@ -143,14 +121,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) => Set(key, value);
         public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value);
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-
-        public static void DeleteKey(string key)
-        {
-            Values.Remove(key);
-            Save();
-        }
-
         public static void Save()
         {
             Directory.CreateDirectory(Application.persistentDataPath);

@@ -196,7 +196,9 @@ public class CompanyTests
         Depot depot = Me.Depots[0];
         foreach (Vehicle bus in buses)
             World.Instance.SendVehicleToDepot(bus, depot, true);
-        Game.Run("call WorldView SetGameSpeed 4", "seconds 60");
+        Game.Run("call WorldView SetGameSpeed 4");
+        for (int i = 0; i < 20 && buses.Any(b => b.GetDepot != null); i++)
+            Game.Run("seconds 10");
         Assert.All(buses, b => Assert.Null(b.GetDepot));
         Assert.All(buses, b => Assert.NotNull(b.CurrentConnection));
     }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): the player loop (messages in Unity's order, coroutines, Invoke, Destroy, Instantiate, scene loading), Time, Input, with the host's handle on them (Engine).
+// Stand-in for the Unity engine (UnityEngine): the player loop (messages in Unity's order, coroutines, Destroy, Instantiate, scene loading), Time, Input, with the host's handle on them (Engine).
 using System;
 using System.Collections;
 using System.Collections.Generic;

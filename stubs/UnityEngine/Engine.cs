@@ -12,7 +12,7 @@ namespace UnityEngine
     {
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly List<(Object obj, float time)> pendingDestroys = new List<(Object, float)>();
+        static readonly List<Object> pendingDestroys = new List<Object>();
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
         static int suppress;
         static (string name, AsyncOperation operation)? pendingScene;
@@ -67,12 +67,11 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in Behaviours())
                 if (mb.isActiveAndEnabled)
                     Call(mb, "LateUpdate");
-            foreach (var d in pendingDestroys.ToArray())
-                if (d.time <= Time.time)
-                {
-                    pendingDestroys.Remove(d);
-                    DestroyNow(d.obj);
-                }
+            foreach (Object o in pendingDestroys.ToArray())
+            {
+                pendingDestroys.Remove(o);
+                DestroyNow(o);
+            }
             RunCoroutines(true);
             LoadPendingScene();
         }
@@ -170,12 +169,12 @@ namespace UnityEngine
                 Disable(mb);
         }
 
-        internal static void Destroy(Object obj, float t)
+        internal static void Destroy(Object obj)
         {
             if (obj is null || obj.destroyed)
                 return;
             if (obj is GameObject || obj is Component)
-                pendingDestroys.Add((obj, Time.time + t));
+                pendingDestroys.Add(obj);
             else
                 obj.destroyed = true;
         }
@@ -361,7 +360,7 @@ namespace UnityEngine
             Scene old = SceneManager.GetActiveScene();
             foreach (GameObject go in RootObjects().Where(o => o.scene == old).ToArray())
                 DestroyNow(go);
-            pendingDestroys.RemoveAll(d => d.obj.destroyed);
+            pendingDestroys.RemoveAll(o => o.destroyed);
             Scene scene = SceneManager.Open(name);
             int first = objects.Count;
             Building = scene;

@@ -52,7 +52,7 @@ namespace UnityEngine
             return copy;
         }
 
-        public static void Destroy(Object obj) => Engine.Destroy(obj, 0f);
+        public static void Destroy(Object obj) => Engine.Destroy(obj);
 
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 

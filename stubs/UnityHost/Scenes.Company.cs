@@ -20,5 +20,6 @@ public static partial class Scenes
         }
         Engine.AddFilled<Loans>(((Drawer)Get(hud, "uiLoans")).gameObject);
         Engine.AddFilled<Companies>(((Drawer)Get(hud, "uiCompanies")).gameObject);
+        Engine.AddFilled<Subsidiaries>(((Drawer)Get(hud, "uiSubsidiaries")).gameObject);
     }
 }

@@ -1,6 +1,4 @@
 // Stand-in for the Unity host's part: what the scenes hold for these jobs beyond blank objects.
-using System.Collections;
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -10,14 +8,6 @@ public static partial class Scenes
     static readonly string[] TutorialPages = new[] { "Welcome", "Tutorial10", "Tutorial11", "TutorialChangePrice", "TutorialCountryLicence", "TutorialDrivers1",
         "TutorialDrivers2", "TutorialFeedback", "TutorialManagers", "TutorialOverhaul", "TutorialOverhaulOpenDepot", "TutorialSelectVehicleForPriceChange" }
         .Concat(new[] { 2, 3, 4, 5, 6, 7, 8, 9, 12, 13, 14, 15, 16 }.SelectMany(n => Enumerable.Range(0, 4).Select(i => "Tutorial" + n + "_" + i))).ToArray();
-
-    /// The features a mission may allow, each shown as a reward (Resources/Rewards/<name>) in the first mission that allows it.
-    static readonly (string name, System.Func<MissionData, bool> allowed)[] Features = new (string, System.Func<MissionData, bool>)[]
-    {
-        ("Rich", m => m.allowedRich), ("Survey", m => m.allowedSurvey), ("Trains", m => m.allowedTrains), ("Cargo", m => m.allowedCargo),
-        ("Managers", m => m.allowedManagers), ("Countries", m => m.allowedCountries), ("Planes", m => m.allowedPlanes), ("Loans", m => m.allowedLoans),
-        ("Drivers", m => m.allowedDrivers), ("Hubs", m => m.allowedHubs), ("Subsidiaries", m => m.allowedSubsidiaries), ("BuyingCompanies", m => m.allowedBuyingCompanies),
-    };
 
     static void Menu(string scene)
     {
@@ -59,7 +49,6 @@ public static partial class Scenes
                 if (((GameObject)Get(station, highlight)).GetComponent<ErrorHighlight>() == null)
                     Engine.AddFilled<ErrorHighlight>((GameObject)Get(station, highlight));
 
-            TextDatabase.Load();
             WorldView world = Object.FindObjectOfType<WorldView>();
             MissionData[] missions = ((GameData)Get(world, "gameData")).Missions;
             for (int i = 0; i < missions.Length; i++)
@@ -67,16 +56,8 @@ public static partial class Scenes
             var epilog = (GameObject)Get(Get(world, "finalScreen"), "uiEpilog");
             epilog.SetActive(false);
             CutScene(Engine.AddFilled<Epilogue>(epilog));
-
-            GameSettings settings = WorldView.GameSettings;
-            if (settings != null && settings.mode == GameSettings.Mode.Career && WorldView.LoadFilename == null && settings.missionIndex < missions.Length)
-                hud.StartCoroutine(SetupUnlockScreen(missions, settings.missionIndex));
         }
     }
-
-    static List<RewardItemData> Rewards(MissionData[] missions, int index) => index == 0 ? new List<RewardItemData>()
-        : Features.Where(f => f.allowed(missions[index]) && !missions.Take(index).Any(f.allowed))
-            .Select(f => Resources.Load<RewardItemData>("Rewards/" + f.name)).Where(r => r != null).ToList();
 
     /// The mission's screen prototype: its mission or unlock screen (when the mission allows something new), under the chapter's cut-scene.
     static void MissionScreen(MissionData[] missions, int index)
@@ -85,15 +66,10 @@ public static partial class Scenes
         GameObject screen = mission.screenPrototype;
         if (screen.GetComponent<MissionScreen>() != null || screen.GetComponent<UnlockScreen>() != null)
             return;
-        if (Rewards(missions, index).Count > 0)
+        if (mission.rewards.Count > 0)
             Engine.AddFilled<UnlockScreen>(screen);
         else
-        {
-            MissionScreen missionScreen = Engine.AddFilled<MissionScreen>(screen);
-            ((Text)Get(missionScreen, "uiMissionConditionsText")).text = TextDatabase.Translate(mission.victoryCondition.targetText)
-                .Replace("{current}", "0").Replace("{target}", mission.victoryCondition.GetTarget());
-            ((Text)Get(missionScreen, "uiMissionInfoText")).text = TextDatabase.Translate(mission.MissionName);
-        }
+            ((Button)Get(Engine.AddFilled<MissionScreen>(screen), "uiNextButton")).gameObject.SetActive(false);
 
         GameObject cutScene = Child(screen, "CutScene");
         if (index == 0)
@@ -119,20 +95,5 @@ public static partial class Scenes
             if (sounds.transform.Find(name) == null)
                 Child(sounds, name, typeof(AudioSource));
         return chapter;
-    }
-
-    /// The unlock screen lists the rewards of its mission once the HUD has shown it.
-    static IEnumerator SetupUnlockScreen(MissionData[] missions, int index)
-    {
-        for (int frame = 0; frame < 3; frame++)
-        {
-            yield return null;
-            UnlockScreen unlock = Object.FindObjectOfType<UnlockScreen>();
-            if (unlock != null)
-            {
-                unlock.Setup(Rewards(missions, index), missions[index].MissionName, "chapter." + (index + 1), index == 2);
-                yield break;
-            }
-        }
     }
 }

@@ -212,7 +212,10 @@ public class CompanyTests
             "call StationBottomPanel BuildRoadSubsidiary", "call BuySubsidiaryMessageBox Buy", "call StationBottomPanel BuildRoadSubsidiary", "call BuySubsidiaryMessageBox Buy");
         Subsidiary subsidiary = Assert.Single(Me.Subsidiaries);
         Assert.Equal(Game.City("Berlin").Country, Assert.Single(subsidiary.Countries));
-        Game.Run("call StationBottomPanel OpenRoadSubsidiary", "frames 2", "call SubsidiaryWindow SetMonthlyResources 5000", "call SubsidiaryWindow SetResearchLimit 3000", "call SubsidiaryWindow Upgrade");
+        string row = Game.Run("call IconToggle@uiSubsidiariesToggle set_isOn true", "frames 2", "screen HUD/uiPanels/uiSubsidiaries");
+        Assert.Contains("uiUpkeep: 2,000", row);
+        Assert.Contains("uiRegions: 1", row);
+        Game.Run("call ItemSubsidiary OpenWindow", "frames 2", "call SubsidiaryWindow SetMonthlyResources 5000", "call SubsidiaryWindow SetResearchLimit 3000", "call SubsidiaryWindow Upgrade");
         Assert.Equal(5000, subsidiary.DemandBudget);
         Assert.Equal(3000, subsidiary.MaxDemandPrice);
         Assert.Equal(1, subsidiary.Upgrades);
@@ -225,5 +228,6 @@ public class CompanyTests
         Assert.Empty(Me.Subsidiaries);
         Assert.All(buses, b => Assert.Null(b.Subsidiary));
         Assert.Empty(Game.Run("find SubsidiaryWindow"));
+        Assert.Empty(Game.Run("frames 1", "find ItemSubsidiary"));
     }
 }

@@ -115,7 +115,7 @@ public class MenuTests
     {
         Boot();
         Game.Run("call MainMenu SetCareerMode true", "call MainMenu SetCareerNormal true", "frames 3");
-        Assert.Contains("uiMissionConditionsText: Transport poor: 0/2,000", Game.Run("screen HUD/uiMissionCanvas"));
+        Assert.Contains("uiMissionConditionsText: Transport 2,000 poor passengers.", Game.Run("screen HUD/uiMissionCanvas"));
         Game.Run("call Prolog NextButtonPressed");
         Assert.Contains("CutScene/uiSecondText: Time to turn them into a transport company.", Game.Run("screen HUD/uiMissionCanvas"));
         Assert.Contains("chapterOnePrototype(Clone)/uiFirstText: The company grows", Game.Run("call Prolog NextButtonPressed", "seconds 4", "screen HUD/uiMissionCanvas"));

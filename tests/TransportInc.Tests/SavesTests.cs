@@ -138,8 +138,9 @@ public class SavesTests
         Game.Run("key Escape", "call IngameMenu MainMenu", "call IngameMenu Yes", "frames 2");
         Assert.Contains("MainMenu", Game.Run("find MainMenu"));
 
-        Game.Run("call MainMenu StartGame", "frames 5", "key Escape", "call IngameMenu QuitGame", "call IngameMenu Yes");
+        Game.Run("call MainMenu SetFreeModeForce", "call MainMenu StartGame", "frames 5", "key Escape", "call IngameMenu QuitGame", "call IngameMenu Yes");
         Assert.True(Engine.QuitRequested);
+        Assert.Empty(Game.Exceptions);
     }
 
     static bool HUDMenuOpen() => UnityEngine.Object.FindObjectOfType<IngameMenu>() != null;

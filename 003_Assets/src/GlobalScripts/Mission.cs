@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 [CreateAssetMenu( fileName = "Mission", menuName = "Mission" )]
@@ -9,6 +10,7 @@ public class MissionData : ScriptableObject
 	public Sprite imageHighlight;
 	public Sprite imageSelected;
 	public string MissionName;
+	public string MissionConditions;
 	public string mapName;
 	public string startingRegion;
 	public bool allowedManagers = false;
@@ -29,4 +31,5 @@ public class MissionData : ScriptableObject
 	public bool showTags = true;
 	public GameSettings.Opponent[] Opponents;
 	public VictoryCondition victoryCondition;
+	public List<RewardItemData> rewards;
 }

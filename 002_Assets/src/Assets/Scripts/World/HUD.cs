@@ -338,7 +338,13 @@ public class HUD : MonoBehaviour
 
         if (World.Instance.CareerMode && World.Instance.Time <= 1f)
         {
-            Instantiate(World.Instance.Mission.screenPrototype, uiMissionCanvas.transform);
+            MissionData mission = World.Instance.Mission;
+            GameObject screen = Instantiate(mission.screenPrototype, uiMissionCanvas.transform);
+            MissionScreen missionScreen = screen.GetComponent<MissionScreen>();
+            if (missionScreen != null)
+                missionScreen.Setup(mission.MissionConditions, mission.MissionName);
+            else
+                screen.GetComponent<UnlockScreen>().Setup(mission.rewards, mission.MissionName, "chapter." + (World.Instance.MissionIndex + 1), uiTutorial.activeSelf);
         }
 
         WorldView.Instance.Player.OnVehicleAdded += (Vehicle vehicle) => { UpdateDriversButton(); };

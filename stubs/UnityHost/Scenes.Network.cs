@@ -22,13 +22,27 @@ public static partial class Scenes
             Engine.AddFilled<WayRenderer>(((Component)Get(world, connection)).gameObject);
         Nest(Get(world, "stationPrototype"), "uiPeopleCountPoor", "uiPeopleCountRich", "uiCargoCount");
         Nest(Get(world, "vehiclePrototype"), "uiCapacityPoorText", "uiCapacityRichText", "uiCapacityCargoText");
-        AsPrefab(Get(UnityEngine.Object.FindObjectOfType<BottomPanel>(), "uiConnection"), "uiItemVehicle");
+        BottomPanel bottom = UnityEngine.Object.FindObjectOfType<BottomPanel>();
+        AsPrefab(Get(bottom, "uiConnection"), "uiItemVehicle");
+        Wire(Get(bottom, "uiConnection"), "uiRemoveConnection", "DeleteConnection");
+        object station = Get(bottom, "uiStation");
+        foreach (string travelType in new[] { "Road", "Rail", "Air" })
+            Wire(station, "uiCreate" + travelType + "Connection", "New" + travelType + "Connection");
+        // A depot's build button also opens the depot once bought (its hint then reads "open").
+        foreach (string depot in new[] { "RoadDepot", "RailDepot", "Hangar" })
+        {
+            Wire(station, "ui" + depot + "Build", "Buy" + depot, "Open" + depot);
+            Wire(station, "ui" + depot, "Open" + depot);
+        }
         HUD hud = UnityEngine.Object.FindObjectOfType<HUD>();
         var popupItem = (GameObject)Get(Get(hud, "popupWindowPrototype"), "itemPopupPrototype");
         popupItem.AddComponent<UnityEngine.UI.Button>();
         Child(popupItem, "Text", typeof(UnityEngine.UI.Text));
         Child(popupItem, "Icon", typeof(UnityEngine.UI.Image));
-        Engine.AddFilled<Shop>(((Component)Get(hud, "uiShop")).gameObject);
+        Shop shop = Engine.AddFilled<Shop>(((Component)Get(hud, "uiShop")).gameObject);
+        // The train and plane items sit in the lists the shop hides while their licence is missing.
+        foreach (var (items, list) in new[] { ("trainList", "uiTrainList"), ("planeList", "uiPlaneList") })
+            ((Transform)Get(shop, items)).SetParent(((GameObject)Get(shop, list)).transform, false);
         Engine.AddFilled<Connections>(((Component)Get(hud, "uiConnections")).gameObject);
     }
 }

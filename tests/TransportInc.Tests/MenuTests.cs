@@ -35,6 +35,16 @@ public class MenuTests
         Assert.Equal(15, World.Instance.GameSettings.maxVehicleCount);
         Assert.True(WorldView.Instance.Player.IsCountryUnlocked(World.Instance.Countries.First(c => c.Name == "Germany")));
         Assert.Equal("2", PlayerPrefs.GetInt("free_play_opponent_count", 0).ToString());
+        Assert.Contains(((CompoundVictoryCondition)World.Instance.GameSettings.victoryCondition).conditions, c => c is LastManStandingVictoryCondition);
+    }
+
+    [Fact]
+    public void FreePlayWithoutOpponentsRunsWithoutTheLastManStandingGoal()
+    {
+        Boot();
+        Game.Run("call MainMenu SetFreeModeForce", "type uiOpponentCount 0", "call MainMenu StartGame", "seconds 5");
+        Assert.DoesNotContain(((CompoundVictoryCondition)World.Instance.GameSettings.victoryCondition).conditions, c => c is LastManStandingVictoryCondition);
+        Assert.False(WorldView.Instance.IsFinalScreen());
     }
 
     [Fact]
@@ -48,6 +58,18 @@ public class MenuTests
         Assert.Equal(10, ((CaptureCitiesVictoryCondition)World.Instance.GameSettings.victoryCondition).targetCount);
         Assert.Equal(3, World.Instance.Players.Length);
         Assert.False(WorldView.Instance.IsFinalScreen());
+    }
+
+    [Fact]
+    public void GlobalRaceCaptureCountOf125IsOfferedAndKept()
+    {
+        string data = Boot();
+        Game.Run("call MainMenu SetGlobalRaceModeForce", "call Dropdown@uiCaptureCityCountGlobalRace set_value 8", "call MainMenu StartGame", "frames 3");
+        Assert.Equal(125, ((CaptureCitiesVictoryCondition)World.Instance.GameSettings.victoryCondition).targetCount);
+        Boot(data);
+        Assert.Contains("<125>", Game.Run("screen MainMenu/uiCaptureCityCountGlobalRace"));
+        Game.Run("call MainMenu SetGlobalRaceModeForce", "call MainMenu StartGame", "frames 3");
+        Assert.Equal(125, ((CaptureCitiesVictoryCondition)World.Instance.GameSettings.victoryCondition).targetCount);
     }
 
     [Fact]

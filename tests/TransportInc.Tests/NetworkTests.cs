@@ -64,8 +64,10 @@ public class NetworkTests
         Game.Run("call IconToggle@uiShopToggle set_isOn true", "frames 2", "call Shop UnlockPlanes");
         Assert.False(Player.UnlockedAir);
         Assert.Contains("Not enough money", Error);
+        Assert.DoesNotContain("trainList", Game.Run("find ItemShop"));
         Game.Run("call Shop UnlockTrains", "frames 1");
         Assert.True(Player.UnlockedRails);
+        Assert.Contains("uiTrainList/trainList/", Game.Run("find ItemShop"));
         Assert.Equal(0, Player.Money);
         SetMoney(600000);
         Game.Run("call Shop UnlockPlanes", "frames 1");
@@ -171,6 +173,24 @@ public class NetworkTests
         WorldView.Instance.CancelEditConnection();
         Game.Run("frames 1");
         Assert.Equal(new[] { "Paris - Marseille", airport.Name + " - Dublin" }, WorldView.Instance.ConnectionViews.Select(v => v.name));
+    }
+
+    [Fact]
+    public void KeysBuyAndOpenTheDepotStartARouteAndDeleteItUnlessVehiclesRunOnIt()
+    {
+        Game.StartFreePlay("France");
+        WorldView.Instance.SelectStation(View("Paris"));
+        Game.Run("key R", "call BuyDepotMessageBox Buy", "key R", "key Q");
+        Assert.Contains("depotWindowPrototype", Game.Run("find DepotWindow"));
+        Click("Lyon");
+        Game.Run("frames 1", "key Delete", "frames 1");
+        Assert.DoesNotContain(World.Instance.Connections, c => c.Player == Player);
+        WorldView.Instance.SelectStation(View("Paris"));
+        Game.Run("key Q");
+        Click("Lyon");
+        BuyFromShopOntoRoute("CityBus");
+        Game.Run("seconds 5", "key Delete", "frames 1");
+        Assert.Single(World.Instance.Connections, c => c.Player == Player);
     }
 
     [Fact]

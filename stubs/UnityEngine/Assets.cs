@@ -173,8 +173,10 @@ namespace UnityEngine
                     for (int i = 0; i < a.Length; i++)
                         arr.SetValue(Map(a.GetValue(i), map), i);
                     return arr;
-                case UnityEventBase _:
-                    return Activator.CreateInstance(value.GetType());
+                case UnityEventBase e:
+                    var wired = (UnityEventBase)Activator.CreateInstance(value.GetType());
+                    wired.persistentCalls.AddRange(e.persistentCalls.Select(p => ((Object)Map(p.target, map), p.method)));
+                    return wired;
                 case IList list when value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(List<>):
                     var copy = (IList)Activator.CreateInstance(value.GetType());
                     foreach (object item in list)

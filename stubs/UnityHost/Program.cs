@@ -57,6 +57,10 @@ public static class Host
                     Click(Find(words[1]).gameObject, words.Length > 2 ? int.Parse(words[2]) : 1);
                     Engine.RunFrame();
                     return "";
+                case "drag":
+                    bool dropped = Drag(Find(words[1]), Find(words[2]));
+                    Engine.RunFrame();
+                    return dropped ? "" : "no active DropArea on " + words[2] + "\n";
                 case "get":
                     return Describe(Member(Find(words[1]), words[2])) + "\n";
                 case "type":
@@ -153,6 +157,33 @@ public static class Host
             h.OnPointerUp(data);
         foreach (IPointerClickHandler h in target.GetComponents<IPointerClickHandler>())
             h.OnPointerClick(data);
+    }
+
+    /// What a player's mouse does dragging the first component's DragItem onto the second: begin the drag, move over the second and drop it on the DropArea
+    /// over it (its own or its parent's) when that shows, else on the map at the second's position, then end the drag. False when the DropArea over a window or panel is hidden.
+    static bool Drag(Component source, Component target)
+    {
+        DragItem item = source.transform.Find("DragItem")?.GetComponent<DragItem>() ?? throw new ArgumentException(source.GetType().Name + " has no DragItem");
+        Transform area = null;
+        for (Transform t = target.transform; t != null && area == null; t = t.parent)
+            area = t.Find("DropArea");
+        bool onMap = target.GetComponentsInParent<WorldView>().Length > 0 || area == null;
+        var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, dragging = true };
+        item.OnBeginDrag(data);
+        data.position = onMap ? Camera.main.WorldToScreenPoint(target.transform.position) : target.transform.position;
+        item.OnDrag(data);
+        bool dropped = true;
+        if (area != null && area.gameObject.activeInHierarchy)
+        {
+            area.GetComponent<DropArea>().OnPointerEnter(data);
+            area.GetComponent<DropArea>().OnDrop(data);
+        }
+        else if (onMap)
+            UnityEngine.Object.FindObjectOfType<WorldView>().OnDrop(data);
+        else
+            dropped = false;
+        item.OnEndDrag(data);
+        return dropped;
     }
 
     static object Member(object target, string path)

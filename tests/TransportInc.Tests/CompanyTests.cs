@@ -216,8 +216,7 @@ public class CompanyTests
         Assert.Equal(5000, subsidiary.DemandBudget);
         Assert.Equal(3000, subsidiary.MaxDemandPrice);
         Assert.Equal(1, subsidiary.Upgrades);
-        foreach (Vehicle bus in buses)
-            World.Instance.SetVehicleSubsiduary(bus, subsidiary);
+        Game.Run("drag VehicleView#0 SubsidiaryWindow", "drag VehicleView#1 SubsidiaryWindow");
         Assert.Contains("uiVehicleCount: 2/15", Game.Run("screen HUD/windowParent"));
         Game.Run("call WorldView SetGameSpeed 4", "seconds 10");
         Assert.All(buses, b => Assert.Same(subsidiary, b.Subsidiary));

@@ -132,9 +132,14 @@ public class MenuTests
         Assert.Equal("Tutorial/uiContent/Tutorial3_1: Tutorial3_1\n", Game.Run("screen Tutorial/uiContent"));
         world.NewConnection(TravelType.Road, first.Station);
         Assert.Equal("Tutorial/uiContent/Tutorial4_1: Tutorial4_1\n", Game.Run("screen Tutorial/uiContent"));
-        world.OnStationClick(world.StationViews.First(s => s.Station == world.AllowedCityToSelect), PointerEventData.InputButton.Left);
+        Station second = world.AllowedCityToSelect;
+        world.OnStationClick(world.StationViews.First(s => s.Station == second), PointerEventData.InputButton.Left);
         Game.Run("frames 2");
         Assert.Equal("Tutorial/uiContent/Tutorial6_1: Tutorial6_1\n", Game.Run("screen Tutorial/uiContent"));
+        world.SetCameraPosition(second.Position);
+        Game.Run("call IconToggle@uiShopToggle set_isOn true", "frames 2", "drag ItemShop#0 StationView@" + second.Name);
+        Assert.Equal("Tutorial/uiContent/Tutorial9_1: Tutorial9_1\n", Game.Run("screen Tutorial/uiContent"));
+        Assert.Single(world.Player.Vehicles);
     }
 
     [Fact]

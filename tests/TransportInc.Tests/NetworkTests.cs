@@ -9,7 +9,6 @@ public class NetworkTests
 {
     static Player Player => WorldView.Instance.Player;
     static StationView View(string name) => WorldView.Instance.StationViews.First(s => s.Station.Name == name);
-    static VehicleType Type(string name) => GameData.Data.Vehicles.Vehicles.First(v => v.Name == name);
     static void Click(string city) => WorldView.Instance.OnStationClick(View(city), PointerEventData.InputButton.Left);
     static void SetMoney(long money) => typeof(Player).GetField("money", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Player, money);
     static string Error => Game.Run("screen HUD/uiErrorText");
@@ -23,6 +22,13 @@ public class NetworkTests
         Click("Lyon");
         Game.Run("frames 1");
         return World.Instance.Connections.Single(c => c.Player == Player);
+    }
+
+    /// Opens the shop and drags the item of the vehicle type onto the component, as a player does.
+    static void DragFromShop(string typeName, string onto)
+    {
+        Game.Run("call IconToggle@uiShopToggle set_isOn true", "frames 2");
+        Game.Run("drag ItemShop#" + Enumerable.Range(0, 20).First(i => Game.Run("get ItemShop#" + i + " VehicleType.Name").Trim() == typeName) + " " + onto);
     }
 
     /// Opens the shop, buys a vehicle of the type through ItemShop.Buy and picks the route from its popup.
@@ -79,7 +85,8 @@ public class NetworkTests
     {
         Connection route = StartWithDepotAndRoute();
         Depot depot = Game.City("Paris").RoadDepot;
-        HUD.Instance.ShowDepotWindow(depot).Drop(new DropArea.DropEventData(Type("CityBus"), true));
+        HUD.Instance.ShowDepotWindow(depot);
+        DragFromShop("CityBus", "DepotWindow");
         BuyFromShopOntoRoute("Truck");
         Assert.Single(depot.Vehicles);
         Assert.Single(route.Vehicles);
@@ -91,14 +98,34 @@ public class NetworkTests
     public void VehiclePurchaseChecksDepotCapacityAndMoney()
     {
         StartWithDepotAndRoute();
-        DepotWindow window = HUD.Instance.ShowDepotWindow(Game.City("Paris").RoadDepot);
+        HUD.Instance.ShowDepotWindow(Game.City("Paris").RoadDepot);
         foreach (string type in new[] { "CityBus", "CityBus", "Truck" })
-            window.Drop(new DropArea.DropEventData(Type(type), true));
+            DragFromShop(type, "DepotWindow");
         Assert.Equal(2, Player.Vehicles.Count);
         Assert.Contains("The depot is full", Error);
         BuyFromShopOntoRoute("Coach");
         Assert.Equal(2, Player.Vehicles.Count);
         Assert.Contains("Not enough money", Error);
+    }
+
+    [Fact]
+    public void VehiclesAreDraggedOntoARouteAnotherRouteAndADepot()
+    {
+        Connection first = StartWithDepotAndRoute();
+        HUD.Instance.ShowConnectionWindow(first);
+        DragFromShop("CityBus", "ConnectionWindow");
+        Vehicle bus = Assert.Single(first.Vehicles);
+        WorldView.Instance.SelectStation(View("Lyon"));
+        Game.Run("call StationBottomPanel CreateRoadConnection");
+        Click("Marseille");
+        HUD.Instance.ShowConnectionWindow(first);
+        Game.Run("frames 1", "drag ItemVehicleConnection ConnectionBottomPanel", "click Button@itemPopupPrototype(Clone)", "frames 1");
+        Assert.Empty(first.Vehicles);
+        Assert.Contains(bus, World.Instance.Connections.Last(c => c.Player == Player).Vehicles);
+        Depot depot = Game.City("Paris").RoadDepot;
+        HUD.Instance.ShowDepotWindow(depot);
+        Game.Run("frames 1", "drag ItemConnectionVehicleBP DepotWindow", "frames 1");
+        Assert.Contains(bus, depot.Vehicles);
     }
 
     [Fact]
@@ -128,7 +155,8 @@ public class NetworkTests
     {
         StartWithDepotAndRoute();
         Depot depot = Game.City("Paris").RoadDepot;
-        HUD.Instance.ShowDepotWindow(depot).Drop(new DropArea.DropEventData(Type("CityBus"), true));
+        HUD.Instance.ShowDepotWindow(depot);
+        DragFromShop("CityBus", "DepotWindow");
         Game.Run("frames 1", "call DepotWindow UpgradeCapacity", "call DepotWindow UpgradeMaintenance", "frames 1");
         Assert.Equal(4, depot.Capacity);
         Assert.Contains("uiCapacity: 1/4", Game.Run("screen HUD/windowParent/depotWindowPrototype(Clone)"));

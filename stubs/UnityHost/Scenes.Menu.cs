@@ -1,5 +1,6 @@
 // Stand-in for the Unity host's part: what the scenes hold for these jobs beyond blank objects.
 using System.Linq;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -67,9 +68,19 @@ public static partial class Scenes
         if (screen.GetComponent<MissionScreen>() != null || screen.GetComponent<UnlockScreen>() != null)
             return;
         if (mission.rewards.Count > 0)
-            Engine.AddFilled<UnlockScreen>(screen);
+        {
+            UnlockScreen unlock = Engine.AddFilled<UnlockScreen>(screen);
+            var reward = (RewardItem)Get(unlock, "rewardItemPrototype");
+            UnityEventTools.AddPersistentListener(reward.gameObject.AddComponent<Button>().onClick, reward.ItemSelected);
+            UnityEventTools.AddPersistentListener(Child(screen, "Continue", typeof(Button)).GetComponent<Button>().onClick, unlock.ContinueCarreer);
+        }
         else
-            ((Button)Get(Engine.AddFilled<MissionScreen>(screen), "uiNextButton")).gameObject.SetActive(false);
+        {
+            MissionScreen missionScreen = Engine.AddFilled<MissionScreen>(screen);
+            var next = (Button)Get(missionScreen, "uiNextButton");
+            next.gameObject.SetActive(false);
+            UnityEventTools.AddPersistentListener(next.onClick, missionScreen.LaunchGameFromMission);
+        }
 
         GameObject cutScene = Child(screen, "CutScene");
         if (index == 0)

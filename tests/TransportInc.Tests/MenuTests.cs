@@ -136,12 +136,12 @@ public class MenuTests
     public void FirstMissionPlaysItsCutScenesThenTheTutorialFollowsThePlayer()
     {
         Boot();
-        Game.Run("call MainMenu SetCareerMode true", "call MainMenu SetCareerNormal true", "frames 3");
+        Game.Run("call MainMenu SetCareerMode true", "call MainMenu SetCareerNormal true", "seconds 2");
         Assert.Contains("uiMissionConditionsText: Transport 2,000 poor passengers.", Game.Run("screen HUD/uiMissionCanvas"));
         Game.Run("call Prolog NextButtonPressed");
         Assert.Contains("CutScene/uiSecondText: Time to turn them into a transport company.", Game.Run("screen HUD/uiMissionCanvas"));
         Assert.Contains("chapterOnePrototype(Clone)/uiFirstText: The company grows", Game.Run("call Prolog NextButtonPressed", "seconds 4", "screen HUD/uiMissionCanvas"));
-        Game.Run("call ChapterTwoTxtTwoImg NextButtonPressed", "call ChapterTwoTxtTwoImg NextButtonPressed", "call MissionScreen LaunchGameFromMission");
+        Game.Run("call ChapterTwoTxtTwoImg NextButtonPressed", "call ChapterTwoTxtTwoImg NextButtonPressed", "click Button@uiNextButton");
         Assert.Equal(1f, WorldView.Instance.GameSpeed);
         Assert.DoesNotContain("screenPrototype", Game.Run("screen HUD/uiMissionCanvas"));
 
@@ -175,8 +175,8 @@ public class MenuTests
         Assert.Contains("uiChapterCountText: CHAPTER 3", screen);
         Assert.Contains("uiDescriptionText: Unlocked: trains", screen);
         Assert.Equal(2, Game.Run("find RewardItem").Split('\n', StringSplitOptions.RemoveEmptyEntries).Length);
-        Assert.Contains("uiDescriptionText: Unlocked: cargo", Game.Run("call RewardItem#1 ItemSelected", "screen HUD/uiMissionCanvas"));
-        Game.Run("call UnlockScreen ContinueCarreer");
+        Assert.Contains("uiDescriptionText: Unlocked: cargo", Game.Run("click RewardItem#1", "screen HUD/uiMissionCanvas"));
+        Game.Run("click Button@Continue");
         Assert.Equal(1f, WorldView.Instance.GameSpeed);
     }
 

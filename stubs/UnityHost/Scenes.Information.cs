@@ -65,6 +65,9 @@ public static partial class Scenes
         foreach (string window in new[] { "stationWindowPrototype", "depotWindowPrototype", "hubWindowPrototype", "competitionDepotWindowPrototype",
             "connectionWindowPrototype", "vehicleWindowPrototype", "competitionVehicleWindowPrototype" })
             Holds<Window>(Get(hud, window));
+        object vehicleWindow = Get(hud, "vehicleWindowPrototype");
+        Wire(vehicleWindow, "uiFeedbackTabToggle", "FeedbackTabOpened");
+        Wire(vehicleWindow, "uiUpgradesTabToggle", "UpgradesTabOpened");
         object demand = Get(Get(hud, "stationWindowPrototype"), "uiItemPrototype");
         foreach (string size in new[] { "uiPoor", "uiRich", "uiCargo" })
             if (((GameObject[])Get(demand, size)).Length == 0)

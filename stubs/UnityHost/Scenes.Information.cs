@@ -68,6 +68,7 @@ public static partial class Scenes
         object vehicleWindow = Get(hud, "vehicleWindowPrototype");
         Wire(vehicleWindow, "uiFeedbackTabToggle", "FeedbackTabOpened");
         Wire(vehicleWindow, "uiUpgradesTabToggle", "UpgradesTabOpened");
+        Wire(Get(hud, "connectionWindowPrototype"), "uiAddStation", "AddStationMode");
         object demand = Get(Get(hud, "stationWindowPrototype"), "uiItemPrototype");
         foreach (string size in new[] { "uiPoor", "uiRich", "uiCargo" })
             if (((GameObject[])Get(demand, size)).Length == 0)

@@ -75,13 +75,13 @@ public class CompanyTests
         Game.StartFreePlay();
         Game.Run("call WorldView Zoom -5", "call WorldView Zoom -5", "call WorldView Zoom -5", "call WorldView Zoom -5",
             "call WorldView OnStationClick StationView@Berlin Left", "frames 2");
-        int price = World.Instance.DemandDetailPrice(Game.City("Berlin"), Game.City("Hamburg"), Demand.DemandPoor(Game.City("Berlin"), Game.City("Hamburg")), Demand.DemandPoor(Game.City("Hamburg"), Game.City("Berlin")), 0);
-        Game.Run("call StationView@Hamburg BuyDemandDetailPoor");
+        int price = World.Instance.DemandDetailPrice(Game.City("Berlin"), Game.City("Potsdam"), Demand.DemandPoor(Game.City("Berlin"), Game.City("Potsdam")), Demand.DemandPoor(Game.City("Potsdam"), Game.City("Berlin")), 0);
+        Game.Run("call StationView@Potsdam BuyDemandDetailPoor");
         Assert.Equal(100000 - price, Me.Money);
-        Assert.True(Me.HasDetailedDemnand(Game.City("Berlin"), Game.City("Hamburg"), 0));
-        Assert.False(Me.HasDetailedDemnand(Game.City("Berlin"), Game.City("Hamburg"), 2));
-        var hamburg = WorldView.Instance.StationViews.First(s => s.Station.Name == "Hamburg");
-        Assert.True(((DemandView)typeof(StationView).GetField("demandPoor", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hamburg)).Detailed);
+        Assert.True(Me.HasDetailedDemnand(Game.City("Berlin"), Game.City("Potsdam"), 0));
+        Assert.False(Me.HasDetailedDemnand(Game.City("Berlin"), Game.City("Potsdam"), 2));
+        var potsdam = WorldView.Instance.StationViews.First(s => s.Station.Name == "Potsdam");
+        Assert.True(((DemandView)typeof(StationView).GetField("demandPoor", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(potsdam)).Detailed);
     }
 
     static void Offer(ItemCompany item, long amount)

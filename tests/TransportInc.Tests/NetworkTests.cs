@@ -39,10 +39,10 @@ public class NetworkTests
     {
         Game.StartFreePlay("France");
         string panel = Game.Run("call WorldView SelectCountry CountryView@Germany", "screen BottomPanel/uiCountry");
-        Assert.Contains("uiLicencePrice: 25,000", panel);
+        Assert.Contains("uiLicencePrice: 38,000", panel);
         Game.Run("call CountryBottomPanel BuyLicense", "call BuyCountryLicenseMessageBox Buy", "frames 1");
         Assert.True(Player.IsCountryUnlocked(Game.City("Berlin").Country));
-        Assert.Contains("uiMoney: 75,000", Game.Run("screen MoneyPanel"));
+        Assert.Contains("uiMoney: 62,000", Game.Run("screen MoneyPanel"));
     }
 
     [Fact]

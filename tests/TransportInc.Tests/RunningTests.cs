@@ -50,7 +50,7 @@ public class RunningTests
         var income = new Dictionary<Player.TransactionType, long>();
         Me.OnTransaction += (amount, type) => income[type] = income.GetValueOrDefault(type) + amount;
         Depot depot = W.BuyDepot(TravelType.Road, Game.City("Berlin"), Me);
-        Connection route = W.CreateConnection(new[] { Game.City("Berlin"), Game.City("Hamburg") }, TravelType.Road, Me);
+        Connection route = W.CreateConnection(new[] { Game.City("Berlin"), Game.City("Potsdam") }, TravelType.Road, Me);
         VehicleType bus = GameData.Data.Vehicles.Vehicles.First(v => v.Name == "CityBus");
         WorldView.Instance.BuyVehicle(bus, depot);
         WorldView.Instance.BuyVehicle(bus, depot);
@@ -130,8 +130,8 @@ public class RunningTests
         Player[] ais = W.Players.Where(p => p.IsAi).ToArray();
         Assert.Equal(6, ais.Length);
         Assert.All(ais, ai => Assert.Empty(ai.Vehicles));
-        RunDays(14);
-        Assert.Contains(ais, ai => ai.Depots.Count > 0);
+        RunDays(28);
+        Assert.All(ais, ai => Assert.NotEmpty(ai.Depots));
         Assert.Contains(ais, ai => ai.Loans.Count > 0);
         Assert.Contains(ais, ai => ai.UnlockedCountries.Count > 1);
         Assert.All(ais, ai => Assert.NotEmpty(ai.Vehicles));

@@ -84,11 +84,17 @@ public class RunningTests
                     chance.SetValue(data, 1f);
                 }
             }
+        int[] protection = events.VehicleCrash.Select(c => c.ProtectionPeriodDays).ToArray();
         Connection route = W.CreateConnection(new[] { Game.City("Berlin"), Game.City("Hamburg") }, TravelType.Road, Me);
         W.BuyVehicle(GameData.Data.Vehicles.Vehicles.First(v => v.Name == "CityBus"), route);
         try
         {
-            RunDays(30);
+            // The first bus is damaged on the first day; a second one, out of its protection period, crashes.
+            RunDays(1);
+            foreach (VehicleCrashEventData crash in events.VehicleCrash)
+                crash.ProtectionPeriodDays = 0;
+            W.BuyVehicle(GameData.Data.Vehicles.Vehicles.First(v => v.Name == "CityBus"), route);
+            RunDays(29);
             foreach (var (data, chance, value) in chances)
                 chance.SetValue(data, 0f);
             var kinds = started.Select(e => e.GetType().Name).Distinct().ToList();
@@ -120,6 +126,8 @@ public class RunningTests
         {
             foreach (var (data, chance, value) in chances)
                 chance.SetValue(data, value);
+            for (int i = 0; i < protection.Length; i++)
+                events.VehicleCrash[i].ProtectionPeriodDays = protection[i];
         }
     }
 

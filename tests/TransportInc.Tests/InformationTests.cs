@@ -98,7 +98,7 @@ public class InformationTests
     public void WindowsAndListsShowWhatThePlayerAndOpponentsOwn()
     {
         Game.StartFreePlay();
-        Connection route = Route("Berlin", "Hamburg");
+        Connection route = Route("Berlin", "Potsdam");
         HUD.Instance.ShowBuyDepotMessageBox(TravelType.Road, Game.City("Berlin"));
         Game.Run("call BuyDepotMessageBox Buy");
         WorldView.Instance.BuyVehicle(Bus, route);
@@ -112,7 +112,7 @@ public class InformationTests
         WorldView.Instance.SelectConnection(route);
         Game.Run("call BottomPanel OpenWindow", "frames 2");
         Assert.NotEmpty(Game.Run("find ConnectionWindow"));
-        Assert.Contains("Berlin - Hamburg", Game.Run("screen BottomPanel/uiConnection"));
+        Assert.Contains("Berlin - Potsdam", Game.Run("screen BottomPanel/uiConnection"));
 
         Game.Run("call IconToggle@uiVehiclesToggle set_isOn true", "call IconToggle@uiConnectionsToggle set_isOn true", "call IconToggle@uiDepotToggle set_isOn true", "frames 2");
         Assert.Equal(2, Object.FindObjectsOfType<VehiclesItemVehicle>().Length);

@@ -13,13 +13,13 @@ public class NetworkTests
     static void SetMoney(long money) => typeof(Player).GetField("money", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Player, money);
     static string Error => Game.Run("screen HUD/uiErrorText");
 
-    /// France start with a road depot in Paris and the road route Paris - Lyon, made through the station's bottom panel.
+    /// France start with a road depot in Paris and the road route Paris - Reims (Reims is Paris's nearest city, so the two always have demand), made through the station's bottom panel.
     static Connection StartWithDepotAndRoute()
     {
         Game.StartFreePlay("France");
         WorldView.Instance.SelectStation(View("Paris"));
         Game.Run("call StationBottomPanel BuyRoadDepot", "call BuyDepotMessageBox Buy", "call StationBottomPanel CreateRoadConnection");
-        Click("Lyon");
+        Click("Reims");
         Game.Run("frames 1");
         return World.Instance.Connections.Single(c => c.Player == Player);
     }
@@ -119,7 +119,7 @@ public class NetworkTests
         Vehicle bus = Assert.Single(first.Vehicles);
         WorldView.Instance.SelectStation(View("Lyon"));
         Game.Run("call StationBottomPanel CreateRoadConnection");
-        Click("Marseille");
+        Click("Grenoble");
         HUD.Instance.ShowConnectionWindow(first);
         Game.Run("frames 1", "drag ItemVehicleConnection ConnectionBottomPanel", "click Button@itemPopupPrototype(Clone)", "frames 1");
         Assert.Empty(first.Vehicles);
@@ -174,14 +174,14 @@ public class NetworkTests
     public void J22_ARouteIsCreatedEditedAndDeleted()
     {
         Connection route = StartWithDepotAndRoute();
-        Assert.Contains("Paris - Lyon", Game.Run("screen BottomPanel/uiConnection"));
+        Assert.Contains("Paris - Reims", Game.Run("screen BottomPanel/uiConnection"));
         HUD.Instance.ShowConnectionWindow(route);
         Game.Run("frames 1", "call ConnectionWindow AddStationMode true");
         Click("Marseille");
         Game.Run("call ConnectionWindow AddStationMode false", "frames 1", "call Toggle@itemStationPrototype(Clone) set_isOn true", "call ConnectionWindow MoveStationDown", "frames 1");
-        Assert.Equal(new[] { "Lyon", "Paris", "Marseille" }, route.Stations.Select(s => s.Name));
+        Assert.Equal(new[] { "Reims", "Paris", "Marseille" }, route.Stations.Select(s => s.Name));
         Game.Run("call ConnectionWindow RemoveStation", "frames 1");
-        Assert.Equal(new[] { "Lyon", "Marseille" }, route.Stations.Select(s => s.Name));
+        Assert.Equal(new[] { "Reims", "Marseille" }, route.Stations.Select(s => s.Name));
         Game.Run("call ConnectionWindow DeleteConnection", "frames 1");
         Assert.DoesNotContain(route, World.Instance.Connections);
         Assert.Empty(WorldView.Instance.ConnectionViews);
@@ -210,12 +210,12 @@ public class NetworkTests
         WorldView.Instance.SelectStation(View("Paris"));
         Game.Run("key R", "call BuyDepotMessageBox Buy", "key R", "key Q");
         Assert.Contains("depotWindowPrototype", Game.Run("find DepotWindow"));
-        Click("Lyon");
+        Click("Reims");
         Game.Run("frames 1", "key Delete", "frames 1");
         Assert.DoesNotContain(World.Instance.Connections, c => c.Player == Player);
         WorldView.Instance.SelectStation(View("Paris"));
         Game.Run("key Q");
-        Click("Lyon");
+        Click("Reims");
         BuyFromShopOntoRoute("CityBus");
         Game.Run("seconds 5", "key Delete", "frames 1");
         Assert.Single(World.Instance.Connections, c => c.Player == Player);

@@ -69,6 +69,7 @@ public static partial class Scenes
         Wire(vehicleWindow, "uiFeedbackTabToggle", "FeedbackTabOpened");
         Wire(vehicleWindow, "uiUpgradesTabToggle", "UpgradesTabOpened");
         Wire(Get(hud, "connectionWindowPrototype"), "uiAddStation", "AddStationMode");
+        Wire(Get(Get(hud, "depotWindowPrototype"), "uiItemDepotPrototype"), "uiReturnToConnection", "ReturnToConnection");
         object demand = Get(Get(hud, "stationWindowPrototype"), "uiItemPrototype");
         foreach (string size in new[] { "uiPoor", "uiRich", "uiCargo" })
             if (((GameObject[])Get(demand, size)).Length == 0)

@@ -36,7 +36,7 @@ public static partial class Scenes
         {
             HUD hud = Object.FindObjectOfType<HUD>();
             var tutorial = ((GameObject)Get(hud, "uiTutorial")).GetComponent<Tutorial>();
-            ((GameObject)Get(tutorial, "uiOk")).AddComponent<IconButton>();
+            UnityEventTools.AddPersistentListener(((GameObject)Get(tutorial, "uiOk")).AddComponent<IconButton>().onClick, tutorial.Ok);
             foreach (string page in TutorialPages)
             {
                 GameObject item = Child(Get(tutorial, "uiContent"), page, typeof(Text));
@@ -49,6 +49,9 @@ public static partial class Scenes
                 "uiInvalidDemandPass3ErrorHighlight", "uiDemandHighlightNumeric" })
                 if (((GameObject)Get(station, highlight)).GetComponent<ErrorHighlight>() == null)
                     Engine.AddFilled<ErrorHighlight>((GameObject)Get(station, highlight));
+            // The tutorial's arrows over a city and over a vehicle show only while the tutorial points there.
+            foreach (object view in new[] { station, Get(Object.FindObjectOfType<WorldView>(), "vehiclePrototype") })
+                ((GameObject)Get(view, "uiTutorialArrow")).SetActive(false);
 
             WorldView world = Object.FindObjectOfType<WorldView>();
             MissionData[] missions = ((GameData)Get(world, "gameData")).Missions;

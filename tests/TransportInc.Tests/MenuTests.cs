@@ -133,7 +133,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void FirstMissionPlaysItsCutScenesThenTheTutorialFollowsThePlayer()
+    public void FirstMissionPlaysItsCutScenesThenTheTutorialFollowsThePlayerToTheWin()
     {
         Boot();
         Game.Run("call MainMenu SetCareerMode true", "call MainMenu SetCareerNormal true", "seconds 2");
@@ -145,23 +145,64 @@ public class MenuTests
         Assert.Equal(1f, WorldView.Instance.GameSpeed);
         Assert.DoesNotContain("screenPrototype", Game.Run("screen HUD/uiMissionCanvas"));
 
-        Assert.Equal("Tutorial/uiContent/Welcome: Welcome\n", Game.Run("screen Tutorial/uiContent"));
-        Game.Run("call Tutorial Ok");
-        Assert.Equal("Tutorial/uiContent/Tutorial2_1: Tutorial2_1\n", Game.Run("screen Tutorial/uiContent"));
         WorldView world = WorldView.Instance;
-        StationView first = world.StationViews.First(s => s.Station == world.AllowedCityToSelect);
-        world.SelectStation(first);
-        Assert.Equal("Tutorial/uiContent/Tutorial3_1: Tutorial3_1\n", Game.Run("screen Tutorial/uiContent"));
-        world.NewConnection(TravelType.Road, first.Station);
-        Assert.Equal("Tutorial/uiContent/Tutorial4_1: Tutorial4_1\n", Game.Run("screen Tutorial/uiContent"));
-        Station second = world.AllowedCityToSelect;
-        world.OnStationClick(world.StationViews.First(s => s.Station == second), PointerEventData.InputButton.Left);
-        Game.Run("frames 2");
-        Assert.Equal("Tutorial/uiContent/Tutorial6_1: Tutorial6_1\n", Game.Run("screen Tutorial/uiContent"));
-        world.SetCameraPosition(second.Position);
-        Game.Run("call IconToggle@uiShopToggle set_isOn true", "frames 2", "drag ItemShop#0 StationView@" + second.Name);
-        Assert.Equal("Tutorial/uiContent/Tutorial9_1: Tutorial9_1\n", Game.Run("screen Tutorial/uiContent"));
-        Assert.Single(world.Player.Vehicles);
+        string Page(string page) => page == null ? "" : $"Tutorial/uiContent/{page}: {page}\n";
+        void Shows(string page, params string[] commands) => Assert.Equal(Page(page), Game.Run(commands.Append("screen Tutorial/uiContent").ToArray()));
+        void ClickCity(Station city)
+        {
+            world.SetCameraPosition(city.Position);
+            world.OnStationClick(world.StationViews.First(s => s.Station == city), PointerEventData.InputButton.Left);
+        }
+        // Where a drop leaves a choice (routes that meet there: the newest is last; how a bus leaves its route), the player takes the last.
+        void Drop(string dragged, string target)
+        {
+            Game.Run($"drag {dragged} {target}");
+            int item = Array.FindLastIndex(Game.Run("find Button").Split('\n'), path => path.EndsWith("itemPopupPrototype(Clone)"));
+            if (item >= 0)
+                Game.Run("click Button#" + item);
+        }
+        Shows("Welcome");
+        for (int n = 1; n <= 3; n++)
+        {
+            Shows($"Tutorial2_{n}", "click IconButton@uiOk");
+            ClickCity(world.AllowedCityToSelect);
+            Shows($"Tutorial3_{n}", "frames 1");
+            Shows(n < 3 ? $"Tutorial4_{n}" : null, "key Q");
+            Station second = world.AllowedCityToSelect;
+            ClickCity(second);
+            Shows(n < 3 ? $"Tutorial6_{n}" : null, "frames 1");
+            Shows(n < 3 ? $"Tutorial7_{n}" : null, "click IconToggle@uiShopToggle");
+            Drop("ItemShop#0", "StationView@" + second.Name);
+            Shows($"Tutorial9_{n}");
+            Assert.Equal(n, world.Player.Vehicles.Count);
+        }
+        // The buses run until each has worn a little, so that the one the tutorial picks needs a repair.
+        Game.Run("call WorldView SetGameSpeed 4");
+        for (int i = 0; i < 30 && world.Player.Vehicles.Any(v => v.CurrentHP == v.CurrentFullHP); i++)
+            Game.Run("seconds 1");
+        Shows("Tutorial10", "click IconButton@uiOk");
+        StationView depot = world.StationViews.First(s => ((GameObject)Field(s, "uiTutorialArrow")).activeSelf);
+        ClickCity(depot.Station);
+        Shows("Tutorial11", "frames 1");
+        Shows("Tutorial12_1", "key R", "call BuyDepotMessageBox Buy");
+        VehicleView bus = world.VehicleViews.First(v => ((GameObject)Field(v, "uiTutorialArrow")).activeSelf);
+        world.SetCameraPosition(bus.Vehicle.Position);
+        Game.Run("frames 1");
+        Drop("VehicleView#" + Enumerable.Range(0, 3).First(i => Host.Find("VehicleView#" + i) == bus), "StationBottomPanel");
+        Shows("Tutorial14_1");
+        for (int i = 0; i < 60 && Game.Run("screen Tutorial/uiContent") == Page("Tutorial14_1"); i++)
+            Game.Run("seconds 1");
+        Shows("Tutorial15_1");
+        Shows("Tutorial16_1", "key R", "frames 1");
+        Shows(null, "click IconButton@uiReturnToConnection");
+        Assert.True(Tutorial.Instance.IsFinished);
+
+        for (int i = 0; i < 60 && !world.IsFinalScreen(); i++)
+            Game.Run("seconds 5");
+        Assert.Contains("FinalScreen/uiText1: Victory", Game.Run("screen FinalScreen"));
+        Game.Run("call FinalScreen ContinueGame", "frames 3");
+        Assert.Equal(1, World.Instance.MissionIndex);
+        Assert.Empty(Game.Exceptions);
     }
 
     [Fact]

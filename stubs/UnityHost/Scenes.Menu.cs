@@ -80,9 +80,8 @@ public static partial class Scenes
         else
         {
             MissionScreen missionScreen = Engine.AddFilled<MissionScreen>(screen);
-            var next = (Button)Get(missionScreen, "uiNextButton");
-            next.gameObject.SetActive(false);
-            UnityEventTools.AddPersistentListener(next.onClick, missionScreen.LaunchGameFromMission);
+            ((Button)Get(missionScreen, "uiNextButton")).gameObject.SetActive(false);
+            Wire(missionScreen, "uiNextButton", "LaunchGameFromMission");
         }
 
         GameObject cutScene = Child(screen, "CutScene");

@@ -8,7 +8,7 @@ public static partial class Scenes
     /// A component the prefab holds, added once.
     static T Holds<T>(object owner) where T : Component
     {
-        GameObject go = owner is GameObject g ? g : ((Component)owner).gameObject;
+        GameObject go = GameObjectOf(owner);
         return go.GetComponent<T>() ?? Engine.AddFilled<T>(go);
     }
 

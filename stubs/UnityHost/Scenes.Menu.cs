@@ -49,9 +49,6 @@ public static partial class Scenes
                 "uiInvalidDemandPass3ErrorHighlight", "uiDemandHighlightNumeric" })
                 if (((GameObject)Get(station, highlight)).GetComponent<ErrorHighlight>() == null)
                     Engine.AddFilled<ErrorHighlight>((GameObject)Get(station, highlight));
-            // The tutorial's arrows over a city and over a vehicle show only while the tutorial points there.
-            foreach (object view in new[] { station, Get(Object.FindObjectOfType<WorldView>(), "vehiclePrototype") })
-                ((GameObject)Get(view, "uiTutorialArrow")).SetActive(false);
 
             WorldView world = Object.FindObjectOfType<WorldView>();
             MissionData[] missions = ((GameData)Get(world, "gameData")).Missions;

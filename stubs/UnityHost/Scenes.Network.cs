@@ -22,6 +22,14 @@ public static partial class Scenes
             Engine.AddFilled<WayRenderer>(((Component)Get(world, connection)).gameObject);
         Nest(Get(world, "stationPrototype"), "uiPeopleCountPoor", "uiPeopleCountRich", "uiCargoCount");
         Nest(Get(world, "vehiclePrototype"), "uiCapacityPoorText", "uiCapacityRichText", "uiCapacityCargoText");
+        // A city's opponent-route highlight, its depots' repaired-vehicle highlights, a vehicle's damage and crash hints and manager-slot highlight,
+        // the tutorial's marks, and the hover-only upgrade figures show only on their event.
+        Hide(Get(world, "stationPrototype"), "uiRouteHighlight", "uiRoadDepotHighlight", "uiRoadDepotHighlight2", "uiRailDepotHighlight", "uiRailDepotHighlight2",
+            "uiHangarHighlight", "uiTutorialArrow", "uiTutorialFrame", "uiTutorialDepotArrow", "uiTutorialDepotArrow2", "uiDemandHighlightNumeric",
+            "uiInvalidDemandErrorHighlight", "uiInvalidDemandPass1ErrorHighlight", "uiInvalidDemandPass2ErrorHighlight", "uiInvalidDemandPass3ErrorHighlight");
+        Hide(Get(world, "vehiclePrototype"), "uiDamagedHint", "uiCrashedHint", "uiHighlight2", "uiTutorialArrow", "uiTutorialFrame");
+        Hide(Get(world, "competitionPrototype"), "uiTutorialFrame");
+        Hide(world, "competitionConnectionRenderer");
         BottomPanel bottom = UnityEngine.Object.FindObjectOfType<BottomPanel>();
         AsPrefab(Get(bottom, "uiConnection"), "uiItemVehicle");
         Wire(Get(bottom, "uiConnection"), "uiRemoveConnection", "DeleteConnection");
@@ -35,6 +43,11 @@ public static partial class Scenes
             Wire(station, "ui" + depot, "Open" + depot);
         }
         HUD hud = UnityEngine.Object.FindObjectOfType<HUD>();
+        Hide(Get(hud, "subsidiaryWindowPrototype"), "uiCapacityUpgrade", "uiUpkeepUpgrade", "uiBottomBarMoneyIcon", "uiBottomBarMoney");
+        // A fare typed in a field reaches the price handlers: poor and cargo fares set price 2, rich fares price 1.
+        foreach (object fares in new[] { Get(bottom, "uiVehicle"), Get(hud, "vehicleWindowPrototype"), Get(Get(hud, "connectionWindowPrototype"), "itemVehiclePrototype") })
+            foreach (var (field, handler) in new[] { ("uiPricePoor", "SetPrice2"), ("uiPriceCargo", "SetPrice2"), ("uiPriceRich", "SetPrice1") })
+                Wire(fares, field, handler);
         var popupItem = (GameObject)Get(Get(hud, "popupWindowPrototype"), "itemPopupPrototype");
         popupItem.AddComponent<UnityEngine.UI.Button>();
         Child(popupItem, "Text", typeof(UnityEngine.UI.Text));

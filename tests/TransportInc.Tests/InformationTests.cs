@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -18,6 +19,8 @@ public class InformationTests
     static VehicleType Bus => GameData.Data.Vehicles.Vehicles.First(v => v.TravelType == TravelType.Road && !v.Cargo);
 
     static void Click(Component c) => c.GetComponent<Button>().onClick.Invoke();
+
+    static bool RouteHighlighted(StationView s) => ((Image)typeof(StationView).GetField("uiRouteHighlight", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s)).gameObject.activeSelf;
 
     [Fact]
     public void AdvisorRaisesAdviceOpensItsWindowAndDismissesIt()
@@ -98,6 +101,7 @@ public class InformationTests
     public void WindowsAndListsShowWhatThePlayerAndOpponentsOwn()
     {
         Game.StartFreePlay();
+        Assert.DoesNotContain(WorldView.Instance.StationViews, RouteHighlighted);
         Connection route = Route("Berlin", "Potsdam");
         HUD.Instance.ShowBuyDepotMessageBox(TravelType.Road, Game.City("Berlin"));
         Game.Run("call BuyDepotMessageBox Buy");
@@ -121,6 +125,11 @@ public class InformationTests
 
         CompetitionView opponent = Object.FindObjectsOfType<CompetitionView>().First();
         Assert.NotEqual(WorldView.Instance.Player, opponent.Vehicle.Player);
+        WorldView.Instance.Deselect();
+        opponent.OnPointerClick(new PointerEventData(null) { clickCount = 1 });
+        Assert.Equal(opponent.Vehicle.GetConnection.Stations.OrderBy(s => s.Name), WorldView.Instance.StationViews.Where(RouteHighlighted).Select(s => s.Station).OrderBy(s => s.Name));
+        WorldView.Instance.Deselect();
+        Assert.DoesNotContain(WorldView.Instance.StationViews, RouteHighlighted);
         opponent.OnPointerClick(new PointerEventData(null) { clickCount = 2 });
         Game.Run("frames 2");
         Assert.Equal(opponent.Vehicle, Object.FindObjectOfType<CompetitionVehicleWindow>().Vehicle);

@@ -89,6 +89,9 @@ public class NetworkTests
         Depot depot = Game.City("Paris").RoadDepot;
         HUD.Instance.ShowDepotWindow(depot);
         DragFromShop("CityBus", "DepotWindow");
+        // A new bus in the depot was never repaired: the city shows no repaired-vehicle highlight.
+        Assert.All(new[] { "uiRoadDepotHighlight", "uiRoadDepotHighlight2" },
+            h => Assert.False(((GameObject)typeof(StationView).GetField(h, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(View("Paris"))).activeSelf));
         BuyFromShopOntoRoute("Truck");
         Assert.Single(depot.Vehicles);
         Assert.Single(route.Vehicles);
@@ -137,16 +140,21 @@ public class NetworkTests
         BuyFromShopOntoRoute("CityBus");
         Vehicle bus = Player.Vehicles.Single();
         WorldView.Instance.SelectVehicle(WorldView.Instance.VehicleView(bus));
-        Game.Run("frames 1", "call VehicleBottomPanel SetPrice2 80", "call VehicleBottomPanel Price1Up");
+        Game.Run("frames 1", "type uiPricePoor 80", "call VehicleBottomPanel Price1Up");
         Assert.Equal(0.8f, bus.PricePerKm2, 3);
         Assert.Equal(0.51f, bus.PricePerKm1, 3);
         HUD.Instance.ShowVehicleWindow(bus);
-        Game.Run("frames 1", "call VehicleWindow Rename");
+        WorldView.Instance.Deselect();
+        Game.Run("frames 1", "type uiPricePoor 30", "type uiPriceRich 70");
+        Assert.Equal(0.3f, bus.PricePerKm2, 3);
+        Assert.Equal(0.7f, bus.PricePerKm1, 3);
+        Game.Run("call VehicleWindow Rename");
         Object.FindObjectOfType<RenameVehicleMessageBox>().GetComponentInChildren<InputField>().text = "Paris Express";
         Game.Run("call RenameVehicleMessageBox Rename", "call ItemVehicleUpgrade#1 Upgrade", "frames 1");
         Assert.Equal("Paris Express", bus.Name);
         Assert.Equal(100, bus.Speed);
         Assert.Equal(90000 - 25000 - 6000, Player.Money);
+        WorldView.Instance.SelectVehicle(WorldView.Instance.VehicleView(bus));
         Game.Run("call VehicleBottomPanel SellVehicle", "call SellVehicleMessageBox Sell", "frames 1");
         Assert.Empty(Player.Vehicles);
         Assert.True(Player.Money > 59000);
@@ -159,6 +167,9 @@ public class NetworkTests
         Depot depot = Game.City("Paris").RoadDepot;
         HUD.Instance.ShowDepotWindow(depot);
         DragFromShop("CityBus", "DepotWindow");
+        // A new bus in the depot was never repaired: the city shows no repaired-vehicle highlight.
+        Assert.All(new[] { "uiRoadDepotHighlight", "uiRoadDepotHighlight2" },
+            h => Assert.False(((GameObject)typeof(StationView).GetField(h, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(View("Paris"))).activeSelf));
         Game.Run("frames 1", "call DepotWindow UpgradeCapacity", "call DepotWindow UpgradeMaintenance", "frames 1");
         Assert.Equal(4, depot.Capacity);
         Assert.Contains("uiCapacity: 1/4", Game.Run("screen HUD/windowParent/depotWindowPrototype(Clone)"));

@@ -15,7 +15,7 @@ public static partial class Scenes
         {
             DriverGroup group = Engine.AddFilled<DriverGroup>(Child(drivers, travelType.ToString()));
             Set(group, "TravelType", travelType);
-            ((GameObject)Get(group, "uiStrikeImage")).SetActive(false);
+            Hide(group, "uiStrikeImage");
             Set(Engine.AddFilled<ManagersPanel>(Child(managers, "Tab" + ((int)travelType + 1))), "travelType", travelType);
         }
         Engine.AddFilled<Loans>(((Drawer)Get(hud, "uiLoans")).gameObject);

@@ -15,9 +15,8 @@ public static partial class Scenes
         if (scene == "MainMenu")
         {
             MainMenu menu = Object.FindObjectOfType<MainMenu>();
-            foreach (string hidden in new[] { "uiFreeModeDialog", "uiGlobalRaceModeDialog", "uiFreeModeSettings", "uiGlobalModeSettings", "uiCareerMissionList",
-                "uiCareerDifficultyScreen", "uiCareerDifficultyChange", "uiResetCareerMessageBox", "uiLoading" })
-                ((GameObject)Get(menu, hidden)).SetActive(false);
+            Hide(menu, "uiFreeModeDialog", "uiGlobalRaceModeDialog", "uiFreeModeSettings", "uiGlobalModeSettings", "uiCareerMissionList",
+                "uiCareerDifficultyScreen", "uiCareerDifficultyChange", "uiResetCareerMessageBox", "uiLoading");
             SoundManager sound = Object.FindObjectOfType<SoundManager>();
             ((Scroll)Get(menu, "uiSoundVolume")).OnValueChanged.AddListener(sound.SetSoundVolume);
             ((Scroll)Get(menu, "uiMusicVolume")).OnValueChanged.AddListener(sound.SetMusicVolume);
@@ -77,7 +76,7 @@ public static partial class Scenes
         else
         {
             MissionScreen missionScreen = Engine.AddFilled<MissionScreen>(screen);
-            ((Button)Get(missionScreen, "uiNextButton")).gameObject.SetActive(false);
+            Hide(missionScreen, "uiNextButton");
             Wire(missionScreen, "uiNextButton", "LaunchGameFromMission");
         }
 

@@ -23,7 +23,7 @@ public static partial class Scenes
         Nest(Get(world, "stationPrototype"), "uiPeopleCountPoor", "uiPeopleCountRich", "uiCargoCount");
         Nest(Get(world, "vehiclePrototype"), "uiCapacityPoorText", "uiCapacityRichText", "uiCapacityCargoText");
         // A city's opponent-route highlight, its depots' repaired-vehicle highlights, a vehicle's damage and crash hints and manager-slot highlight,
-        // the tutorial's marks, and the hover-only upgrade figures show only on their event.
+        // and the tutorial's marks show only on their event.
         Hide(Get(world, "stationPrototype"), "uiRouteHighlight", "uiRoadDepotHighlight", "uiRoadDepotHighlight2", "uiRailDepotHighlight", "uiRailDepotHighlight2",
             "uiHangarHighlight", "uiTutorialArrow", "uiTutorialFrame", "uiTutorialDepotArrow", "uiTutorialDepotArrow2", "uiDemandHighlightNumeric",
             "uiInvalidDemandErrorHighlight", "uiInvalidDemandPass1ErrorHighlight", "uiInvalidDemandPass2ErrorHighlight", "uiInvalidDemandPass3ErrorHighlight");
@@ -43,6 +43,7 @@ public static partial class Scenes
             Wire(station, "ui" + depot, "Open" + depot);
         }
         HUD hud = UnityEngine.Object.FindObjectOfType<HUD>();
+        // The subsidiary window's upgrade figures show only while its upgrade button is hovered.
         Hide(Get(hud, "subsidiaryWindowPrototype"), "uiCapacityUpgrade", "uiUpkeepUpgrade", "uiBottomBarMoneyIcon", "uiBottomBarMoney");
         // A fare typed in a field reaches the price handlers: poor and cargo fares set price 2, rich fares price 1.
         foreach (object fares in new[] { Get(bottom, "uiVehicle"), Get(hud, "vehicleWindowPrototype"), Get(Get(hud, "connectionWindowPrototype"), "itemVehiclePrototype") })

@@ -25,7 +25,7 @@ public static partial class Scenes
             Set(list, "uiMenuToggle", toggle);
             toggle.onValueChanged.AddListener(on => menu.gameObject.SetActive(on));
             Set(menu, "uiMenuToggle", toggle);
-            ((GameObject)Get(menu, "uiExitMessageBox")).SetActive(false);
+            Hide(menu, "uiExitMessageBox");
         }
     }
 
@@ -34,7 +34,6 @@ public static partial class Scenes
         var item = (Toggle)Get(list, "uiItemPrototype");
         Child(item, "Name", typeof(Text));
         Child(item, "Date", typeof(Text));
-        ((GameObject)Get(list, "uiMessageBox")).SetActive(false);
-        ((GameObject)Get(list, "uiLoading")).SetActive(false);
+        Hide(list, "uiMessageBox", "uiLoading");
     }
 }

@@ -39,7 +39,7 @@ namespace DRAVOVIA.Adaptos
 
         public AdaptosSong FindSong(string songName)
         {
-            AdaptosSong song = songs.Where(obj => obj.name == songName).Single();
+            AdaptosSong song = songs.Where(obj => obj.name == songName).FirstOrDefault();
             return song;
         }
 
@@ -75,7 +75,7 @@ namespace DRAVOVIA.Adaptos
                         AdaptosSong[] tmp = new AdaptosSong[songs.Count];
                         songs.CopyTo(tmp);
                         var takenSongs = tmp.ToList();
-                        if (takenSongs.Contains(lastsong) && onEndAction == OnSongEndAction.anyExceptThis)
+                        if (takenSongs.Contains(lastsong) && onEndAction == OnSongEndAction.anyExceptThis && takenSongs.Count > 1)
                             takenSongs.Remove(lastsong);
 
                         PlaySong(takenSongs[UnityEngine.Random.Range(0, takenSongs.Count())], false);
@@ -295,13 +295,15 @@ namespace DRAVOVIA.Adaptos
         IEnumerator FadeInStinger(float fadeInTime = 0.1f)
         {
             float totalFadeTime = fadeInTime;
+            fadeInTime = 0f;
             isFadingOut = true;
             while (fadeInTime < totalFadeTime)
             {
                 fadeInTime += Time.deltaTime;
-                sources.ForEach(a => a.volume = (fadeInTime) / totalFadeTime);
+                stingers.volume = (fadeInTime) / totalFadeTime;
                 yield return new WaitForEndOfFrame();
             }
+            isFadingOut = false;
         }
 
         IEnumerator ReverbPlayingSourcesInTempo(int beatsTilPeak = 1, float delay = 0)
@@ -423,7 +425,7 @@ namespace DRAVOVIA.Adaptos
 
                             
                             stingers.Play();
-                            var stingerStep = (float)(AudioSettings.dspTime - startMusicTime - nextPlayTime - stingerAdvance);
+                            var stingerStep = (float)(AudioSettings.dspTime - startMusicTime - nextPlayTime + stingerAdvance);
                             Debug.LogError(stingerStep);
                             stingers.time = stingerStep;
                             StartCoroutine(FadeInStinger());
@@ -466,8 +468,8 @@ namespace DRAVOVIA.Adaptos
             endTimes = new double[part.barsLength / part.skipBarsCuePoints];
 
             for (int b = 0; b < part.barsLength / part.skipBarsCuePoints; b++)
-                endTimes[b] = nextPlayTime + (60 / song.bpm) * song.measure.x * (song.measure.y / 4) * (b + 1) * part.skipBarsCuePoints;
-            nextEndTime = (nextPlayTime + (60 / song.bpm) * song.measure.x * (song.measure.y / 4) * part.barsLength);
+                endTimes[b] = nextPlayTime + (60 / song.bpm) * song.measure.x * (4d / song.measure.y) * (b + 1) * part.skipBarsCuePoints;
+            nextEndTime = (nextPlayTime + (60 / song.bpm) * song.measure.x * (4d / song.measure.y) * part.barsLength);
 
             while (AudioSettings.dspTime < startMusicTime + nextPlayTime)
                 yield return null;
@@ -477,7 +479,8 @@ namespace DRAVOVIA.Adaptos
 
             while (AudioSettings.dspTime < startMusicTime + nextEndTime - song.barDuration)
                 yield return null;
-            OnSongLastPartPlanned(playingSong, playingSong.onSongEndPlay);
+            if (playingSong != null)
+                OnSongLastPartPlanned(playingSong, playingSong.onSongEndPlay);
         }
     }
 }

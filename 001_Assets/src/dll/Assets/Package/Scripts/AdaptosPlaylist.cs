@@ -25,7 +25,7 @@ namespace DRAVOVIA.Adaptos
                 AdaptosSong[] tmp = new AdaptosSong[songs.Count()];
                 songs.CopyTo(tmp);
                 var takenSongs = tmp.ToList();
-                if (takenSongs.Contains(lastSong) && !canRepeat)
+                if (takenSongs.Contains(lastSong) && !canRepeat && takenSongs.Count > 1)
                     takenSongs.Remove(lastSong);
 
                 Adaptos.Instance.PlaySong(takenSongs[UnityEngine.Random.Range(0, takenSongs.Count())], false);

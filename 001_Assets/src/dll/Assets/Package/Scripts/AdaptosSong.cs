@@ -31,7 +31,7 @@ namespace DRAVOVIA.Adaptos
 
         public AdaptosSongPart GetPlayingPart()
         {
-            if(playStatus <= 0 && intro != null)
+            if(playStatus < 0 && intro != null)
             return intro;
 
             if(songParts == null)
@@ -55,10 +55,10 @@ namespace DRAVOVIA.Adaptos
 
             if (playStatus == -1 && intro != null)
             {
-                playStatus = 0;
+                playStatus = -2;
                 return intro;
             }
-            playStatus = (playStatus < songParts.Count - 1) ? playStatus + 1 : 0;
+            playStatus = (playStatus >= 0 && playStatus < songParts.Count - 1) ? playStatus + 1 : 0;
             if (songParts[playStatus] == null)
                 Debug.LogError(string.Format("Part {0} in Song named {1} is null!", playStatus, name));
             return songParts[playStatus];

@@ -249,7 +249,7 @@ public class ConnectionBottomPanel : InitBehaviour
             return;
         }
 
-        if (Input.GetKeyDown(KeyBindings.DeleteRoute))
+        if (Input.GetKeyDown(KeyBindings.DeleteRoute) && uiRemoveConnection.interactable)
         {
             uiRemoveConnection.onClick?.Invoke();
         }

@@ -23,7 +23,7 @@ public class Feedback : MonoBehaviour
 		uiText.text = "";
 	}
 
-	public void Send()
+	public async void Send()
 	{
 
 		var message = new MailMessage();
@@ -45,7 +45,14 @@ public class Feedback : MonoBehaviour
 		client.EnableSsl = true;
 
 		ServicePointManager.ServerCertificateValidationCallback = (s, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
-		client.SendMailAsync(message);
+		try
+		{
+			await client.SendMailAsync(message);
+		}
+		catch (Exception e)
+		{
+			Debug.LogException(e);
+		}
 	}
 
 	private string Text()

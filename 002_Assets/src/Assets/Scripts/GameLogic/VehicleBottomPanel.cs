@@ -348,15 +348,15 @@ public class VehicleBottomPanel : InitBehaviour {
             uiTicketPriceText.SetActive(!Vehicle.VehicleType.Cargo && priceChangeAllowed);
             uiCargoPriceText.SetActive(Vehicle.VehicleType.Cargo && priceChangeAllowed);
         }
-        uiPricePoor.interactable = allowed && Vehicle.Subsidiary == null;
-        uiPriceRich.interactable = allowed && Vehicle.Subsidiary == null;
-        uiPriceCargo.interactable = allowed && Vehicle.Subsidiary == null;
-        uiPricePoorUp.interactable = allowed && Vehicle.Subsidiary == null;
-        uiPricePoorDown.interactable = allowed && Vehicle.Subsidiary == null;
-        uiPriceRichUp.interactable = allowed && Vehicle.Subsidiary == null;
-        uiPriceRichDown.interactable = allowed && Vehicle.Subsidiary == null;
-        uiPriceCargoUp.interactable = allowed && Vehicle.Subsidiary == null;
-        uiPriceCargoDown.interactable = allowed && Vehicle.Subsidiary == null;
+        uiPricePoor.interactable = allowed && Vehicle?.Subsidiary == null;
+        uiPriceRich.interactable = allowed && Vehicle?.Subsidiary == null;
+        uiPriceCargo.interactable = allowed && Vehicle?.Subsidiary == null;
+        uiPricePoorUp.interactable = allowed && Vehicle?.Subsidiary == null;
+        uiPricePoorDown.interactable = allowed && Vehicle?.Subsidiary == null;
+        uiPriceRichUp.interactable = allowed && Vehicle?.Subsidiary == null;
+        uiPriceRichDown.interactable = allowed && Vehicle?.Subsidiary == null;
+        uiPriceCargoUp.interactable = allowed && Vehicle?.Subsidiary == null;
+        uiPriceCargoDown.interactable = allowed && Vehicle?.Subsidiary == null;
     }
 
     void Update() {

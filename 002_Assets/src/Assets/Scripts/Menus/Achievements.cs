@@ -118,6 +118,7 @@ public static class Achievements
         }
 
         SteamUserStats.SetAchievement(id);
+        SteamUserStats.StoreStats();
     }
 
     public static void Tick()

@@ -96,7 +96,7 @@ public class ItemEvent : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
                 description += (description.Length != 0 ? "\n" : "") + TextDatabase.Translate("event.common.cargo.outgoing_change").Replace("{value}", (demandEvent.Cargo.OutgoingFactor * 100).ToString("N0"));
             }
             uiDescription2.text = description;
-            uiDescription2.gameObject.SetActive(false);
+            uiDescription2.gameObject.SetActive(description.Length != 0);
         }
         else
         {

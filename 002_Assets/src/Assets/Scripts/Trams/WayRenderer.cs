@@ -401,8 +401,9 @@ public class WayRenderer : MonoBehaviour
 		Vector2 p0 = path[0];
 		Vector2 p1 = path[1];
 		Vector2 d = AddLineSegment(triangles, vertices, offsets, p0, p1);
-		p0 = p1;
 		float remainder = 5f;
+		AddCross(triangles, vertices, offsets, p0, p1, d, ref remainder);
+		p0 = p1;
 		for (int i = 2; i < path.Count; i++) {
 			p1 = path[i];
 			Vector2 dn = AddLineSegment(triangles, vertices, offsets, p0, p1);
@@ -423,9 +424,11 @@ public class WayRenderer : MonoBehaviour
 		mesh.vertices = vertices.ToArray();
 		mesh.uv = offsets.ToArray();
 		mesh.triangles = triangles.ToArray();
-	        material = GetComponent<MeshRenderer>().material;
-		originalThickness = material.GetFloat("_Thickness");
-		originalOutlineThickness = material.GetFloat("_OutlineThickness");
+		if (material == null) {
+			material = GetComponent<MeshRenderer>().material;
+			originalThickness = material.GetFloat("_Thickness");
+			originalOutlineThickness = material.GetFloat("_OutlineThickness");
+		}
 		mesh.RecalculateBounds();
 	}
 }

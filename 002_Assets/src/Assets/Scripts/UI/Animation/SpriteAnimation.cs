@@ -44,6 +44,7 @@ public class SpriteAnimation : MonoBehaviour
                 frame = Mathf.Min(frame, sprites.Length - 1);
                 if (frame == sprites.Length - 1)
                 {
+                    playing = false;
                     AnimationFinished?.Invoke();
                 }
             }

@@ -97,6 +97,7 @@ public class TextToggle : Toggle
 
     protected override void OnDisable()
     {
+        base.OnDisable();
         if (HUD.Instance && HUD.Instance.gameObject.activeInHierarchy)
         {
             HUD.Instance.StartCoroutine(HideLater());

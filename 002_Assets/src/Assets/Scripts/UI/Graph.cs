@@ -189,7 +189,7 @@ public class Graph : MonoBehaviour
             graphPlotter.Regenerate();
         }
 
-        long number = step;
+        long number = step + min;
         for (int i = uiVerticalNumberList.childCount; i < VerticalNumberCount; i++)
         {
             Instantiate(uiItemVerticalNumberPrototype, uiVerticalNumberList);

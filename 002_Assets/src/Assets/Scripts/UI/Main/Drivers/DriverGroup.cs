@@ -96,6 +96,12 @@ public class DriverGroup : MonoBehaviour
 		WorldView.Instance.Player.OnDriversMoodChanged += UpdateDriversMood;
 	}
 
+	private void OnDestroy()
+	{
+		GameEvent.OnEventCreate -= AddEvent;
+		GameEvent.OnEventDestroy -= RemoveEvent;
+	}
+
 	/// <summary>
 	/// Sets the driver group active if there are any vehicles of the corresponding travel type
 	/// </summary>

@@ -219,7 +219,7 @@ public class VehicleView : InitBehaviour, IPointerClickHandler, IPointerEnterHan
 
 		active = Vehicle.IsVisible;
 		gameObject.SetActive(active);
-		Vehicle.OnVisibilityChanged += (b) => { active = b; gameObject.SetActive(b); };
+		Vehicle.OnVisibilityChanged += VisibilityChanged;
         
 		Vehicle.OnPassengersChange += UpdateCapacity;
 		Vehicle.OnUpgradedChanged += UpdateCapacityBars;
@@ -234,7 +234,7 @@ public class VehicleView : InitBehaviour, IPointerClickHandler, IPointerEnterHan
 		Vehicle.OnEventHide += HideEvent;
 		Vehicle.OnAlternativeRouteChanged += UpdateAlternativeRoute;
 		Vehicle.OnMoneyEarned += MoneyEarned;
-		Vehicle.OnVehicleSentToRepair += () => { Tutorial.Instance?.VehicleSentToRepair(); };
+		Vehicle.OnVehicleSentToRepair += VehicleSentToRepair;
 		Vehicle.OnVisualStateChanged += SetVisualIcon;
 
 
@@ -314,7 +314,28 @@ public class VehicleView : InitBehaviour, IPointerClickHandler, IPointerEnterHan
 		Vehicle.OnUpgradedChanged -= UpdateUpgrade;
 		Vehicle.OnSubsidiaryChanged -= UpdateSubsidiary;
 
+		Vehicle.OnVisibilityChanged -= VisibilityChanged;
+		Vehicle.OnPassengersChange -= UpdateCapacity;
+		Vehicle.OnEventShow -= ShowEvent;
+		Vehicle.OnEventHide -= HideEvent;
+		Vehicle.OnAlternativeRouteChanged -= UpdateAlternativeRoute;
+		Vehicle.OnMoneyEarned -= MoneyEarned;
+		Vehicle.OnVehicleSentToRepair -= VehicleSentToRepair;
+		Vehicle.OnVisualStateChanged -= SetVisualIcon;
+		Vehicle.OnStateChanged -= StateChanged;
+
 		WorldView.Instance.OnSelectionChanged -= UpdateSelection;
+	}
+
+	private void VisibilityChanged(bool b)
+	{
+		active = b;
+		gameObject.SetActive(b);
+	}
+
+	private void VehicleSentToRepair()
+	{
+		Tutorial.Instance?.VehicleSentToRepair();
 	}
 
 	private void OnEnable()

@@ -355,7 +355,7 @@ public class ItemDepot : InitBehaviour
             uiHp.Value = Vehicle.CurrentHP / Vehicle.MaxFullHP;
             uiIrreparableHp.Value = 1 - (Vehicle.CurrentFullHP / Vehicle.MaxFullHP);
 
-            uiOverhaulButton.interactable = !Depot.OverhaulList.Contains(Vehicle) && Vehicle.CurrentFullHP < Vehicle.MaxFullHP && !World.Instance.IsTutorial;
+            uiOverhaulButton.interactable = !Depot.OverhaulList.Contains(Vehicle) && Vehicle.CurrentFullHP < Vehicle.MaxFullHP && !World.Instance.IsTutorial && Vehicle.Subsidiary == null;
             uiOverhaul.SetActive(Depot.OverhaulList.Contains(Vehicle) && Vehicle.GetDepot == Depot);
             uiRepair.SetActive(uiOverhaul.activeSelf || Depot.CurrentlyRepairing == Vehicle);
 

@@ -355,6 +355,8 @@ public class HUD : MonoBehaviour
     {
         TextDatabase.OnCurrentLanguageChanged -= UpdateSpeedHints;
         KeyBindings.OnBindingsChanged -= UpdateSpeedHints;
+        GameEvent.OnEventCreate -= AddEvent;
+        GameEvent.OnEventDestroy -= RemoveEvent;
     }
 
     public RectTransform DragCanvas {

@@ -19,6 +19,14 @@ public class TransactionLog : MonoBehaviour
 		WorldView.Instance.Player.OnTransaction += AddLog;
 	}
 
+	void OnDestroy()
+	{
+		if (WorldView.Instance != null && WorldView.Instance.Player != null)
+		{
+			WorldView.Instance.Player.OnTransaction -= AddLog;
+		}
+	}
+
 	private void AddLog(long amount, Player.TransactionType type)
 	{
 		if (amount != 0)

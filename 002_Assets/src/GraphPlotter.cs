@@ -107,7 +107,8 @@ public class GraphPlotter: MaskableGraphic
     }
 
     public void UpdateVisibility(){
-        gameObject.SetActive(visible && Points.Length >= 2);
+        gameObject.SetActive(visible);
+        canvasRenderer.cull = Points.Length < 2;
     }
 
     void Update () {

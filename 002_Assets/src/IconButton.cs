@@ -138,6 +138,7 @@ public class IconButton: Button
 	/// </summary>
 	protected override void OnDisable()
     {
+        base.OnDisable();
         if(HUD.Instance && HUD.Instance.gameObject.activeInHierarchy)
             HUD.Instance.StartCoroutine(HideLater());
     }

@@ -131,6 +131,7 @@ public class IconToggle : Toggle {
 	/// </summary>
 	protected override void OnDisable()
     {
+        base.OnDisable();
         if(HUD.Instance && HUD.Instance.gameObject.activeInHierarchy)
             HUD.Instance.StartCoroutine(HideLater());
     }

@@ -221,6 +221,10 @@ public class CompanyTests
         Assert.Equal(1, subsidiary.Upgrades);
         Game.Run("drag VehicleView#0 SubsidiaryWindow", "drag VehicleView#1 SubsidiaryWindow");
         Assert.Contains("uiVehicleCount: 2/15", Game.Run("screen HUD/windowParent"));
+        // Selecting a subsidiary ends the editing of its regions begun in the window, and the cities take clicks again.
+        Game.Run("call SubsidiaryWindow EditRegions true", "call ItemSubsidiary Select true");
+        Assert.Null(WorldView.Instance.EditedSubsidiary);
+        Assert.All(WorldView.Instance.StationViews, s => Assert.True(s.Interactable));
         Game.Run("call WorldView SetGameSpeed 4", "seconds 10");
         Assert.All(buses, b => Assert.Same(subsidiary, b.Subsidiary));
         Game.Run("call SubsidiaryWindow Sell");

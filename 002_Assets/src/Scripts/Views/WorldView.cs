@@ -340,7 +340,7 @@ public class WorldView : MonoBehaviour, IPointerClickHandler, IDragHandler, IScr
 
                 foreach (var city in Map.cities)
                 {
-                    if (GameSettings.allowedCountries || Array.IndexOf(StartingState, Map.countries[city.areaIndex].name) != -1)
+                    if (GameSettings.allowedCountries || Array.IndexOf(StartingState ?? new[] { "Germany" }, Map.countries[city.areaIndex].name) != -1)
                     {
                         if (city.position.x < minX)
                             minX = (int) city.position.x;
@@ -470,6 +470,8 @@ public class WorldView : MonoBehaviour, IPointerClickHandler, IDragHandler, IScr
     private void OnDestroy()
     {
         DragItem.draggingEvent.RemoveListener(Dragging);
+        GameEvent.OnEventCreate -= AddEvent;
+        GameEvent.OnEventDestroy -= RemoveEvent;
     }
 
     private void Update()
@@ -2903,7 +2905,7 @@ public class WorldView : MonoBehaviour, IPointerClickHandler, IDragHandler, IScr
         if (EditedSubsidiary != null)
         {
             // Cancel edit mode first!
-            CancelEditSubsidiaryRegions(SelectedSubsidiary);
+            CancelEditSubsidiaryRegions(EditedSubsidiary);
         }
 
         SelectedSubsidiary = subsidiary;

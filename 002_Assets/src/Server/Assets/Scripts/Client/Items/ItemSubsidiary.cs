@@ -60,6 +60,12 @@ public class ItemSubsidiary : InitBehaviour, IPointerEnterHandler, IPointerExitH
         Subsidiary.onVehicleRemoved -= RemoveVehicle;
         Subsidiary.onCountryAdded -= UpdateRegions;
         Subsidiary.onCountryRemoved -= UpdateRegions;
+
+        foreach (Vehicle vehicle in Subsidiary.Vehicles)
+        {
+            vehicle.OnBalanceTotalChanged -= UpdateTotalBalance;
+            vehicle.OnLastMonthBalanceChanged -= UpdateMonthlyBalance;
+        }
     }
 
     private void SubsidiaryEditEnded(Subsidiary subsidiary)

@@ -179,7 +179,7 @@ public class SlotManagerVehicle : InitBehaviour, IPointerEnterHandler, IPointerE
 
 	private void Update()
 	{
-		if (setScrollBars)
+		if (setScrollBars && Vehicle != null)
 		{
 			uiRepairScrollBar.CurrentValue = Vehicle.RepairThreshold * 100;
 			uiOverhaulScrollBar.CurrentValue = Vehicle.OverhaulThreshold * 100;

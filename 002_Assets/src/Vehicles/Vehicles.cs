@@ -70,6 +70,27 @@ public class Vehicles : MonoBehaviour
         GameEvent.OnEventDestroy += RemoveEvent;
     }
 
+    void OnDestroy()
+    {
+        World.Instance.OnVehicleAdded -= AddVehicle;
+        World.Instance.OnVehicleRemoved -= RemoveVehicle;
+        GameEvent.OnEventCreate -= AddEvent;
+        GameEvent.OnEventDestroy -= RemoveEvent;
+
+        foreach (VehiclesItemVehicle item in roadList)
+        {
+            item.Vehicle.OnBalanceTotalChanged -= CheckRoadSort;
+        }
+        foreach (VehiclesItemVehicle item in railList)
+        {
+            item.Vehicle.OnBalanceTotalChanged -= CheckRailSort;
+        }
+        foreach (VehiclesItemVehicle item in airList)
+        {
+            item.Vehicle.OnBalanceTotalChanged -= CheckAirSort;
+        }
+    }
+
     public void Resort(TravelType travelType, bool totalBalance, bool activated)
     {
         switch (travelType)

@@ -200,6 +200,23 @@ public class MenuTests
     }
 
     [Fact]
+    public void SecondMissionTutorialLeadsThroughTheVehicleWindowToThePassengersFeedback()
+    {
+        Boot();
+        Game.Run("call MainMenu SetCareerMode true", "call MainMenu SetMission 1", "call MainMenu StartMission", "frames 5");
+        World world = World.Instance;
+        Station[] cities = world.Stations.Where(s => WorldView.Instance.Player.IsCountryUnlocked(s.Country)).Take(2).ToArray();
+        world.BuyVehicle(GameData.Data.Vehicles.Vehicles.First(v => v.Name == "CityBus"), world.CreateConnection(cities, TravelType.Road, WorldView.Instance.Player));
+        // The tutorial's feedback part starts on day 84.
+        typeof(World).GetField("time", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(world, 84 * GameData.Data.RealSecsPerGameDay);
+        Game.Run("call WorldView SetGameSpeed 1", "frames 2");
+        VehicleView bus = WorldView.Instance.VehicleViews.First(v => v.Vehicle.Player == WorldView.Instance.Player);
+        WorldView.Instance.SelectVehicle(bus);
+        Game.Run("call VehicleBottomPanel OpenInfoTab", "call VehicleWindow ShowFeedbackTab", "frames 1");
+        Assert.Equal("Tutorial/uiContent/TutorialFeedback: TutorialFeedback\n", Game.Run("screen Tutorial/uiContent"));
+    }
+
+    [Fact]
     public void UnlockScreenListsTheRewardsOfItsMission()
     {
         Boot();

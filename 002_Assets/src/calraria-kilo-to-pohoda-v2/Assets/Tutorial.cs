@@ -1223,7 +1223,7 @@ public class Tutorial : MonoBehaviour
 		switch (currentStep)
 		{
 			case Step.OpenVehicleWindowForFeedbackView:
-				cleanup?.Invoke();
+				StepOpenFeedbackTab();
 				break;
 		}
 	}

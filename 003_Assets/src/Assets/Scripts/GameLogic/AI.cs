@@ -519,7 +519,7 @@ public class AI : SerializableObject
 									distances.Insert(0, (newDepot, bestDistance));
 								}
 							}
-							else
+							else if (distances.Count == 0)
 							{
 								foreach (var connection in connections)
 								{
@@ -621,6 +621,7 @@ public class AI : SerializableObject
 
 								if (vehicle.Manager == null)
 									return true;
+								break;
 							}
 						}
 					}
@@ -1472,7 +1473,8 @@ public class AI : SerializableObject
 							    connections.Find(item => item.from == from && item.to == to || item.from == to && item.to == from) == null)
 							{
 								var found = newDemands.Find(d => d.Item1 == from && d.Item2 == to || d.Item1 == to && d.Item2 == from);
-								if (found.Item1 == null && found.Item2 == null && found.Item3 == 0)
+								if (found.Item1 == null && found.Item2 == null && found.Item3 == 0 &&
+								    !currentList.Exists(d => d.Item1 == to && d.Item2 == from))
 								{
 									float income = pair.Value.totalIncomePerDayForward;
 									if (demands[to.GlobalStationIndex].TryGetValue(from.GlobalStationIndex, out var demand2))

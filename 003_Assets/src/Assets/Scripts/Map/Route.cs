@@ -377,8 +377,8 @@ public abstract class Route : Serializer.SerializableObject
             }
             else
             {
-                float dist0 = (Map.cities[dstStationIndex0].position - srcPosition).magnitude;
-                float dist1 = (Map.cities[dstStationIndex1].position - srcPosition).magnitude;
+                float dist0 = (Map.cities[dstStationIndex0].position - newSrcPos).magnitude;
+                float dist1 = (Map.cities[dstStationIndex1].position - newSrcPos).magnitude;
 
                 if(dist0<dist1)
                 {

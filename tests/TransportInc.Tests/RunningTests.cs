@@ -146,11 +146,15 @@ public class RunningTests
         Assert.All(ais, ai => Assert.Contains(W.Connections, c => c.Player == ai));
 
         Player broke = ais[0];
+        W.CheatAddMoney(broke, GameData.Data.Hub.BaseCost);
+        Hub hub = W.BuyHub(broke.Depots[0].Station, broke);
         W.CheatAddMoney(broke, -broke.NetWorth - 1000000);
         Game.Run("frames 2");
         Assert.False(broke.IsPlaying);
         Assert.Empty(broke.Vehicles);
         Assert.DoesNotContain(W.Depots, d => d.Player == broke);
+        Assert.DoesNotContain(hub, W.Hubs);
+        Assert.Null(hub.Station.Hub);
         Assert.True(ais[1].IsPlaying);
     }
 

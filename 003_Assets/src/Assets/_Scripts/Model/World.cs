@@ -742,7 +742,7 @@ public class World : Serializer.SerializableObject
 
                 foreach (Connection tmpConnetcion in connections)
                 {
-                    if (tmpConnetcion.Player == vehicle.Player && tmpConnetcion.Stations.Count == oldConnection.Stations.Count)
+                    if (tmpConnetcion.Player == vehicle.Player && tmpConnetcion.TravelType == oldConnection.TravelType && tmpConnetcion.Stations.Count == oldConnection.Stations.Count)
                     {
                         bool ok = true;
                         for (int i = 0; i < tmpConnetcion.Stations.Count; i++)
@@ -1584,6 +1584,10 @@ public class World : Serializer.SerializableObject
         {
             vehicle.Manager.RemoveVehicle(vehicle);
         }
+        if (vehicle.Subsidiary != null)
+        {
+            vehicle.Subsidiary.RemoveVehicle(vehicle);
+        }
         vehicle.Player.RemoveVehicle(vehicle);
         vehicles.Remove(vehicle);
         OnVehicleRemoved?.Invoke(vehicle);
@@ -1671,7 +1675,7 @@ public class World : Serializer.SerializableObject
             if (connection != null && connection.Player != to)
             {
                 Connection newConnection = FindConnection(to, connection.Stations.ToArray());
-                if (newConnection != null)
+                if (newConnection != null && newConnection.TravelType == connection.TravelType)
                 {
                     vehicle.ForceSwitchConnection(newConnection);
                 }
@@ -1783,6 +1787,18 @@ public class World : Serializer.SerializableObject
                     break;
             }
             OnDepotRemoved?.Invoke(depot);
+        }
+
+        for (int i = hubs.Count - 1; i >= 0; i--)
+        {
+            Hub hub = hubs[i];
+            if (hub.Player == player)
+            {
+                hub.Station.Hub = null;
+                player.RemoveHub(hub);
+                hubs.RemoveAt(i);
+                OnHubRemoved?.Invoke(hub);
+            }
         }
 
         while (player.Vehicles.Count > 0)

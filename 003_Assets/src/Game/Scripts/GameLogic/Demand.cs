@@ -889,7 +889,10 @@ public class Demand: Serializer.SerializableObject
                     if (scoreCapacity >= capacity)
                     {
                         score = (capacity - prevCapacity) / (scoreCapacity - prevCapacity) * (vals[i] - prevScore) + prevScore;
+                        break;
                     }
+                    prevScore = vals[i];
+                    prevCapacity = scoreCapacity;
                 }
             }
             else
@@ -1192,7 +1195,10 @@ public class Demand: Serializer.SerializableObject
                     if (scoreCapacity >= capacity)
                     {
                         score = ((capacity - prevCapacity) / (scoreCapacity - prevCapacity)) * (vals[i] - prevScore) + prevScore;
+                        break;
                     }
+                    prevScore = vals[i];
+                    prevCapacity = scoreCapacity;
                 }
             }
             else
@@ -1454,7 +1460,7 @@ public class Demand: Serializer.SerializableObject
         {
             poorDemands[demand.from].Remove(demand.to);
         }
-        foreach (Demand child in demand.children)
+        foreach (Demand child in new List<Demand>(demand.children))
         {
             RemoveDemand(child);
         }

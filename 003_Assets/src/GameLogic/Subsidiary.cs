@@ -463,6 +463,11 @@ public class Subsidiary : Serializer.SerializableObject {
             serializer.Serialize(ref upgrades);
             serializer.Serialize(ref maxVehicleCount);
             serializer.Serialize(ref upkeep);
+        } else {
+            SubsidiaryData data = GameData.Data.GetSubsidiaryData(TravelType);
+            upgrades = 0;
+            maxVehicleCount = data.MaxVehicleCount;
+            upkeep = data.Upkeep;
         }
     }
 }

@@ -1080,7 +1080,7 @@ public class Vehicle : BaseVehicle
 
         #endregion
 
-        public bool ToDepot => toDepot;
+        public bool ToDepot => toDepot || NextState is DepotState;
 
         public TransitionState(Serializer.LoadConstructor loadConstructor) : base(loadConstructor)
         {

@@ -396,27 +396,36 @@ public class Advisor : MonoBehaviour
             ShowItem(hub, data.Hub);
         };
 
-        GameEvent.OnEventCreate += (e) =>
-        {
-            if(e is Drivers.DriverStrike && (e as Drivers.DriverStrike).Player == WorldView.Instance.Player && enabled)
-            {
-                driversStrike.strikeCount++;
-                ShowItem(driversStrike, data.DriversStrike);
-            }
-        };
+        GameEvent.OnEventCreate += AddEvent;
+        GameEvent.OnEventDestroy += RemoveEvent;
+    }
 
-        GameEvent.OnEventDestroy += (e) =>
-        {
-            if (e is Drivers.DriverStrike && (e as Drivers.DriverStrike).Player == WorldView.Instance.Player)
-            {
-                driversStrike.strikeCount--;
-            }
+    private void OnDestroy()
+    {
+        GameEvent.OnEventCreate -= AddEvent;
+        GameEvent.OnEventDestroy -= RemoveEvent;
+    }
 
-            if (driversStrike.strikeCount == 0)
-            {
-                HideItem(driversStrike);
-            }
-        };
+    private void AddEvent(GameEvent e)
+    {
+        if(e is Drivers.DriverStrike && (e as Drivers.DriverStrike).Player == WorldView.Instance.Player && enabled)
+        {
+            driversStrike.strikeCount++;
+            ShowItem(driversStrike, data.DriversStrike);
+        }
+    }
+
+    private void RemoveEvent(GameEvent e)
+    {
+        if (e is Drivers.DriverStrike && (e as Drivers.DriverStrike).Player == WorldView.Instance.Player)
+        {
+            driversStrike.strikeCount--;
+        }
+
+        if (driversStrike.strikeCount == 0)
+        {
+            HideItem(driversStrike);
+        }
     }
 
     private void Update()

@@ -41,7 +41,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void J17_CountryLicenceIsBoughtFromTheCountryPanel()
+    public void CountryLicenceIsBoughtFromTheCountryPanel()
     {
         Game.StartFreePlay("France");
         string panel = Game.Run("call WorldView SelectCountry CountryView@Germany", "screen BottomPanel/uiCountry");
@@ -64,7 +64,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void J18_TrainLicenceIsBoughtAndThePlaneLicenceRefusedWithoutMoney()
+    public void TrainLicenceIsBoughtAndThePlaneLicenceRefusedWithoutMoney()
     {
         Game.StartFreePlay("France");
         Game.Run("call IconToggle@uiShopToggle set_isOn true", "frames 2", "call Shop UnlockPlanes");
@@ -83,7 +83,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void J19_VehiclesAreBoughtIntoADepotAndOntoARoute()
+    public void VehiclesAreBoughtIntoADepotAndOntoARoute()
     {
         Connection route = StartWithDepotAndRoute();
         Depot depot = Game.City("Paris").RoadDepot;
@@ -134,7 +134,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void J20_AVehicleIsPricedRenamedUpgradedAndSold()
+    public void AVehicleIsPricedRenamedUpgradedAndSold()
     {
         StartWithDepotAndRoute();
         BuyFromShopOntoRoute("CityBus");
@@ -161,7 +161,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void J21_ADepotIsUpgradedAndSoldOnlyWhenEmpty()
+    public void ADepotIsUpgradedAndSoldOnlyWhenEmpty()
     {
         StartWithDepotAndRoute();
         Depot depot = Game.City("Paris").RoadDepot;
@@ -182,7 +182,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void J22_ARouteIsCreatedEditedAndDeleted()
+    public void ARouteIsCreatedEditedAndDeleted()
     {
         Connection route = StartWithDepotAndRoute();
         Assert.Contains("Paris - Reims", Game.Run("screen BottomPanel/uiConnection"));
@@ -249,7 +249,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void J23_AHubIsBoughtLinkedUpgradedAndSold()
+    public void AHubIsBoughtLinkedUpgradedAndSold()
     {
         Game.StartFreePlay("France");
         WorldView.Instance.SelectStation(View("Lyon"));

@@ -37,6 +37,21 @@ public class InformationTests
         Game.Run("call AdvisorWindow Dismiss", "frames 1");
         Assert.DoesNotContain("No demand route", Game.Run("screen Advisor"));
         Assert.DoesNotContain("No demand route", Game.Run("call Advisor RouteWithNoDemand", "screen Advisor"));
+
+        // A bus idle in its depot for a minute is advised on until it is sold.
+        World world = World.Instance;
+        Player me = WorldView.Instance.Player;
+        VehicleType cityBus = GameData.Data.Vehicles.Vehicles.First(v => v.Name == "CityBus");
+        Vehicle idle = world.BuyVehicle(cityBus, me, world.BuyDepot(TravelType.Road, world.Stations.First(s => me.IsCountryUnlocked(s.Country) && s.RoadDepot == null), me));
+        Assert.Contains("Idle vehicle", Game.Run("seconds 61", "screen Advisor"));
+        Assert.True(world.SellVehicle(idle));
+        Assert.DoesNotContain("Idle vehicle", Game.Run("frames 1", "screen Advisor"));
+
+        // A bus with economy and business seats fits a route with poor and rich demand.
+        Station[] pair = world.Stations.Where(s => me.IsCountryUnlocked(s.Country)).SelectMany(a => world.Stations.Where(b => me.IsCountryUnlocked(b.Country) && Demand.PoorDemand(a.GlobalStationIndex, b.GlobalStationIndex) != null
+            && Demand.RichDemand(a.GlobalStationIndex, b.GlobalStationIndex) != null).Select(b => new[] { a, b })).First();
+        world.BuyVehicle(cityBus, world.CreateConnection(pair, TravelType.Road, me));
+        Assert.DoesNotContain("Wrong vehicle", Game.Run("frames 1", "screen Advisor"));
     }
 
     [Fact]

@@ -274,6 +274,7 @@ public class Advisor : MonoBehaviour
             {
                 vehicleTicketPrice.vehicles.Remove(vehicle);
             }
+            idleVehicle.idleVehicles.Remove(vehicle);
         };
 
         World.Instance.OnConnectionAdded += (connection, isNew) =>
@@ -853,7 +854,6 @@ public class Advisor : MonoBehaviour
                             || Demand.DemandPoor(b, a) != null)
                         {
                             wrongRd = false;
-                            break;
                         }
                     }
                     if (rail)
@@ -862,7 +862,6 @@ public class Advisor : MonoBehaviour
                             || Demand.DemandRich(b, a) != null)
                         {
                             wrongRl = false;
-                            break;
                         }
                     }
                     if (cargo)
@@ -871,7 +870,6 @@ public class Advisor : MonoBehaviour
                             || Demand.DemandCargo(b, a) != null)
                         {
                             wrongCrg = false;
-                            break;
                         }
                     }
                 }

@@ -256,7 +256,7 @@ public class RunningTests
             W.PlayerLoss(ai);
         Assert.Equal(win, Check(Make<LastManStandingVictoryCondition>(c => { })));
         W.CheatAddMoney(Me, -Me.NetWorth);
-        Assert.Equal(win, Check(Make<BackruptcyVictoryCondition>(c => { })));
+        Assert.Equal(loss, Check(Make<BackruptcyVictoryCondition>(c => { })));
         Assert.Equal(win, Check(Make<LowNetworthVictoryCondition>(c => c.amount = 0)));
     }
 

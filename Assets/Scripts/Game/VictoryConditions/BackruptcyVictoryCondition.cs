@@ -6,7 +6,7 @@ public class BackruptcyVictoryCondition : VictoryCondition
 	public override (CheckResultType, VictoryCondition, float) Check( Player player )
 	{
 		var isLoss = player.NetWorth <= 0 || player.Money <= -1000000;
-		return ( isLoss ? CheckResultType.Win : CheckResultType.None, this, isLoss ? 1 : 0 );
+		return ( isLoss ? CheckResultType.Loss : CheckResultType.None, this, isLoss ? 1 : 0 );
 	}
 
 	public override string GetCurrent( Player player ) { return player.NetWorth.ToString("N0"); }

@@ -52,6 +52,8 @@ public class SavesTests
         string date = Game.Run("screen Calendar");
         Vector3 camera = Camera.main.transform.position;
         string[] names = world.Players.Select(p => p.Name).ToArray();
+        float PoolCapacityFactors() => World.Instance.Stations.Sum(a => World.Instance.Stations.Sum(b => Demand.PoorDemand(a.GlobalStationIndex, b.GlobalStationIndex)?.poolCapacityFactor ?? 0));
+        float factors = PoolCapacityFactors();
         SaveAs("berlin");
         int vehicles = world.Vehicles.Count, connections = world.Connections.Count;
         Assert.True(vehicles > 0 && connections > 0);
@@ -70,6 +72,7 @@ public class SavesTests
         Assert.Equal((camera, "europe.map"), (Camera.main.transform.position, WorldView.MapName));
         Assert.Equal(names, World.Instance.Players.Select(p => p.Name));
         Assert.Equal((vehicles, connections), (World.Instance.Vehicles.Count, World.Instance.Connections.Count));
+        Assert.Equal(factors, PoolCapacityFactors());
         // Saved again at once, the loaded world writes the same file, but for the random generator's state.
         WorldView.Instance.Save("again.sav");
         byte[] first = File.ReadAllBytes(saves + "berlin.sav"), again = File.ReadAllBytes(saves + "again.sav");

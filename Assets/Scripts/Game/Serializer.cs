@@ -14,7 +14,7 @@ public class Serializer
 
     private const string fileMagic = "TransportIncSaveFile";
 
-    private const int currentVersion = 40;
+    private const int currentVersion = 41;
     private const int minVersion = 24;
 
     internal enum SerializationType { Save, Load }

@@ -1593,6 +1593,14 @@ public class Demand: Serializer.SerializableObject
             serializer.Serialize(ref parent);
             serializer.Serialize(ref children);
         }
+        if (serializer.Version >= 41)
+        {
+            serializer.Serialize(ref poolCapacityFactor);
+        }
+        else
+        {
+            poolCapacityFactor = 1;
+        }
     }
 
     public void Dump(FeedbackDump feedbackDump)
